@@ -1,0 +1,68 @@
+using SyraRia.OAE;
+
+namespace SyraRia.FPR
+{
+    /// <summary>
+    /// Row record for one enrolled finger of a user: its type and its display name.
+    /// </summary>
+    class UserData
+    {
+        #region Private Variables
+        private string m_strUserName;
+        private string m_strDomainName;
+        private Domain.eFingerType m_lstFingerIndex;
+        private string m_strFingerName;
+        #endregion
+
+        #region constructors
+
+        public UserData(string strUserName, string strDomainName, Domain.eFingerType lstFingerIndex, string strFingerName)
+        {
+            m_strUserName = strUserName;
+            m_strDomainName = strDomainName;
+            m_lstFingerIndex = lstFingerIndex;
+            m_strFingerName = strFingerName;
+        }
+
+        /// <summary>
+        /// Empty record uses empty strings, so bound text shows blank rather than null.
+        /// </summary>
+        public UserData()
+        {
+            m_strDomainName = "";
+            m_strUserName = "";
+            // Zero is the first or default member of eFingerType, whichever it names.
+            m_lstFingerIndex = 0;
+            m_strFingerName = "";
+        }
+
+        #endregion
+        #region properties
+
+        public string UserName
+        {
+            get { return m_strUserName; }
+            set { m_strUserName = value; }
+        }
+
+        public string DomainName
+        {
+            get { return m_strDomainName; }
+            set { m_strDomainName = value; }
+        }
+
+        public Domain.eFingerType FingerIndex
+        {
+            get { return m_lstFingerIndex; }
+            set { m_lstFingerIndex = value; }
+        }
+
+        public string FingerName
+        {
+            get { return m_strFingerName; }
+            set { m_strFingerName = value; }
+        }
+
+        #endregion
+    }
+}
