@@ -440,7 +440,7 @@ namespace SyraRia.TouchControl
             Boolean bRet = false;
             try
             {
-                CEnrollmentDatastore.GetInstance().GetQLFlag(Environment.UserName, Environment.UserDomainName, out bRet);
+                CEnrollmentDatastore.GetInstance().GetQLFlag(Environment.UserName, Environment.UserDomainName, ref bRet);
 
                 if (bRet)
                 {

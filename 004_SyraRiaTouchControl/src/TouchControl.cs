@@ -18,36 +18,6 @@ using System.Runtime.InteropServices;
 
 namespace SyraRia.TouchControl
 {
-    public delegate void ConfigUpdatedEventDelegate(eConfigUpdatedEventType ConfigUpdatedEvent);
-
-    public enum eConfigUpdatedEventType
-    {
-        ConfigUpdated_Event_None = 0,
-        ConfigUpdated_Event_SensorFingerOn,
-        ConfigUpdated_Event_SensorDetected,
-        ConfigUpdated_Event_SensorRemoved,
-        ConfigUpdated_Event_TouchControlEnabled,
-        ConfigUpdated_Event_TouchControlDisabled,
-        ConfigUpdated_Event_FUSEnabled,
-        ConfigUpdated_Event_FUSDisabled,
-        ConfigUpdated_Event_QLEnabled,
-        ConfigUpdated_Event_QLDisabled,
-        ConfigUpdated_Event_AnyUserEnrolled,
-        ConfigUpdated_Event_NoUserEnrolled,
-        ConfigUpdated_Event_FingerTemplateUpdated,
-        ConfigUpdated_Event_LEDEnabled,
-        ConfigUpdated_Event_LEDDisabled,
-        ConfigUpdated_Event_PremiumTrialTouchControlDisabled
-    };
-
-    public enum eTouchControlTransactionIdentifiedResult
-    {
-        TOUCHCONTROLTRANSACTION_IDENTIFIED_FAIL = 0,
-        TOUCHCONTROLTRANSACTION_IDENTIFIED_CURRENTUSER = 1,
-        TOUCHCONTROLTRANSACTION_IDENTIFIED_NOTCURRENTUSER = 2,
-        TOUCHCONTROLTRANSACTION_IDENTIFIED_FUSUSER = 3
-    };
-
     internal class TouchControl
     {
         #region WTSDisconnectSession

@@ -22,6 +22,10 @@ namespace SyraRia.TouchControl
     internal enum eConfigUpdatedEventType
     {
         /// <summary>
+        /// No event
+        /// </summary>
+        ConfigUpdated_Event_None,
+        /// <summary>
         /// Sensor Detected
         /// </summary>
         ConfigUpdated_Event_SensorDetected,
@@ -87,7 +91,12 @@ namespace SyraRia.TouchControl
         /// <summary>
         /// Finger Template is updated
         /// </summary>
-        ConfigUpdated_Event_FingerTemplateUpdated
+        ConfigUpdated_Event_FingerTemplateUpdated,
+
+        /// <summary>
+        /// Premium trial ended: Touch Control disabled
+        /// </summary>
+        ConfigUpdated_Event_PremiumTrialTouchControlDisabled
     };
 
     /// <summary>
