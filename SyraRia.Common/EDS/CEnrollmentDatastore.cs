@@ -21,13 +21,13 @@ namespace SyraRia.EDS
         private readonly object m_objLock = new object();
         private readonly FileSystemWatcher m_objWatcher;
         private readonly Timer m_objChangeTimer;
-        private DateTime m_dtLastWrite;
+        private string m_strLastContent;
 
         public event EDSUpdatedEventDelegate EDSUpdatedHandler;
 
         private CEnrollmentDatastore()
         {
-            m_dtLastWrite = LastWrite();
+            m_strLastContent = Content();
             m_objChangeTimer = new Timer(delegate (object state) { OnFileChanged(); }, null, Timeout.Infinite, Timeout.Infinite);
             try
             {
@@ -78,7 +78,7 @@ namespace SyraRia.EDS
             lock (m_objLock)
             {
                 DataFolder.Save(EDS_FILE, objUsers);
-                m_dtLastWrite = LastWrite();
+                m_strLastContent = Content();
             }
             RaiseUpdated();
         }
@@ -223,7 +223,7 @@ namespace SyraRia.EDS
                     if (change(objUsers))
                     {
                         DataFolder.Save(EDS_FILE, objUsers);
-                        m_dtLastWrite = LastWrite();
+                        m_strLastContent = Content();
                         bSaved = true;
                     }
                 }
@@ -260,9 +260,17 @@ namespace SyraRia.EDS
             return objUser == null ? fallback : get(objUser);
         }
 
-        private static DateTime LastWrite()
+        /// <summary>The text of EDS.xml as it is now; null when missing or unreadable.</summary>
+        private static string Content()
         {
-            return File.GetLastWriteTimeUtc(DataFolder.FileOf(EDS_FILE));
+            try
+            {
+                return File.ReadAllText(DataFolder.FileOf(EDS_FILE));
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
 
         /// <summary>A change seen on disk that this process did not write.</summary>
@@ -270,10 +278,10 @@ namespace SyraRia.EDS
         {
             lock (m_objLock)
             {
-                DateTime dtWrite = LastWrite();
-                if (dtWrite == m_dtLastWrite)
+                string strContent = Content();
+                if (strContent == m_strLastContent)
                     return;
-                m_dtLastWrite = dtWrite;
+                m_strLastContent = strContent;
             }
             RaiseUpdated();
         }
