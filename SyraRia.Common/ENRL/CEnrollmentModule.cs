@@ -121,7 +121,7 @@ namespace SyraRia.ENRL
             int iGood = 0;
             while (iGood < SWIPES)
             {
-                byte[] sample = (m_bAborted || !IsSensorConnected()) ? null : COAE.GetInstance().Capture(false);
+                byte[] sample = IsSensorConnected() ? COAE.GetInstance().Capture(false, () => m_bAborted) : null;
                 if (sample == null)
                     return Report(m_bAborted ? eEnrollmentProgress.Aborted : eEnrollmentProgress.Failure, finger, false);
                 if (byFirst == null && sample.Length > 0)
@@ -154,7 +154,6 @@ namespace SyraRia.ENRL
         public void AbortEnrollment()
         {
             m_bAborted = true;
-            COAE.GetInstance().AbortTransaction();
         }
 
         private bool Report(eEnrollmentProgress progress, eFingerType finger, bool bResult)

@@ -48,11 +48,10 @@ namespace SyraRia.OAE
         eSDKType GetSDKType();
         /// <summary>
         /// Blocks until a touch is there and returns its sample; null when aborted or when the
-        /// sensor is removed during the wait. A sensor absent at the start is waited for.
+        /// sensor is removed during the wait or fnCancel (checked while waiting) says so. A sensor
+        /// absent at the start is waited for.
         /// </summary>
-        byte[] Capture(bool bAuthentication);
-        /// <summary>Aborts the running capture, whatever its kind.</summary>
-        void AbortTransaction();
+        byte[] Capture(bool bAuthentication, Func<bool> fnCancel = null);
     }
 
     public class COAE : IOAE
@@ -125,13 +124,10 @@ namespace SyraRia.OAE
         public void AbortAuthenticationTransaction()
         {
             if (IsAuthenticationInProgress())
-                AbortTransaction();
-        }
-
-        public void AbortTransaction()
-        {
-            m_bAbort = true;
-            m_evWake.Set();
+            {
+                m_bAbort = true;
+                m_evWake.Set();
+            }
         }
 
         public eSDKType GetSDKType()
@@ -141,7 +137,7 @@ namespace SyraRia.OAE
             return Enum.TryParse(value, true, out type) ? type : eSDKType.None;
         }
 
-        public byte[] Capture(bool bAuthentication)
+        public byte[] Capture(bool bAuthentication, Func<bool> fnCancel = null)
         {
             lock (m_objCaptureLock)
             {
@@ -151,7 +147,7 @@ namespace SyraRia.OAE
                 try
                 {
                     bool bWasConnected = IsSensorConnected();
-                    while (!m_bAbort)
+                    while (!m_bAbort && (fnCancel == null || !fnCancel()))
                     {
                         Scan();
                         bool bConnected = IsSensorConnected();

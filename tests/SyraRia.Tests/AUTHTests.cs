@@ -87,6 +87,29 @@ namespace SyraRia.Tests
         }
 
         [Fact]
+        public void ListeningReportsTheSensorGoingAndComing()
+        {
+            List<bool> reports = new List<bool>();
+            CheckSensorForFPRDelegate handler = connected => { lock (reports) reports.Add(connected); };
+            CAuthenticationModule.GetInstance().CheckSensorForFPR += handler;
+            CAuthenticationModule.GetInstance().ListenSensorEvent(true);
+            try
+            {
+                System.IO.Directory.Delete(TestEnvironment.SensorDir, true);
+                Sensor.When(() => { lock (reports) return reports.Count == 1; }, TestEnvironment.Init).Join();
+                Sensor.When(() => { lock (reports) return reports.Count == 2; }, delegate { }).Join();
+            }
+            finally
+            {
+                CAuthenticationModule.GetInstance().ListenSensorEvent(false);
+                CAuthenticationModule.GetInstance().CheckSensorForFPR -= handler;
+                TestEnvironment.Init();
+            }
+            lock (reports)
+                Assert.Equal(new[] { false, true }, reports.ToArray());
+        }
+
+        [Fact]
         public void VerifyForFPRAcceptsOnlyThatUsersFinger()
         {
             List<int> codes = new List<int>();
