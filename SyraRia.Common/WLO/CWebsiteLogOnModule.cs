@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using NLog;
+using SyraRia.AUTH;
 using SyraRia.WDS;
 
 namespace SyraRia.WLO
@@ -31,7 +32,7 @@ namespace SyraRia.WLO
     /// on/off status, and the fingerprint check before passwords are shown. OnWDSUpdated is
     /// raised after every change.
     /// </summary>
-    public partial class CWebsiteLogOnModule
+    public class CWebsiteLogOnModule
     {
         public delegate void WDSUpdateDelegate();
         public event WDSUpdateDelegate OnWDSUpdated;
@@ -166,6 +167,17 @@ namespace SyraRia.WLO
             WDSWebsite site = null;
             if (user != null && user.GetWebsite(strURL, ref site))
                 RaiseUpdated();
+        }
+
+        /// <summary>
+        /// Before the passwords of a site are shown (iType 1) or printed (iType 2): a fingerprint
+        /// verification of the current user; true only when the touch is one of their fingers.
+        /// </summary>
+        public bool ShowPasswordDetails(string strURL, int iType)
+        {
+            m_Logger.Trace("Verifying the user before showing the passwords of " + strURL + " (" + iType + ")");
+            return CAuthenticationModule.GetInstance().VerifyUserForFPR(Environment.UserName, Environment.UserDomainName)
+                == (int)CAuthenticationModule.AuthenticationResult.VERIFIED;
         }
 
         /// <summary>The name a site is listed under: its host without "www.", or the address itself.</summary>
