@@ -10,10 +10,11 @@ namespace SyraRia.Tests
         [Fact]
         public void TransceiversHandQueuedProfilesToAnIpcClientAndRestart()
         {
+            string strRun = Guid.NewGuid().ToString("N");
             CInterProcessCommunicator wlo = new CInterProcessCommunicator();
             CFPLSSOInterProcessCommunicator fpl = new CFPLSSOInterProcessCommunicator();
-            Assert.True(wlo.StartTransceiver("SyraRiaWLOSSOTest"));
-            Assert.True(fpl.StartTransceiver("SyraRiaFPLSSOTest"));
+            Assert.True(wlo.StartTransceiver("SyraRiaWLOSSO" + strRun));
+            Assert.True(fpl.StartTransceiver("SyraRiaFPLSSO" + strRun));
             try
             {
                 wlo.AddQLAccountProfile(new CQLAccountProfile { WebsiteName = "example.com", UserID = "bob", Password = "pw", FormId = "f1" });
@@ -32,9 +33,19 @@ namespace SyraRia.Tests
                 Assert.Equal("/tmp/doc.txt.fpl", fplQueue.TakeFPLSSOProfiles()[0].ItemName);
 
                 wlo.StopTransceiver();
-                Assert.True(wlo.StartTransceiver("SyraRiaWLOSSOTest"));
+                Assert.True(wlo.StartTransceiver("SyraRiaWLOSSO" + strRun));
                 wlo.AddQLAccountProfile(new CQLAccountProfile { WebsiteName = "example.org", UserID = "amy" });
-                Assert.Equal("amy", wloQueue.TakeQLAccountProfiles()[0].UserID);
+                CQLAccountProfile[] afterRestart;
+                try
+                {
+                    afterRestart = wloQueue.TakeQLAccountProfiles();
+                }
+                catch (System.Runtime.Remoting.RemotingException)
+                {
+                    // Mono's client may first try its pooled connection to the stopped channel.
+                    afterRestart = wloQueue.TakeQLAccountProfiles();
+                }
+                Assert.Equal("amy", afterRestart[0].UserID);
             }
             finally
             {
