@@ -120,9 +120,13 @@ namespace SyraRia.Tests
             Timer closer = new Timer { Interval = 100 };
             closer.Tick += (sender, e) =>
             {
+                // Only this test's box: other tests may show theirs at the same time.
                 foreach (SyraRiaMessageBox box in Application.OpenForms.OfType<SyraRiaMessageBox>().ToList())
                 {
-                    messages.Add(string.Join("\n", Descendants(box).OfType<Label>().Select(l => l.Text)));
+                    string text = string.Join("\n", Descendants(box).OfType<Label>().Select(l => l.Text));
+                    if (!text.Contains(m_strDir) || box.DialogResult != DialogResult.None)
+                        continue;
+                    messages.Add(text);
                     box.AcceptButton.PerformClick();
                 }
             };

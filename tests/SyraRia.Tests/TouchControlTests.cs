@@ -263,6 +263,7 @@ namespace SyraRia.Tests
             info.EnvironmentVariables["SYRARIA_DATA_DIR"] = Path.Combine(dir, "data");
             info.EnvironmentVariables["SYRARIA_SENSOR_DIR"] = Path.Combine(dir, "sensor");
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            info.EnvironmentVariables["XDG_DATA_HOME"] = dir;
             using (Process program = Process.Start(info))
             {
                 try
