@@ -45,8 +45,8 @@ namespace SyraRia.TBAUtilities
         public WindowsSessionMessageHandler()
         {
             // A top-level window (not message-only), since WM_POWERBROADCAST is broadcast to
-            // top-level windows only; without WS_VISIBLE it stays hidden.
-            CreateHandle(new CreateParams());
+            // top-level windows only; without WS_VISIBLE it stays hidden. (Mono needs a caption.)
+            CreateHandle(new CreateParams { Caption = GetType().Name });
             try
             {
                 if (!WTSRegisterSessionNotification(Handle, NOTIFY_FOR_THIS_SESSION))

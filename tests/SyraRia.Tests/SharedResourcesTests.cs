@@ -85,17 +85,22 @@ namespace SyraRia.Tests
             }
         }
 
+        /// <summary>Shows a box and, once it is up, clicks its accepting (OK/Yes) or its other button.</summary>
+        private static bool Answer(SyraRiaMessageBox.ButtonMode mode, bool accept)
+        {
+            SyraRiaMessageBox box = new SyraRiaMessageBox("title-info-text", MessageBoxType.Information);
+            box.Shown += (sender, e) => (accept ? box.AcceptButton : box.CancelButton).PerformClick();
+            bool result = box.ShowMyDialog("489", (int)mode);
+            box.Close();
+            return result;
+        }
+
         [Fact]
         public void MessageBoxIsTrueForOkOrYesOnly()
         {
-            SyraRiaMessageBox box = new SyraRiaMessageBox("title-info-text", MessageBoxType.Information);
-            bool no = false;
-            box.Shown += (sender, e) => (no ? box.CancelButton : box.AcceptButton).PerformClick();
-            Assert.True(box.ShowMyDialog("663", (int)SyraRiaMessageBox.ButtonMode.MODE_OK));
-            Assert.True(box.ShowMyDialog("489", (int)SyraRiaMessageBox.ButtonMode.MODE_YESNO));
-            no = true;
-            Assert.False(box.ShowMyDialog("489", (int)SyraRiaMessageBox.ButtonMode.MODE_YESNO));
-            box.Close();
+            Assert.True(Answer(SyraRiaMessageBox.ButtonMode.MODE_OK, true));
+            Assert.True(Answer(SyraRiaMessageBox.ButtonMode.MODE_YESNO, true));
+            Assert.False(Answer(SyraRiaMessageBox.ButtonMode.MODE_YESNO, false));
         }
     }
 }

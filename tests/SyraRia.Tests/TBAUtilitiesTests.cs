@@ -128,6 +128,8 @@ namespace SyraRia.Tests
             }
         }
 
+        private static SessionWindow s_SessionWindow;
+
         [Fact]
         public void SessionAndPowerMessagesAreRaisedAndMissingOSAPIsDoNotThrow()
         {
@@ -141,7 +143,8 @@ namespace SyraRia.Tests
             Assert.Equal(new[] { Tuple.Create(WindowsSessionChangeMessages.WTS_SESSION_LOCK, 3L),
                 Tuple.Create(WindowsSessionChangeMessages.MY_WM_PBT_RESUMEAUTOMATIC, 0L),
                 Tuple.Create(WindowsSessionChangeMessages.MY_WM_POWERBROADCAST_POWERSTATUSCHANGE, 0L) }, raised);
-            window.DestroyHandle();
+            // Kept, as the program keeps its handler: Mono's DestroyHandle fails for a bare NativeWindow.
+            s_SessionWindow = window;
 
             if (Environment.OSVersion.Platform != PlatformID.Win32NT)
                 new CACPIUtilities().StartACPI(eACPIType._ShutDown);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -25,7 +26,7 @@ namespace SyraRia.Tests
                 using (Aes aes = Aes.Create())
                 {
                     aes.Key = key;
-                    aes.IV = new ArraySegment<byte>(bytes, 0, 16).ToArray();
+                    aes.IV = bytes.Take(16).ToArray();
                     byte[] plain = aes.CreateDecryptor().TransformFinalBlock(bytes, 16, bytes.Length - 16);
                     Assert.Equal(text, Encoding.UTF8.GetString(plain));
                 }
