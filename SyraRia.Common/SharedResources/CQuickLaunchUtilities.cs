@@ -13,7 +13,8 @@ namespace SyraRia.SharedResources
 
         /// <summary>
         /// Opens every site in the user's browser: the shell on Windows, elsewhere the command in
-        /// the BROWSER environment variable, else xdg-open, once per site.
+        /// the BROWSER environment variable, else xdg-open, once per site; "http://" is put before
+        /// an address without a scheme.
         /// </summary>
         public void LaunchWebsite(List<string> sites)
         {
@@ -21,8 +22,10 @@ namespace SyraRia.SharedResources
             string opener = Environment.GetEnvironmentVariable("BROWSER");
             if (string.IsNullOrEmpty(opener))
                 opener = "xdg-open";
-            foreach (string site in sites)
+            foreach (string address in sites)
             {
+                // An address without a scheme is a web address, as the manager's own links treat it.
+                string site = address.Contains("://") ? address : "http://" + address;
                 try
                 {
                     if (windows)

@@ -77,7 +77,7 @@ namespace SyraRia.Tests
                 new CQuickLaunchUtilities().LaunchWebsite(new List<string> { "https://www.example.com/a?b=1&c=2", "www.example.org" });
                 for (int i = 0; i < 100 && (!File.Exists(record) || File.ReadAllLines(record).Length < 2); i++)
                     Thread.Sleep(100);
-                Assert.Equal(new[] { "https://www.example.com/a?b=1&c=2", "www.example.org" }, File.ReadAllLines(record).OrderBy(s => s.Length).Reverse().ToArray());
+                Assert.Equal(new[] { "http://www.example.org", "https://www.example.com/a?b=1&c=2" }, File.ReadAllLines(record).OrderBy(s => s).ToArray());
             }
             finally
             {

@@ -40,7 +40,7 @@ namespace SyraRia.Tests
         public void RegistryValuesRoundTrip()
         {
             CRegistryServices registry = new CRegistryServices();
-            string subKey = @"Software\SyraRiaTests\" + Guid.NewGuid().ToString("N");
+            string subKey = @"Software\SyraRiaTests-" + Guid.NewGuid().ToString("N");
             int hkcu = (int)CRegistryServices.REGHIVES.HKCU;
             Assert.Null(registry.GetValue(hkcu, subKey, "LogonType"));
             registry.SetValue(hkcu, subKey, "LogonType", 0);
