@@ -5,7 +5,6 @@ using SyraRia.ENRL;
 using SyraRia.FPL;
 using SyraRia.EDS;
 using SyraRia.OAE.Domain;
-using SyraRia.OAE.Framework.Damo.Core;
 using System.Security;
 using SyraRia.TBAUtilities;
 using SyraRia.WDS;

@@ -68,6 +68,7 @@ namespace SyraRia.FPR
         private Int32 m_LogInWithFP;
         private String m_strFullAddress;
         private BitmapImage m_Image;         
+        private String m_strCommonId;
         #endregion
 
         #region Global Public Parameters
@@ -227,6 +228,23 @@ namespace SyraRia.FPR
                 // picture.
                 m_Image = value;
                 OnPropertyChanged(new PropertyChangedEventArgs("ImageForWL"));
+            }
+        }
+
+        /// <summary>
+        /// Common ID of the website's profile
+        /// </summary>
+        public String CommonId
+        {
+            get
+            {
+                return m_strCommonId;
+            }
+            set
+            {
+                if (m_strCommonId == value) return;
+                m_strCommonId = value;
+                OnPropertyChanged(new PropertyChangedEventArgs("CommonId"));
             }
         }
         #endregion

@@ -1,4 +1,5 @@
 using SyraRia.OAE;
+using Domain = SyraRia.OAE.Domain;
 
 namespace SyraRia.FPR
 {
