@@ -23,11 +23,8 @@ namespace SyraRia.Tests
             Sensor.Reset();
         }
 
-        [DllImport("libc")]
-        private static extern int seteuid(uint uid);
-
         /// <summary>Stores the users; each finger's template is the one-byte sample (byte)finger.</summary>
-        private static void Store(params Tuple<string, string, eFingerType[]>[] users)
+        internal static void Store(params Tuple<string, string, eFingerType[]>[] users)
         {
             EDSUserCollection collection = new EDSUserCollection();
             foreach (Tuple<string, string, eFingerType[]> user in users)
@@ -39,7 +36,7 @@ namespace SyraRia.Tests
             CEnrollmentDatastore.GetInstance().Save(collection);
         }
 
-        private static Tuple<string, string, eFingerType[]> User(string name, string domain, params eFingerType[] fingers)
+        internal static Tuple<string, string, eFingerType[]> User(string name, string domain, params eFingerType[] fingers)
         {
             return Tuple.Create(name, domain, fingers);
         }
@@ -81,36 +78,6 @@ namespace SyraRia.Tests
             Store(User("bob", "HOME", eFingerType.RightIndex));
             Assert.True(setup.IsAnyUserEnrolledInSyraRia());
             Assert.False(setup.IsEnrolledUser("ann", "HOME", out ids, out count));
-        }
-
-        /// <summary>
-        /// Run as root (an administrator under Mono); the plain user is the same process with the
-        /// effective user nobody.
-        /// </summary>
-        [Fact]
-        public void AdministratorListsEveryUserAndAPlainUserOnlyHimself()
-        {
-            string me = Environment.UserName;
-            Store(User("ann", "HOME", eFingerType.RightIndex, eFingerType.LeftIndex), User(me, Environment.UserDomainName, eFingerType.RightThumb));
-            ManageUser manageUser = new ManageUser();
-
-            Assert.Equal("Administrator", new CLoginUserUtilities().GetCurrentUserGroup());
-            Assert.Equal(new[] { "ann 2", me + " 1" }, manageUser.GetAllEnrolledUser().Select(u => u.UserName + " " + u.FingerCount));
-            Assert.Equal(new[] { "ann 1 343", "ann 6 254", me + " 5 347" },
-                manageUser.GetAllEnrolledUserInfo().Select(u => u.UserName + " " + (int)u.FingerIndex + " " + u.FingerName));
-            Assert.Equal(2, ManageUser.m_lstManageUserData.Count);
-
-            Assert.Equal(0, seteuid(65534));
-            try
-            {
-                Assert.Equal("User", new CLoginUserUtilities().GetCurrentUserGroup());
-                Assert.Equal(new[] { me + " 1" }, manageUser.GetAllEnrolledUser().Select(u => u.UserName + " " + u.FingerCount));
-                Assert.Equal(new[] { me + " 5 347" }, manageUser.GetAllEnrolledUserInfo().Select(u => u.UserName + " " + (int)u.FingerIndex + " " + u.FingerName));
-            }
-            finally
-            {
-                seteuid(0);
-            }
         }
 
         /// <summary>
@@ -187,6 +154,55 @@ namespace SyraRia.Tests
             gina.DeleteGinaDLLKey();
             Assert.False(gina.IsGINAKeyExist());
             Assert.Null(new CRegistryServices().GetValue((int)CRegistryServices.REGHIVES.HKLM, winlogon, "GINADLL"));
+        }
+    }
+
+    /// <summary>Runs with no other test at the same time: ManageUserTests makes the whole process a plain user for a moment.</summary>
+    [CollectionDefinition("alone", DisableParallelization = true)]
+    public class AloneCollection
+    {
+    }
+
+    [Collection("alone")]
+    public class ManageUserTests
+    {
+        public ManageUserTests()
+        {
+            TestEnvironment.Init();
+            Sensor.Reset();
+        }
+
+        [DllImport("libc")]
+        private static extern int seteuid(uint uid);
+
+        /// <summary>
+        /// Run as root (an administrator under Mono); the plain user is the same process with the
+        /// effective user nobody.
+        /// </summary>
+        [Fact]
+        public void AdministratorListsEveryUserAndAPlainUserOnlyHimself()
+        {
+            string me = Environment.UserName;
+            FPRTests.Store(FPRTests.User("ann", "HOME", eFingerType.RightIndex, eFingerType.LeftIndex), FPRTests.User(me, Environment.UserDomainName, eFingerType.RightThumb));
+            ManageUser manageUser = new ManageUser();
+
+            Assert.Equal("Administrator", new CLoginUserUtilities().GetCurrentUserGroup());
+            Assert.Equal(new[] { "ann 2", me + " 1" }, manageUser.GetAllEnrolledUser().Select(u => u.UserName + " " + u.FingerCount));
+            Assert.Equal(new[] { "ann 1 343", "ann 6 254", me + " 5 347" },
+                manageUser.GetAllEnrolledUserInfo().Select(u => u.UserName + " " + (int)u.FingerIndex + " " + u.FingerName));
+            Assert.Equal(2, ManageUser.m_lstManageUserData.Count);
+
+            Assert.Equal(0, seteuid(65534));
+            try
+            {
+                Assert.Equal("User", new CLoginUserUtilities().GetCurrentUserGroup());
+                Assert.Equal(new[] { me + " 1" }, manageUser.GetAllEnrolledUser().Select(u => u.UserName + " " + u.FingerCount));
+                Assert.Equal(new[] { me + " 5 347" }, manageUser.GetAllEnrolledUserInfo().Select(u => u.UserName + " " + (int)u.FingerIndex + " " + u.FingerName));
+            }
+            finally
+            {
+                seteuid(0);
+            }
         }
     }
 }
