@@ -123,6 +123,10 @@ namespace SyraRia.FPR
                 for (int i = 0; i < 3 && !bVerified && !bCancelled; i++)
                 {
                     bVerified = new InitialSetup().IsUserVerified(m_strUserName, m_strDomainName);
+                    if (!bVerified && !bCancelled)
+                    {
+                        window.Dispatcher.BeginInvoke(new Action(delegate { Mui.SetString(prompt, "error-not-verified-swipe-again"); }));
+                    }
                 }
                 window.Dispatcher.BeginInvoke(new Action(delegate
                 {
