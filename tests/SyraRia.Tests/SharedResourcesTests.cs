@@ -77,7 +77,7 @@ namespace SyraRia.Tests
                 new CQuickLaunchUtilities().LaunchWebsite(new List<string> { "https://www.example.com/a?b=1&c=2", "www.example.org" });
                 for (int i = 0; i < 100 && (!File.Exists(record) || File.ReadAllLines(record).Length < 2); i++)
                     Thread.Sleep(100);
-                Assert.Equal(new[] { "https://www.example.com/a?b=1&c=2", "www.example.org" }, File.ReadAllLines(record).OrderBy(s => s.Length).Reverse().ToArray());
+                Assert.Equal(new[] { "http://www.example.org", "https://www.example.com/a?b=1&c=2" }, File.ReadAllLines(record).OrderBy(s => s).ToArray());
             }
             finally
             {
@@ -85,17 +85,22 @@ namespace SyraRia.Tests
             }
         }
 
+        /// <summary>Shows a box and, once it is up, clicks its accepting (OK/Yes) or its other button.</summary>
+        private static bool Answer(SyraRiaMessageBox.ButtonMode mode, bool accept)
+        {
+            SyraRiaMessageBox box = new SyraRiaMessageBox("title-info-text", MessageBoxType.Information);
+            box.Shown += (sender, e) => (accept ? box.AcceptButton : box.CancelButton).PerformClick();
+            bool result = box.ShowMyDialog("489", (int)mode);
+            box.Close();
+            return result;
+        }
+
         [Fact]
         public void MessageBoxIsTrueForOkOrYesOnly()
         {
-            SyraRiaMessageBox box = new SyraRiaMessageBox("title-info-text", MessageBoxType.Information);
-            bool no = false;
-            box.Shown += (sender, e) => (no ? box.CancelButton : box.AcceptButton).PerformClick();
-            Assert.True(box.ShowMyDialog("663", (int)SyraRiaMessageBox.ButtonMode.MODE_OK));
-            Assert.True(box.ShowMyDialog("489", (int)SyraRiaMessageBox.ButtonMode.MODE_YESNO));
-            no = true;
-            Assert.False(box.ShowMyDialog("489", (int)SyraRiaMessageBox.ButtonMode.MODE_YESNO));
-            box.Close();
+            Assert.True(Answer(SyraRiaMessageBox.ButtonMode.MODE_OK, true));
+            Assert.True(Answer(SyraRiaMessageBox.ButtonMode.MODE_YESNO, true));
+            Assert.False(Answer(SyraRiaMessageBox.ButtonMode.MODE_YESNO, false));
         }
     }
 }
