@@ -10,6 +10,7 @@ using Xunit;
 
 namespace SyraRia.Tests
 {
+    [Collection("env")]
     public class SharedResourcesTests : IDisposable
     {
         private readonly string m_strDir = Path.Combine(Path.GetTempPath(), "syraria-shared-" + Guid.NewGuid().ToString("N"));
