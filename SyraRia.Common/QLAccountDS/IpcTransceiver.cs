@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
@@ -9,31 +10,59 @@ using NLog;
 
 namespace SyraRia.QLAccountDS
 {
+    /// <summary>The published queue another program takes the profiles from over IPC.</summary>
+    public class CProfileQueue<T> : MarshalByRefObject
+    {
+        private readonly Queue<T> m_Queue = new Queue<T>();
+
+        internal void Add(T objProfile)
+        {
+            lock (m_Queue)
+                m_Queue.Enqueue(objProfile);
+        }
+
+        /// <summary>Every queued profile, oldest first; the queue is empty afterwards.</summary>
+        public T[] TakeProfiles()
+        {
+            lock (m_Queue)
+            {
+                T[] profiles = m_Queue.ToArray();
+                m_Queue.Clear();
+                return profiles;
+            }
+        }
+
+        public override object InitializeLifetimeService()
+        {
+            return null;
+        }
+    }
+
     /// <summary>
-    /// A .NET Remoting IPC server channel, as URLHandlerServer opens one, publishing one queue
-    /// object. Each transceiver has its own channel name and port, so several run in one process
-    /// and each can be stopped and started again.
+    /// A .NET Remoting IPC server channel, as URLHandlerServer opens one, publishing one
+    /// CProfileQueue at ipc://PortName/ObjectUri. Each transceiver has its own channel name and
+    /// port, so several run in one process and each can be stopped and started again.
     /// </summary>
-    internal class IpcTransceiver
+    public class IpcTransceiver<T>
     {
         private static Logger m_Logger = LogManager.GetCurrentClassLogger();
-        private readonly MarshalByRefObject m_objQueue;
+        protected readonly CProfileQueue<T> m_objQueue = new CProfileQueue<T>();
         private readonly string m_strObjectUri;
         private IpcServerChannel m_Channel;
 
-        public IpcTransceiver(MarshalByRefObject objQueue, string strObjectUri)
+        protected IpcTransceiver(string strObjectUri)
         {
-            m_objQueue = objQueue;
             m_strObjectUri = strObjectUri;
         }
 
+        /// <summary>The IPC port clients connect to, set by StartTransceiver.</summary>
         public string PortName { get; private set; }
 
-        public bool Start(string strName)
+        public bool StartTransceiver(string strName)
         {
             try
             {
-                Stop();
+                StopTransceiver();
                 // The port joins the name with the user and session, as URLHandlerServer's does,
                 // so each user session has its own.
                 PortName = strName + Environment.UserName + Process.GetCurrentProcess().SessionId.ToString();
@@ -53,12 +82,12 @@ namespace SyraRia.QLAccountDS
             catch (Exception e)
             {
                 m_Logger.Error("StartTransceiver(" + strName + "): " + e.Message);
-                Stop();
+                StopTransceiver();
                 return false;
             }
         }
 
-        public void Stop()
+        public void StopTransceiver()
         {
             try
             {

@@ -20,17 +20,17 @@ namespace SyraRia.Tests
                 wlo.AddQLAccountProfile(new CQLAccountProfile { WebsiteName = "example.com", UserID = "bob", Password = "pw", FormId = "f1" });
                 fpl.AddFPLSSOProfile(new CFPLSSOProfile { ItemName = "/tmp/doc.txt.fpl" });
 
-                CQLAccountProfileQueue wloQueue = (CQLAccountProfileQueue)Activator.GetObject(typeof(CQLAccountProfileQueue),
+                CProfileQueue<CQLAccountProfile> wloQueue = (CProfileQueue<CQLAccountProfile>)Activator.GetObject(typeof(CProfileQueue<CQLAccountProfile>),
                     "ipc://" + wlo.PortName + "/" + CInterProcessCommunicator.ObjectUri);
-                CQLAccountProfile[] profiles = wloQueue.TakeQLAccountProfiles();
+                CQLAccountProfile[] profiles = wloQueue.TakeProfiles();
                 Assert.Single(profiles);
                 Assert.Equal("bob", profiles[0].UserID);
                 Assert.Equal("f1", profiles[0].FormId);
-                Assert.Empty(wloQueue.TakeQLAccountProfiles());
+                Assert.Empty(wloQueue.TakeProfiles());
 
-                CFPLSSOProfileQueue fplQueue = (CFPLSSOProfileQueue)Activator.GetObject(typeof(CFPLSSOProfileQueue),
+                CProfileQueue<CFPLSSOProfile> fplQueue = (CProfileQueue<CFPLSSOProfile>)Activator.GetObject(typeof(CProfileQueue<CFPLSSOProfile>),
                     "ipc://" + fpl.PortName + "/" + CFPLSSOInterProcessCommunicator.ObjectUri);
-                Assert.Equal("/tmp/doc.txt.fpl", fplQueue.TakeFPLSSOProfiles()[0].ItemName);
+                Assert.Equal("/tmp/doc.txt.fpl", fplQueue.TakeProfiles()[0].ItemName);
 
                 wlo.StopTransceiver();
                 Assert.True(wlo.StartTransceiver("SyraRiaWLOSSO" + strRun));
@@ -38,12 +38,12 @@ namespace SyraRia.Tests
                 CQLAccountProfile[] afterRestart;
                 try
                 {
-                    afterRestart = wloQueue.TakeQLAccountProfiles();
+                    afterRestart = wloQueue.TakeProfiles();
                 }
                 catch (System.Runtime.Remoting.RemotingException)
                 {
                     // Mono's client may first try its pooled connection to the stopped channel.
-                    afterRestart = wloQueue.TakeQLAccountProfiles();
+                    afterRestart = wloQueue.TakeProfiles();
                 }
                 Assert.Equal("amy", afterRestart[0].UserID);
             }

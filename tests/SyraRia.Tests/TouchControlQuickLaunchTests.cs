@@ -95,11 +95,11 @@ namespace SyraRia.Tests
                     "prog.sh|" + Path.GetDirectoryName(program) + "|"
                 }, TouchControlData.Lines(m_strRecord).OrderBy(l => l, StringComparer.Ordinal));
 
-                CQLAccountProfile[] signIns = ((CQLAccountProfileQueue)Activator.GetObject(typeof(CQLAccountProfileQueue), "ipc://"
-                    + SyraRia.TouchControl.TouchControl.m_objInterProcessCommunicatorForWLOSSO.PortName + "/" + CInterProcessCommunicator.ObjectUri)).TakeQLAccountProfiles();
+                CQLAccountProfile[] signIns = ((CProfileQueue<CQLAccountProfile>)Activator.GetObject(typeof(CProfileQueue<CQLAccountProfile>), "ipc://"
+                    + SyraRia.TouchControl.TouchControl.m_objInterProcessCommunicatorForWLOSSO.PortName + "/" + CInterProcessCommunicator.ObjectUri)).TakeProfiles();
                 Assert.Equal(new[] { "https://mail.example.com|bob|b-pw|f1" }, signIns.Select(p => p.WebsiteName + "|" + p.UserID + "|" + p.Password + "|" + p.FormId));
-                CFPLSSOProfile[] lockedItems = ((CFPLSSOProfileQueue)Activator.GetObject(typeof(CFPLSSOProfileQueue), "ipc://"
-                    + SyraRia.TouchControl.TouchControl.m_objInterProcessCommunicatorForFPLSSO.PortName + "/" + CFPLSSOInterProcessCommunicator.ObjectUri)).TakeFPLSSOProfiles();
+                CFPLSSOProfile[] lockedItems = ((CProfileQueue<CFPLSSOProfile>)Activator.GetObject(typeof(CProfileQueue<CFPLSSOProfile>), "ipc://"
+                    + SyraRia.TouchControl.TouchControl.m_objInterProcessCommunicatorForFPLSSO.PortName + "/" + CFPLSSOInterProcessCommunicator.ObjectUri)).TakeProfiles();
                 Assert.Equal(new[] { locked }, lockedItems.Select(p => p.ItemName));
             }
             finally
