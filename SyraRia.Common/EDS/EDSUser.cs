@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SyraRia.OAE.Domain;
+using SyraRia.TBAUtilities;
 
 namespace SyraRia.EDS
 {
@@ -45,8 +46,7 @@ namespace SyraRia.EDS
 
         internal bool Is(string strUserName, string strDomainName)
         {
-            return string.Equals(Name, strUserName, StringComparison.OrdinalIgnoreCase)
-                && string.Equals(Domain, strDomainName, StringComparison.OrdinalIgnoreCase);
+            return CLoginUserUtilities.IsSameUser(Name, Domain, strUserName, strDomainName);
         }
     }
 

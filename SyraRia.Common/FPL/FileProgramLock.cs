@@ -25,8 +25,7 @@ namespace SyraRia.FPL
 
         internal bool IsOwnedBy(string strUserName, string strDomainName)
         {
-            return string.Equals(UserName, strUserName, StringComparison.OrdinalIgnoreCase)
-                && string.Equals(DomainName, strDomainName, StringComparison.OrdinalIgnoreCase);
+            return CLoginUserUtilities.IsSameUser(UserName, DomainName, strUserName, strDomainName);
         }
     }
 
@@ -277,8 +276,7 @@ namespace SyraRia.FPL
             string strUserName = reader.ReadString();
             string strDomainName = reader.ReadString();
             eFingerType eFinger = (eFingerType)reader.ReadInt32();
-            if (!string.Equals(strUserName, Environment.UserName, StringComparison.OrdinalIgnoreCase)
-                || !string.Equals(strDomainName, Environment.UserDomainName, StringComparison.OrdinalIgnoreCase))
+            if (!CLoginUserUtilities.IsSameUser(strUserName, strDomainName, Environment.UserName, Environment.UserDomainName))
                 throw new UnauthorizedAccessException("locked by " + strDomainName + "\\" + strUserName);
             FingerTemplate objFinger = KeyFinger(strUserName, strDomainName, eFinger);
             if (objFinger == null)

@@ -162,8 +162,7 @@ namespace SyraRia.Icons
 
         private static QLUserData FindUser(QLStore store, string strUserName, string strDomainName, bool bCreate)
         {
-            QLUserData user = store.Users.Find(u => string.Equals(u.Name, strUserName, StringComparison.OrdinalIgnoreCase)
-                && string.Equals(u.Domain, strDomainName, StringComparison.OrdinalIgnoreCase));
+            QLUserData user = store.Users.Find(u => CLoginUserUtilities.IsSameUser(u.Name, u.Domain, strUserName, strDomainName));
             if (user == null && bCreate)
             {
                 user = new QLUserData { Name = strUserName, Domain = strDomainName };

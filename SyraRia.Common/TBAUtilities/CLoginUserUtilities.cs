@@ -27,6 +27,13 @@ namespace SyraRia.TBAUtilities
             get { return Environment.OSVersion.Platform == PlatformID.Win32NT; }
         }
 
+        /// <summary>Whether two (name, domain) pairs name one account: the stores key users so, ignoring case.</summary>
+        internal static bool IsSameUser(string strUserName, string strDomainName, string strOtherUserName, string strOtherDomainName)
+        {
+            return string.Equals(strUserName, strOtherUserName, StringComparison.OrdinalIgnoreCase)
+                && string.Equals(strDomainName, strOtherDomainName, StringComparison.OrdinalIgnoreCase);
+        }
+
         /// <summary>The user and domain of this session; the process user where the OS cannot say.</summary>
         public void GetSessionUser(ref string strUserName, ref string strDomainName)
         {

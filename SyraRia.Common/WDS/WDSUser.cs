@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using SyraRia.TBAUtilities;
 
 namespace SyraRia.WDS
 {
@@ -65,8 +66,7 @@ namespace SyraRia.WDS
 
         internal bool Is(string strUserName, string strDomainName)
         {
-            return string.Equals(Name, strUserName, StringComparison.OrdinalIgnoreCase)
-                && string.Equals(Domain, strDomainName, StringComparison.OrdinalIgnoreCase);
+            return CLoginUserUtilities.IsSameUser(Name, Domain, strUserName, strDomainName);
         }
     }
 
