@@ -219,13 +219,9 @@ namespace SyraRia.EDS
             {
                 lock (m_objLock)
                 {
-                    EDSUserCollection objUsers = DataFolder.Load<EDSUserCollection>(EDS_FILE);
-                    if (change(objUsers))
-                    {
-                        DataFolder.Save(EDS_FILE, objUsers);
+                    bSaved = DataFolder.Change(EDS_FILE, change);
+                    if (bSaved)
                         m_strLastContent = Content();
-                        bSaved = true;
-                    }
                 }
             }
             catch (Exception exp)

@@ -46,7 +46,6 @@ namespace SyraRia.FPL
         public const string LockedExtension = ".fpl";
         private const string StoreName = "FPL.xml";
         private static readonly byte[] m_abMagic = Encoding.ASCII.GetBytes("SYRARIAFPL1");
-        private static readonly object m_objStoreLock = new object();
         private static Logger m_Logger = LogManager.GetCurrentClassLogger();
         private readonly List<FileSystemWatcher> m_lstWatchers = new List<FileSystemWatcher>();
 
@@ -207,13 +206,7 @@ namespace SyraRia.FPL
             bool bChanged = false;
             try
             {
-                lock (m_objStoreLock)
-                {
-                    FPLStore store = DataFolder.Load<FPLStore>(StoreName);
-                    bChanged = change(store);
-                    if (bChanged)
-                        DataFolder.Save(StoreName, store);
-                }
+                bChanged = DataFolder.Change(StoreName, change);
             }
             catch (Exception e)
             {

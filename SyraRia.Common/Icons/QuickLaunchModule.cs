@@ -33,7 +33,6 @@ namespace SyraRia.Icons
         public const string StoreName = "QuickLaunch.xml";
         private static Logger m_Logger = LogManager.GetCurrentClassLogger();
         private static readonly QuickLaunchModule m_Instance = new QuickLaunchModule();
-        private readonly object m_Lock = new object();
 
         private QuickLaunchModule()
         {
@@ -144,14 +143,7 @@ namespace SyraRia.Icons
         {
             try
             {
-                lock (m_Lock)
-                {
-                    QLStore store = DataFolder.Load<QLStore>(StoreName);
-                    if (!change(FindUser(store, strUserName, strDomainName, true)))
-                        return false;
-                    DataFolder.Save(StoreName, store);
-                    return true;
-                }
+                return DataFolder.Change<QLStore>(StoreName, store => change(FindUser(store, strUserName, strDomainName, true)));
             }
             catch (Exception e)
             {

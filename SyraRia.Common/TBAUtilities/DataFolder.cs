@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Xml.Serialization;
 
@@ -10,6 +11,8 @@ namespace SyraRia.TBAUtilities
     /// </summary>
     public static class DataFolder
     {
+        private static readonly ConcurrentDictionary<string, object> m_Locks = new ConcurrentDictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+
         public static string Path
         {
             get
@@ -38,6 +41,22 @@ namespace SyraRia.TBAUtilities
                 if (stream.Length == 0)
                     return new T();
                 return (T)new XmlSerializer(typeof(T)).Deserialize(stream);
+            }
+        }
+
+        /// <summary>
+        /// Loads a store, applies the change and saves it when the change says so; true when saved.
+        /// Changes of one store in this process run one at a time.
+        /// </summary>
+        public static bool Change<T>(string name, Func<T, bool> change) where T : new()
+        {
+            lock (m_Locks.GetOrAdd(name, n => new object()))
+            {
+                T data = Load<T>(name);
+                if (!change(data))
+                    return false;
+                Save(name, data);
+                return true;
             }
         }
 

@@ -20,7 +20,6 @@ namespace SyraRia.WDS
         public const string StoreName = "WDS.xml";
         private static Logger m_Logger = LogManager.GetCurrentClassLogger();
         private static readonly CWebsiteLogOnDatastore m_Instance = new CWebsiteLogOnDatastore();
-        private readonly object m_Lock = new object();
 
         private CWebsiteLogOnDatastore()
         {
@@ -86,14 +85,7 @@ namespace SyraRia.WDS
         {
             try
             {
-                lock (m_Lock)
-                {
-                    WDSStore store = Load();
-                    if (!change(store))
-                        return false;
-                    DataFolder.Save(StoreName, store);
-                    return true;
-                }
+                return DataFolder.Change(StoreName, change);
             }
             catch (Exception e)
             {
