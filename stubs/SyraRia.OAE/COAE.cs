@@ -133,7 +133,8 @@ namespace SyraRia.OAE
         public eSDKType GetSDKType()
         {
             eSDKType type;
-            string value = SensorFolder.ReadProperty("SDKType");
+            string value;
+            SensorFolder.ReadProperties().TryGetValue("SDKType", out value);
             return Enum.TryParse(value, true, out type) ? type : eSDKType.None;
         }
 
@@ -260,11 +261,10 @@ namespace SyraRia.OAE
             }
         }
 
-        /// <summary>A key's value in sensor.properties; null when the file or key is missing.</summary>
-        public static string ReadProperty(string key)
+        /// <summary>The keys of sensor.properties (ignoring case); none when the file is missing.</summary>
+        public static Dictionary<string, string> ReadProperties()
         {
-            string value;
-            return ReadKeyValues("sensor.properties").TryGetValue(key, out value) ? value : null;
+            return ReadKeyValues("sensor.properties");
         }
 
         /// <summary>Sets one key of device.state; nothing happens while no sensor is connected.</summary>

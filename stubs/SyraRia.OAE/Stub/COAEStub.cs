@@ -2,6 +2,7 @@
 // unit). The device is described by sensor.properties in the sensor folder (key=value; missing
 // keys give false / 0), and the state these calls set is written to device.state there.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 
 namespace SyraRia.OAE.Stub
@@ -35,11 +36,12 @@ namespace SyraRia.OAE.Stub
         /// </summary>
         public bool GetSensorAllProperty(out bool bSecuritySensor, out bool bFlashStorage, out int iSensorID, out bool bCompareOnChip, out bool bPowerOnFlash)
         {
-            bSecuritySensor = Flag("SecuritySensor");
-            bFlashStorage = Flag("FlashStorage");
-            iSensorID = Number("SensorID");
-            bCompareOnChip = Flag("CompareOnChip");
-            bPowerOnFlash = Flag("PowerOnFlash");
+            Dictionary<string, string> properties = SensorFolder.ReadProperties();
+            bSecuritySensor = Flag(properties, "SecuritySensor");
+            bFlashStorage = Flag(properties, "FlashStorage");
+            iSensorID = Number(properties, "SensorID");
+            bCompareOnChip = Flag(properties, "CompareOnChip");
+            bPowerOnFlash = Flag(properties, "PowerOnFlash");
             return COAE.GetInstance().IsSensorConnected();
         }
 
@@ -50,7 +52,7 @@ namespace SyraRia.OAE.Stub
 
         public bool SupportLED()
         {
-            return Flag("SupportLED");
+            return Flag(SensorFolder.ReadProperties(), "SupportLED");
         }
 
         public void EnableLightShow(bool bEnable)
@@ -63,15 +65,18 @@ namespace SyraRia.OAE.Stub
             SensorFolder.WriteState("LightShow", strPath);
         }
 
-        private static bool Flag(string key)
+        private static bool Flag(Dictionary<string, string> properties, string key)
         {
+            string text;
             bool value;
-            return bool.TryParse(SensorFolder.ReadProperty(key), out value) && value;
+            return properties.TryGetValue(key, out text) && bool.TryParse(text, out value) && value;
         }
 
-        private static int Number(string key)
+        private static int Number(Dictionary<string, string> properties, string key)
         {
-            string text = SensorFolder.ReadProperty(key) ?? "";
+            string text;
+            if (!properties.TryGetValue(key, out text))
+                return 0;
             int value;
             if (text.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
                 return int.TryParse(text.Substring(2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out value) ? value : 0;
