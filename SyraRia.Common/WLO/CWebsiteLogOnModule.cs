@@ -78,7 +78,7 @@ namespace SyraRia.WLO
             htSites = new Hashtable();
             try
             {
-                WDSUser user = CWebsiteLogOnDatastore.GetInstance().Load().Users.Find(u => u.Is(Environment.UserName, Environment.UserDomainName));
+                WDSUser user = CurrentUser(CWebsiteLogOnDatastore.GetInstance().Load());
                 if (user == null)
                     return;
                 foreach (WDSWebsite site in user.Websites)
@@ -163,7 +163,7 @@ namespace SyraRia.WLO
         /// <summary>Asks the listeners to show the site's sign-ins again (raised when the current user has that site).</summary>
         public void UpdateWebLogOnDetails(string strURL)
         {
-            WDSUser user = CWebsiteLogOnDatastore.GetInstance().Load().Users.Find(u => u.Is(Environment.UserName, Environment.UserDomainName));
+            WDSUser user = CurrentUser(CWebsiteLogOnDatastore.GetInstance().Load());
             WDSWebsite site = null;
             if (user != null && user.GetWebsite(strURL, ref site))
                 RaiseUpdated();
@@ -188,11 +188,17 @@ namespace SyraRia.WLO
             return host != null && host.StartsWith("www.", StringComparison.OrdinalIgnoreCase) ? host.Substring(4) : host;
         }
 
+        /// <summary>The current user's websites in the store; null when they have none.</summary>
+        private static WDSUser CurrentUser(WDSStore store)
+        {
+            return store.Users.Find(u => u.Is(Environment.UserName, Environment.UserDomainName));
+        }
+
         private void ChangeUser(Func<WDSUser, bool> change)
         {
             Change(store =>
             {
-                WDSUser user = store.Users.Find(u => u.Is(Environment.UserName, Environment.UserDomainName));
+                WDSUser user = CurrentUser(store);
                 return user != null && change(user);
             });
         }
