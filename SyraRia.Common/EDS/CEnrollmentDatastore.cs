@@ -130,7 +130,7 @@ namespace SyraRia.EDS
             EDSUserCollection objUsers;
             if (GetAllUsersInfo(out objUsers) != (int)EDSStatus.STATUS_EDS_SUCCESS)
                 return false;
-            return objUsers.Users.Any(u => !u.Is(strUserName, strDomainName) && u.Fingers.Count > 0);
+            return objUsers.Users.Any(u => !u.Is(strUserName, strDomainName) && u.IsEnrolled);
         }
 
         public void GetFusFlag(string strUserName, string strDomainName, ref bool bEnabled)
@@ -161,7 +161,7 @@ namespace SyraRia.EDS
         /// <summary>0 when the user has an enrolled finger, else 1.</summary>
         public int IsUserEnrolled(string strUserName, string strDomainName)
         {
-            return Read(strUserName, strDomainName, u => u.Fingers.Count > 0, false) ? 0 : 1;
+            return Read(strUserName, strDomainName, u => u.IsEnrolled, false) ? 0 : 1;
         }
 
         /// <summary>0 = on; 1 (off) for an unknown user.</summary>
@@ -192,7 +192,7 @@ namespace SyraRia.EDS
             EDSUserCollection objUsers;
             if (GetAllUsersInfo(out objUsers) != (int)EDSStatus.STATUS_EDS_SUCCESS)
                 return 0;
-            return objUsers.Users.Any(u => u.Fingers.Count > 0) ? 1 : 0;
+            return objUsers.Users.Any(u => u.IsEnrolled) ? 1 : 0;
         }
 
         /// <summary>The user's record; null (and false) when unknown.</summary>

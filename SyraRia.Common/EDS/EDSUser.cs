@@ -44,6 +44,12 @@ namespace SyraRia.EDS
         public int RunFromTTLStatus { get; set; }
         public bool AutoLogon { get; set; }
 
+        /// <summary>A user is enrolled while they have a finger.</summary>
+        internal bool IsEnrolled
+        {
+            get { return Fingers.Count > 0; }
+        }
+
         internal bool Is(string strUserName, string strDomainName)
         {
             return CLoginUserUtilities.IsSameUser(Name, Domain, strUserName, strDomainName);

@@ -75,7 +75,7 @@ namespace SyraRia.ENRL
             lstUserInfo = new List<UserInfo>();
             if (CEnrollmentDatastore.GetInstance().GetAllUsersInfo(out objUsers) != (int)EDSStatus.STATUS_EDS_SUCCESS)
                 return false;
-            lstUserInfo = objUsers.Users.Where(u => u.Fingers.Count > 0).Select(u => new UserInfo
+            lstUserInfo = objUsers.Users.Where(u => u.IsEnrolled).Select(u => new UserInfo
             {
                 UserName = u.Name,
                 DomainName = u.Domain,
