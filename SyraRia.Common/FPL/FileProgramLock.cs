@@ -43,7 +43,7 @@ namespace SyraRia.FPL
     /// </summary>
     public class FileProgramLock
     {
-        public const string LockedExtension = ".fpl";
+        private const string LockedExtension = ".fpl";
         private const string StoreName = "FPL.xml";
         private static readonly byte[] m_abMagic = Encoding.ASCII.GetBytes("SYRARIAFPL1");
         private static Logger m_Logger = LogManager.GetCurrentClassLogger();

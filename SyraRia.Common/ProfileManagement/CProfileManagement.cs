@@ -18,13 +18,13 @@ namespace SyraRia.ProfileManagement
     public class CProfileManagement
     {
         /// <summary>ImportAllUserProfile: every user in the file was added.</summary>
-        public const int IMPORT_SUCCESS = 1;
+        private const int IMPORT_SUCCESS = 1;
         /// <summary>ImportAllUserProfile: every user in the file is already enrolled; nothing changed.</summary>
-        public const int IMPORT_ALL_EXIST = 2;
+        private const int IMPORT_ALL_EXIST = 2;
         /// <summary>ImportAllUserProfile: new users were added, users already enrolled were kept as they are.</summary>
-        public const int IMPORT_SUCCESS_SOME_EXIST = 6;
+        private const int IMPORT_SUCCESS_SOME_EXIST = 6;
         /// <summary>ImportAllUserProfile: wrong passphrase, unreadable file or no users in it.</summary>
-        public const int IMPORT_FAILED = 0;
+        private const int IMPORT_FAILED = 0;
 
         private static readonly byte[] m_abMagic = Encoding.ASCII.GetBytes("SYRARIATSD1");
         private const int SALT_SIZE = 16;
