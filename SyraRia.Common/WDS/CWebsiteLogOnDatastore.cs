@@ -49,7 +49,7 @@ namespace SyraRia.WDS
                     if (!Uri.TryCreate(strAddress, UriKind.Absolute, out uri) || !user.GetWebsite(uri.Host, ref site))
                         return (int)eUpdateStatus.WDSUpdate_NotFound;
                 }
-                objProfile = site.Profiles.Find(p => !string.IsNullOrEmpty(site.QLAccountName) && p.UserID == site.QLAccountName);
+                objProfile = site.Profiles.Find(site.IsQLDefault);
                 return objProfile != null ? (int)eUpdateStatus.WDSUpdate_OK : (int)eUpdateStatus.WDSUpdate_NotFound;
             }
             catch (Exception e)

@@ -31,6 +31,12 @@ namespace SyraRia.WDS
             Profiles.Add(objProfile);
         }
 
+        /// <summary>Whether the sign-in is the site's Quick Launch default.</summary>
+        internal bool IsQLDefault(WDSProfile objProfile)
+        {
+            return !string.IsNullOrEmpty(QLAccountName) && objProfile.UserID == QLAccountName;
+        }
+
         internal bool IsAddress(string strAddress)
         {
             return string.Equals(Name, strAddress, StringComparison.OrdinalIgnoreCase);

@@ -89,7 +89,7 @@ namespace SyraRia.WLO
                         lstSignIns.Add(new WebNamesAndStatus
                         {
                             m_strCommonName = CommonName(site.Name),
-                            b_IsDefaultInQL = !string.IsNullOrEmpty(site.QLAccountName) && site.QLAccountName == profile.UserID,
+                            b_IsDefaultInQL = site.IsQLDefault(profile),
                             m_strUserID = profile.UserID,
                             m_strPassword = profile.Password,
                             m_strFormID = profile.FormId,
