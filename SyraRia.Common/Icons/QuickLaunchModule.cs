@@ -64,8 +64,7 @@ namespace SyraRia.Icons
         {
             Update(strUserName, strDomainName, user =>
             {
-                user.Items.RemoveAll(item => item.IsSameItem(objQLData));
-                user.Items.Add(objQLData);
+                Put(user.Items, objQLData);
                 return true;
             });
         }
@@ -83,9 +82,7 @@ namespace SyraRia.Icons
             {
                 foreach (QLIcon icon in lstQLIcon)
                 {
-                    QLData stored = ConvertQLIcon2QLData(icon, eFingerType.eNone, eType);
-                    user.Icons.RemoveAll(item => item.IsSameItem(stored));
-                    user.Icons.Add(stored);
+                    Put(user.Icons, ConvertQLIcon2QLData(icon, eFingerType.eNone, eType));
                 }
                 return true;
             });
@@ -103,8 +100,7 @@ namespace SyraRia.Icons
                     eQLIconDataBaseType type;
                     QLData icon = ConvertQLIcon2QLData(ConvertQLData2QLIcon(item, out finger, out type), eFingerType.eNone, type);
                     user.Items.Remove(item);
-                    user.Icons.RemoveAll(stored => stored.IsSameItem(icon));
-                    user.Icons.Add(icon);
+                    Put(user.Icons, icon);
                 }
                 return moved.Count > 0;
             });
@@ -150,6 +146,13 @@ namespace SyraRia.Icons
                 m_Logger.Error("QuickLaunch.xml update failed: " + e.Message);
                 return false;
             }
+        }
+
+        /// <summary>Adds the entry to the list, in place of the same item already there.</summary>
+        private static void Put(List<QLData> lstEntries, QLData objEntry)
+        {
+            lstEntries.RemoveAll(item => item.IsSameItem(objEntry));
+            lstEntries.Add(objEntry);
         }
 
         private static QLUserData FindUser(QLStore store, string strUserName, string strDomainName, bool bCreate)
