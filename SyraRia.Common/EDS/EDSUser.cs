@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SyraRia.OAE.Domain;
+using SyraRia.TBAUtilities;
 
 namespace SyraRia.EDS
 {
@@ -43,10 +44,15 @@ namespace SyraRia.EDS
         public int RunFromTTLStatus { get; set; }
         public bool AutoLogon { get; set; }
 
+        /// <summary>A user is enrolled while they have a finger.</summary>
+        internal bool IsEnrolled
+        {
+            get { return Fingers.Count > 0; }
+        }
+
         internal bool Is(string strUserName, string strDomainName)
         {
-            return string.Equals(Name, strUserName, StringComparison.OrdinalIgnoreCase)
-                && string.Equals(Domain, strDomainName, StringComparison.OrdinalIgnoreCase);
+            return CLoginUserUtilities.IsSameUser(Name, Domain, strUserName, strDomainName);
         }
     }
 

@@ -25,8 +25,7 @@ namespace SyraRia.FPL
 
         internal bool IsOwnedBy(string strUserName, string strDomainName)
         {
-            return string.Equals(UserName, strUserName, StringComparison.OrdinalIgnoreCase)
-                && string.Equals(DomainName, strDomainName, StringComparison.OrdinalIgnoreCase);
+            return CLoginUserUtilities.IsSameUser(UserName, DomainName, strUserName, strDomainName);
         }
     }
 
@@ -44,10 +43,9 @@ namespace SyraRia.FPL
     /// </summary>
     public class FileProgramLock
     {
-        public const string LockedExtension = ".fpl";
+        private const string LockedExtension = ".fpl";
         private const string StoreName = "FPL.xml";
         private static readonly byte[] m_abMagic = Encoding.ASCII.GetBytes("SYRARIAFPL1");
-        private static readonly object m_objStoreLock = new object();
         private static Logger m_Logger = LogManager.GetCurrentClassLogger();
         private readonly List<FileSystemWatcher> m_lstWatchers = new List<FileSystemWatcher>();
 
@@ -208,13 +206,7 @@ namespace SyraRia.FPL
             bool bChanged = false;
             try
             {
-                lock (m_objStoreLock)
-                {
-                    FPLStore store = DataFolder.Load<FPLStore>(StoreName);
-                    bChanged = change(store);
-                    if (bChanged)
-                        DataFolder.Save(StoreName, store);
-                }
+                bChanged = DataFolder.Change(StoreName, change);
             }
             catch (Exception e)
             {
@@ -277,8 +269,7 @@ namespace SyraRia.FPL
             string strUserName = reader.ReadString();
             string strDomainName = reader.ReadString();
             eFingerType eFinger = (eFingerType)reader.ReadInt32();
-            if (!string.Equals(strUserName, Environment.UserName, StringComparison.OrdinalIgnoreCase)
-                || !string.Equals(strDomainName, Environment.UserDomainName, StringComparison.OrdinalIgnoreCase))
+            if (!CLoginUserUtilities.IsSameUser(strUserName, strDomainName, Environment.UserName, Environment.UserDomainName))
                 throw new UnauthorizedAccessException("locked by " + strDomainName + "\\" + strUserName);
             FingerTemplate objFinger = KeyFinger(strUserName, strDomainName, eFinger);
             if (objFinger == null)

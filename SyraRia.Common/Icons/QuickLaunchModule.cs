@@ -33,7 +33,6 @@ namespace SyraRia.Icons
         public const string StoreName = "QuickLaunch.xml";
         private static Logger m_Logger = LogManager.GetCurrentClassLogger();
         private static readonly QuickLaunchModule m_Instance = new QuickLaunchModule();
-        private readonly object m_Lock = new object();
 
         private QuickLaunchModule()
         {
@@ -65,8 +64,7 @@ namespace SyraRia.Icons
         {
             Update(strUserName, strDomainName, user =>
             {
-                user.Items.RemoveAll(item => item.IsSameItem(objQLData));
-                user.Items.Add(objQLData);
+                Put(user.Items, objQLData);
                 return true;
             });
         }
@@ -84,9 +82,7 @@ namespace SyraRia.Icons
             {
                 foreach (QLIcon icon in lstQLIcon)
                 {
-                    QLData stored = ConvertQLIcon2QLData(icon, eFingerType.eNone, eType);
-                    user.Icons.RemoveAll(item => item.IsSameItem(stored));
-                    user.Icons.Add(stored);
+                    Put(user.Icons, ConvertQLIcon2QLData(icon, eFingerType.eNone, eType));
                 }
                 return true;
             });
@@ -104,8 +100,7 @@ namespace SyraRia.Icons
                     eQLIconDataBaseType type;
                     QLData icon = ConvertQLIcon2QLData(ConvertQLData2QLIcon(item, out finger, out type), eFingerType.eNone, type);
                     user.Items.Remove(item);
-                    user.Icons.RemoveAll(stored => stored.IsSameItem(icon));
-                    user.Icons.Add(icon);
+                    Put(user.Icons, icon);
                 }
                 return moved.Count > 0;
             });
@@ -144,14 +139,7 @@ namespace SyraRia.Icons
         {
             try
             {
-                lock (m_Lock)
-                {
-                    QLStore store = DataFolder.Load<QLStore>(StoreName);
-                    if (!change(FindUser(store, strUserName, strDomainName, true)))
-                        return false;
-                    DataFolder.Save(StoreName, store);
-                    return true;
-                }
+                return DataFolder.Change<QLStore>(StoreName, store => change(FindUser(store, strUserName, strDomainName, true)));
             }
             catch (Exception e)
             {
@@ -160,10 +148,16 @@ namespace SyraRia.Icons
             }
         }
 
+        /// <summary>Adds the entry to the list, in place of the same item already there.</summary>
+        private static void Put(List<QLData> lstEntries, QLData objEntry)
+        {
+            lstEntries.RemoveAll(item => item.IsSameItem(objEntry));
+            lstEntries.Add(objEntry);
+        }
+
         private static QLUserData FindUser(QLStore store, string strUserName, string strDomainName, bool bCreate)
         {
-            QLUserData user = store.Users.Find(u => string.Equals(u.Name, strUserName, StringComparison.OrdinalIgnoreCase)
-                && string.Equals(u.Domain, strDomainName, StringComparison.OrdinalIgnoreCase));
+            QLUserData user = store.Users.Find(u => CLoginUserUtilities.IsSameUser(u.Name, u.Domain, strUserName, strDomainName));
             if (user == null && bCreate)
             {
                 user = new QLUserData { Name = strUserName, Domain = strDomainName };

@@ -20,7 +20,6 @@ namespace SyraRia.WDS
         public const string StoreName = "WDS.xml";
         private static Logger m_Logger = LogManager.GetCurrentClassLogger();
         private static readonly CWebsiteLogOnDatastore m_Instance = new CWebsiteLogOnDatastore();
-        private readonly object m_Lock = new object();
 
         private CWebsiteLogOnDatastore()
         {
@@ -50,7 +49,7 @@ namespace SyraRia.WDS
                     if (!Uri.TryCreate(strAddress, UriKind.Absolute, out uri) || !user.GetWebsite(uri.Host, ref site))
                         return (int)eUpdateStatus.WDSUpdate_NotFound;
                 }
-                objProfile = site.Profiles.Find(p => !string.IsNullOrEmpty(site.QLAccountName) && p.UserID == site.QLAccountName);
+                objProfile = site.Profiles.Find(site.IsQLDefault);
                 return objProfile != null ? (int)eUpdateStatus.WDSUpdate_OK : (int)eUpdateStatus.WDSUpdate_NotFound;
             }
             catch (Exception e)
@@ -86,14 +85,7 @@ namespace SyraRia.WDS
         {
             try
             {
-                lock (m_Lock)
-                {
-                    WDSStore store = Load();
-                    if (!change(store))
-                        return false;
-                    DataFolder.Save(StoreName, store);
-                    return true;
-                }
+                return DataFolder.Change(StoreName, change);
             }
             catch (Exception e)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using SyraRia.TBAUtilities;
 
 namespace SyraRia.WDS
 {
@@ -28,6 +29,12 @@ namespace SyraRia.WDS
         public void AddProfile(WDSProfile objProfile)
         {
             Profiles.Add(objProfile);
+        }
+
+        /// <summary>Whether the sign-in is the site's Quick Launch default.</summary>
+        internal bool IsQLDefault(WDSProfile objProfile)
+        {
+            return !string.IsNullOrEmpty(QLAccountName) && objProfile.UserID == QLAccountName;
         }
 
         internal bool IsAddress(string strAddress)
@@ -65,8 +72,7 @@ namespace SyraRia.WDS
 
         internal bool Is(string strUserName, string strDomainName)
         {
-            return string.Equals(Name, strUserName, StringComparison.OrdinalIgnoreCase)
-                && string.Equals(Domain, strDomainName, StringComparison.OrdinalIgnoreCase);
+            return CLoginUserUtilities.IsSameUser(Name, Domain, strUserName, strDomainName);
         }
     }
 
