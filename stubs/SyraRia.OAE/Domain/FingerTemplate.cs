@@ -1,6 +1,7 @@
 // Stand-in for the sensor SDK's finger template and its matcher: a template is the sample captured
 // at enrollment, and a touch matches it when its bytes are the same.
 using System.Linq;
+using System.Xml.Serialization;
 
 namespace SyraRia.OAE.Domain
 {
@@ -16,7 +17,16 @@ namespace SyraRia.OAE.Domain
             Data = data;
         }
 
+        /// <summary>Stored as its number: eFingerType has several names per value.</summary>
+        [XmlIgnore]
         public eFingerType Finger { get; set; }
+
+        [XmlElement("Finger")]
+        public int FingerId
+        {
+            get { return (int)Finger; }
+            set { Finger = (eFingerType)value; }
+        }
 
         public byte[] Data { get; set; }
 
