@@ -37,11 +37,6 @@ namespace SyraRia.FPR
             "ShowStyle", typeof(int), typeof(FingerProperty),
             new FrameworkPropertyMetadata(FingerShowStyle.normal, OnShowStyleChanged));
 
-        public static int GetEnrollStatus(DependencyObject element)
-        {
-            return (int)element.GetValue(EnrollStatusProperty);
-        }
-
         public static void SetEnrollStatus(DependencyObject element, int value)
         {
             element.SetValue(EnrollStatusProperty, value);
