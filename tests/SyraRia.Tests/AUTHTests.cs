@@ -20,10 +20,8 @@ namespace SyraRia.Tests
         public AUTHTests()
         {
             Sensor.Reset();
-            EDSUserCollection users = new EDSUserCollection();
-            users.Users.Add(new EDSUser { Name = "ann", Domain = "HOME", Password = "a-pw", Fingers = { new FingerTemplate(eFingerType.RightIndex, AnnIndex) } });
-            users.Users.Add(new EDSUser { Name = "bob", Domain = "HOME", Password = "b-pw", Fingers = { new FingerTemplate(eFingerType.LeftThumb, BobThumb) } });
-            CEnrollmentDatastore.GetInstance().Save(users);
+            Sensor.Save(new EDSUser { Name = "ann", Domain = "HOME", Password = "a-pw", Fingers = { new FingerTemplate(eFingerType.RightIndex, AnnIndex) } },
+                new EDSUser { Name = "bob", Domain = "HOME", Password = "b-pw", Fingers = { new FingerTemplate(eFingerType.LeftThumb, BobThumb) } });
         }
 
         private static List<object[]> Identify()
@@ -96,8 +94,9 @@ namespace SyraRia.Tests
             try
             {
                 System.IO.Directory.Delete(TestEnvironment.SensorDir, true);
-                Sensor.When(() => { lock (reports) return reports.Count == 1; }, TestEnvironment.Init).Join();
-                Sensor.When(() => { lock (reports) return reports.Count == 2; }, delegate { }).Join();
+                Sensor.WaitFor(() => { lock (reports) return reports.Count == 1; }, 10);
+                TestEnvironment.Init();
+                Sensor.WaitFor(() => { lock (reports) return reports.Count == 2; }, 10);
             }
             finally
             {

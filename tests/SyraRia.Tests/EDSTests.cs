@@ -17,10 +17,8 @@ namespace SyraRia.Tests
         {
             Sensor.Reset();
             m_objEDS = CEnrollmentDatastore.GetInstance();
-            EDSUserCollection users = new EDSUserCollection();
-            users.Users.Add(new EDSUser { Name = "ann", Domain = "HOME", FUSEnabled = true, QLEnabled = false, LEDColor = "#FF102030", Fingers = { new FingerTemplate(eFingerType.RightIndex, new byte[] { 1 }) } });
-            users.Users.Add(new EDSUser { Name = "bob", Domain = "HOME" });
-            m_objEDS.Save(users);
+            Sensor.Save(new EDSUser { Name = "ann", Domain = "HOME", FUSEnabled = true, QLEnabled = false, LEDColor = "#FF102030", Fingers = { new FingerTemplate(eFingerType.RightIndex, new byte[] { 1 }) } },
+                new EDSUser { Name = "bob", Domain = "HOME" });
         }
 
         [Fact]

@@ -68,10 +68,8 @@ namespace SyraRia.Tests
         [Fact]
         public void UsersWithoutFingersAreNotListedAsEnrolled()
         {
-            EDSUserCollection users = new EDSUserCollection();
-            users.Users.Add(new EDSUser { Name = "ann", Domain = "HOME", Fingers = { new FingerTemplate(eFingerType.RightIndex, new byte[] { 1 }), new FingerTemplate(eFingerType.LeftIndex, new byte[] { 2 }) } });
-            users.Users.Add(new EDSUser { Name = "bob", Domain = "HOME", Fingers = { new FingerTemplate(eFingerType.RightIndex, new byte[] { 3 }) } });
-            CEnrollmentDatastore.GetInstance().Save(users);
+            Sensor.Save(new EDSUser { Name = "ann", Domain = "HOME", Fingers = { new FingerTemplate(eFingerType.RightIndex, new byte[] { 1 }), new FingerTemplate(eFingerType.LeftIndex, new byte[] { 2 }) } },
+                new EDSUser { Name = "bob", Domain = "HOME", Fingers = { new FingerTemplate(eFingerType.RightIndex, new byte[] { 3 }) } });
 
             CEnrollmentModule.GetInstance().DeleteEnrolledFinger("BOB", "home", (int)eFingerType.RightIndex);
             CEnrollmentModule.GetInstance().DeleteEnrolledFinger("ann", "HOME", (int)eFingerType.RightIndex);

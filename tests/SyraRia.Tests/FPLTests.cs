@@ -39,12 +39,12 @@ namespace SyraRia.Tests
             Assert.False(abLocked.Skip(abLocked.Length - 4000).SequenceEqual(abContent.Skip(1000)));
             Assert.True(IsListed(strFile));
 
-            WLOTests.Touch(new byte[] { 9, 9, 9 });
+            Sensor.Touch(new byte[] { 9, 9, 9 });
             fpl.Unlock(new List<string> { strFile }, null);
             Assert.False(File.Exists(strFile));
             Assert.True(File.Exists(strFile + ".fpl"));
 
-            WLOTests.Touch(WLOTests.CurrentUsersFinger);
+            Sensor.Touch(WLOTests.CurrentUsersFinger);
             fpl.Unlock(new List<string> { strFile }, null);
             Assert.Equal(abContent, File.ReadAllBytes(strFile));
             Assert.False(File.Exists(strFile + ".fpl"));

@@ -19,32 +19,21 @@ namespace SyraRia.Tests
     {
         public FPRTests()
         {
-            TestEnvironment.Init();
             Sensor.Reset();
         }
 
-        /// <summary>Stores the users; each finger's template is the one-byte sample (byte)finger.</summary>
-        internal static void Store(params Tuple<string, string, eFingerType[]>[] users)
+        /// <summary>A user whose every finger's template is the one-byte sample (byte)finger.</summary>
+        internal static EDSUser User(string name, string domain, params eFingerType[] fingers)
         {
-            EDSUserCollection collection = new EDSUserCollection();
-            foreach (Tuple<string, string, eFingerType[]> user in users)
-            {
-                EDSUser stored = new EDSUser { Name = user.Item1, Domain = user.Item2 };
-                stored.Fingers.AddRange(user.Item3.Select(f => new FingerTemplate(f, new byte[] { (byte)f })));
-                collection.Users.Add(stored);
-            }
-            CEnrollmentDatastore.GetInstance().Save(collection);
-        }
-
-        internal static Tuple<string, string, eFingerType[]> User(string name, string domain, params eFingerType[] fingers)
-        {
-            return Tuple.Create(name, domain, fingers);
+            EDSUser user = new EDSUser { Name = name, Domain = domain };
+            user.Fingers.AddRange(fingers.Select(f => new FingerTemplate(f, new byte[] { (byte)f })));
+            return user;
         }
 
         [Fact]
         public void EnrolledSessionUserIsVerifiedByHisFinger()
         {
-            Store(User("ann", "HOME", eFingerType.RightRing, eFingerType.LeftIndex));
+            Sensor.Save(User("ann", "HOME", eFingerType.RightRing, eFingerType.LeftIndex));
             InitialSetup setup = new InitialSetup();
             int[] ids;
             int count;
@@ -58,7 +47,7 @@ namespace SyraRia.Tests
         [Fact]
         public void AnotherUsersFingerVerifiesNeitherForTheManagerNorForTheLock()
         {
-            Store(User("ann", "HOME", eFingerType.RightRing), User("bob", "HOME", eFingerType.LeftThumb));
+            Sensor.Save(User("ann", "HOME", eFingerType.RightRing), User("bob", "HOME", eFingerType.LeftThumb));
             Sensor.Touch(new byte[] { (byte)eFingerType.LeftThumb }, new byte[] { (byte)eFingerType.LeftThumb }, new byte[] { (byte)eFingerType.RightRing });
             Assert.False(new InitialSetup().IsUserVerified("ann", "HOME"));
             Assert.False(new InitialSetup().IsUserVerifiedForLock("ann", "HOME"));
@@ -75,7 +64,7 @@ namespace SyraRia.Tests
             Assert.False(setup.IsEnrolledUser("ann", "HOME", out ids, out count));
             Assert.Equal(0, count);
 
-            Store(User("bob", "HOME", eFingerType.RightIndex));
+            Sensor.Save(User("bob", "HOME", eFingerType.RightIndex));
             Assert.True(setup.IsAnyUserEnrolledInSyraRia());
             Assert.False(setup.IsEnrolledUser("ann", "HOME", out ids, out count));
         }
@@ -168,7 +157,6 @@ namespace SyraRia.Tests
     {
         public ManageUserTests()
         {
-            TestEnvironment.Init();
             Sensor.Reset();
         }
 
@@ -183,7 +171,7 @@ namespace SyraRia.Tests
         public void AdministratorListsEveryUserAndAPlainUserOnlyHimself()
         {
             string me = Environment.UserName;
-            FPRTests.Store(FPRTests.User("ann", "HOME", eFingerType.RightIndex, eFingerType.LeftIndex), FPRTests.User(me, Environment.UserDomainName, eFingerType.RightThumb));
+            Sensor.Save(FPRTests.User("ann", "HOME", eFingerType.RightIndex, eFingerType.LeftIndex), FPRTests.User(me, Environment.UserDomainName, eFingerType.RightThumb));
             ManageUser manageUser = new ManageUser();
 
             Assert.Equal("Administrator", new CLoginUserUtilities().GetCurrentUserGroup());

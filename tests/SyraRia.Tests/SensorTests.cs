@@ -5,7 +5,10 @@ using SyraRia.EDS;
 
 namespace SyraRia.Tests
 {
-    /// <summary>Drives the sensor stand-in: touches are .finger files in the sensor folder, oldest first.</summary>
+    /// <summary>
+    /// Drives the sensor stand-in (touches are .finger files in the sensor folder, oldest first),
+    /// stores EDS users and waits for conditions, for every test class.
+    /// </summary>
     internal static class Sensor
     {
         private static int m_iCount;
@@ -17,6 +20,13 @@ namespace SyraRia.Tests
             foreach (string file in Directory.GetFiles(TestEnvironment.SensorDir))
                 File.Delete(file);
             CEnrollmentDatastore.GetInstance().Save(new EDSUserCollection());
+        }
+
+        public static void Save(params EDSUser[] users)
+        {
+            EDSUserCollection collection = new EDSUserCollection();
+            collection.Users.AddRange(users);
+            CEnrollmentDatastore.GetInstance().Save(collection);
         }
 
         public static void Touch(params byte[][] samples)
@@ -35,14 +45,20 @@ namespace SyraRia.Tests
         {
             Thread thread = new Thread(delegate ()
             {
-                DateTime until = DateTime.UtcNow.AddSeconds(10);
-                while (!condition() && DateTime.UtcNow < until)
-                    Thread.Sleep(20);
+                WaitFor(condition, 10);
                 action();
             });
             thread.IsBackground = true;
             thread.Start();
             return thread;
+        }
+
+        public static bool WaitFor(Func<bool> condition, int seconds = 15)
+        {
+            DateTime until = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition() && DateTime.UtcNow < until)
+                Thread.Sleep(20);
+            return condition();
         }
     }
 }

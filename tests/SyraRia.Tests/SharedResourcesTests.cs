@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading;
 using SyraRia.SharedResources;
 using Xunit;
 
@@ -69,16 +67,13 @@ namespace SyraRia.Tests
         [Fact]
         public void WebsitesOpenInTheUsersBrowser()
         {
-            string script = Path.Combine(m_strDir, "browser.sh"), record = Path.Combine(m_strDir, "opened.txt");
-            File.WriteAllText(script, "#!/bin/sh\necho \"$1\" >> '" + record + "'\n");
-            Process.Start("chmod", "+x '" + script + "'").WaitForExit();
-            Environment.SetEnvironmentVariable("BROWSER", script);
+            string record = Path.Combine(m_strDir, "opened.txt");
+            Environment.SetEnvironmentVariable("BROWSER", TouchControlData.Recorder(Path.Combine(m_strDir, "browser.sh"), record));
             try
             {
                 new CQuickLaunchUtilities().LaunchWebsite(new List<string> { "https://www.example.com/a?b=1&c=2", "www.example.org" });
-                for (int i = 0; i < 100 && (!File.Exists(record) || File.ReadAllLines(record).Length < 2); i++)
-                    Thread.Sleep(100);
-                Assert.Equal(new[] { "http://www.example.org", "https://www.example.com/a?b=1&c=2" }, File.ReadAllLines(record).OrderBy(s => s).ToArray());
+                Sensor.WaitFor(() => TouchControlData.Lines(record).Length >= 2, 10);
+                Assert.Equal(new[] { "http://www.example.org", "https://www.example.com/a?b=1&c=2" }, TouchControlData.Lines(record).Select(l => l.Split('|')[2]).OrderBy(s => s).ToArray());
             }
             finally
             {

@@ -25,7 +25,6 @@ namespace SyraRia.Tests
 
         public TouchControlQuickLaunchTests()
         {
-            TestEnvironment.Init();
             Sensor.Reset();
             m_strRecord = Path.Combine(m_strDir, "launched.txt");
             Environment.SetEnvironmentVariable("BROWSER", TouchControlData.Recorder(Path.Combine(m_strDir, "browser"), m_strRecord));
@@ -59,7 +58,7 @@ namespace SyraRia.Tests
         [Fact]
         public void CurrentUsersTouchLaunchesHisProgramSitesWithSignInAndLockedFile()
         {
-            TouchControlData.Save(TouchControlData.User(TouchControlData.Me, eFingerType.RightIndex, "ql-index"));
+            Sensor.Save(TouchControlData.User(TouchControlData.Me, eFingerType.RightIndex, "ql-index"));
             WDSUser sites = new WDSUser { Name = TouchControlData.Me, Domain = TouchControlData.MyDomain };
             WDSWebsite mail = new WDSWebsite { Name = "https://mail.example.com/login", QLAccountName = "bob" };
             mail.AddProfile(new WDSProfile { UserID = "bob", Password = "b-pw", FormId = "f1", FullAddress = "https://mail.example.com/login?u=bob" });
@@ -86,7 +85,7 @@ namespace SyraRia.Tests
 
                 StartQuickLaunch(touch.FingerID);
 
-                Assert.True(TouchControlData.WaitFor(() => TouchControlData.Lines(m_strRecord).Length >= 4));
+                Assert.True(Sensor.WaitFor(() => TouchControlData.Lines(m_strRecord).Length >= 4));
                 Assert.Equal(new[]
                 {
                     "browser|" + Environment.CurrentDirectory + "|https://mail.example.com/login?u=bob",
@@ -112,7 +111,7 @@ namespace SyraRia.Tests
         [Fact]
         public void ItemWhoseTargetIsGoneGoesBackToTheIconsAndIsNamedInTheMessage()
         {
-            TouchControlData.Save(TouchControlData.User(TouchControlData.Me, eFingerType.RightThumb, "gone-thumb"));
+            Sensor.Save(TouchControlData.User(TouchControlData.Me, eFingerType.RightThumb, "gone-thumb"));
             string program = Program("still-there.sh"), gone = Path.Combine(m_strDir, "apps", "removed.sh");
             Assign(eFingerType.RightThumb, eQLIconDataBaseType.LocalItem, gone);
             Assign(eFingerType.RightThumb, eQLIconDataBaseType.LocalItem, program);
@@ -141,7 +140,7 @@ namespace SyraRia.Tests
             }
 
             Assert.Equal(new[] { "663\n\n" + gone + "\n" }, messages);
-            Assert.True(TouchControlData.WaitFor(() => TouchControlData.Lines(m_strRecord).Length >= 1));
+            Assert.True(Sensor.WaitFor(() => TouchControlData.Lines(m_strRecord).Length >= 1));
             Assert.Equal(new[] { "still-there.sh|" + Path.GetDirectoryName(program) + "|" }, TouchControlData.Lines(m_strRecord));
             List<QLData> items;
             QuickLaunchModule.GetInstance().GetQLDataForUser(TouchControlData.Me, TouchControlData.MyDomain, eFingerType.RightThumb, out items);
@@ -155,12 +154,12 @@ namespace SyraRia.Tests
         {
             EDSUser me = TouchControlData.User(TouchControlData.Me, eFingerType.RightIndex, "off-index");
             me.QLEnabled = false;
-            TouchControlData.Save(me);
+            Sensor.Save(me);
             Assign(eFingerType.RightIndex, eQLIconDataBaseType.LocalItem, Program("prog.sh"));
             StartQuickLaunch((int)eFingerType.RightIndex);
             me.QLEnabled = true;
             me.Fingers.Clear();
-            TouchControlData.Save(me);
+            Sensor.Save(me);
             StartQuickLaunch((int)eFingerType.RightIndex);
             System.Threading.Thread.Sleep(1000);
             Assert.Empty(TouchControlData.Lines(m_strRecord));

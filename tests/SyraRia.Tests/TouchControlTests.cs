@@ -15,7 +15,7 @@ using Xunit;
 
 namespace SyraRia.Tests
 {
-    /// <summary>Users, recorder scripts and waits the touch-control tests share.</summary>
+    /// <summary>Users, folders and recorder scripts the touch-control tests share.</summary>
     internal static class TouchControlData
     {
         public static string Me { get { return Environment.UserName; } }
@@ -30,13 +30,6 @@ namespace SyraRia.Tests
         public static EDSUser User(string name, eFingerType finger, string sample)
         {
             return new EDSUser { Name = name, Domain = MyDomain, Password = "pw-" + name, TouchToLaunchStatus = 1, Fingers = { new FingerTemplate(finger, Sample(sample)) } };
-        }
-
-        public static void Save(params EDSUser[] users)
-        {
-            EDSUserCollection collection = new EDSUserCollection();
-            collection.Users.AddRange(users);
-            CEnrollmentDatastore.GetInstance().Save(collection);
         }
 
         public static EDSUser Get(string name)
@@ -66,14 +59,6 @@ namespace SyraRia.Tests
         {
             return File.Exists(record) ? File.ReadAllLines(record) : new string[0];
         }
-
-        public static bool WaitFor(Func<bool> condition, int seconds = 15)
-        {
-            DateTime until = DateTime.UtcNow.AddSeconds(seconds);
-            while (!condition() && DateTime.UtcNow < until)
-                Thread.Sleep(20);
-            return condition();
-        }
     }
 
     [Collection("env")]
@@ -81,7 +66,6 @@ namespace SyraRia.Tests
     {
         public TouchControlTests()
         {
-            TestEnvironment.Init();
             Sensor.Reset();
         }
 
@@ -101,7 +85,7 @@ namespace SyraRia.Tests
         public void AnotherExistingUsersTouchMarksHimForAutoLogonAndUnknownTouchesFail()
         {
             string other = OtherAccount();
-            TouchControlData.Save(TouchControlData.User(TouchControlData.Me, eFingerType.RightIndex, "me-index"),
+            Sensor.Save(TouchControlData.User(TouchControlData.Me, eFingerType.RightIndex, "me-index"),
                 TouchControlData.User(other, eFingerType.LeftThumb, "other-thumb"),
                 TouchControlData.User("syraria-deleted-account", eFingerType.RightMiddle, "deleted-middle"));
 
@@ -126,7 +110,7 @@ namespace SyraRia.Tests
         public void ChangesToEdsRaiseConfigEventsInTheDocumentedOrder()
         {
             EDSUser me = TouchControlData.User(TouchControlData.Me, eFingerType.RightIndex, "cfg-index");
-            TouchControlData.Save(me);
+            Sensor.Save(me);
             TouchControlConfig config = new TouchControlConfig();
             List<eConfigUpdatedEventType> events = new List<eConfigUpdatedEventType>();
             config.ConfigUpdatedEvent += e => { lock (events) events.Add(e); };
@@ -137,7 +121,7 @@ namespace SyraRia.Tests
                 collection.Users.Add(user);
                 // Written as the manager application, another process, writes it.
                 DataFolder.Save("EDS.xml", collection);
-                TouchControlData.WaitFor(() => { lock (events) return events.Count > 0; }, 10);
+                Sensor.WaitFor(() => { lock (events) return events.Count > 0; }, 10);
                 Thread.Sleep(500);
                 lock (events) return events.ToArray();
             };
@@ -172,7 +156,7 @@ namespace SyraRia.Tests
             int hklm = (int)CRegistryServices.REGHIVES.HKLM;
             string oldInstallDir = registry.GetValue(hklm, @"Software\SyraRia", "InstallDir");
             registry.SetValue(hklm, @"Software\SyraRia", "InstallDir", install);
-            TouchControlData.Save(TouchControlData.User(TouchControlData.Me, eFingerType.RightIndex, "ttl-index"));
+            Sensor.Save(TouchControlData.User(TouchControlData.Me, eFingerType.RightIndex, "ttl-index"));
             TouchToLaunch touchToLaunch = new TouchToLaunch();
             try
             {
@@ -181,11 +165,11 @@ namespace SyraRia.Tests
                 Assert.Empty(TouchControlData.Lines(record));
 
                 Sensor.Reset();
-                TouchControlData.Save(TouchControlData.User(TouchControlData.Me, eFingerType.RightIndex, "ttl-index"));
+                Sensor.Save(TouchControlData.User(TouchControlData.Me, eFingerType.RightIndex, "ttl-index"));
                 CEnrollmentDatastore.GetInstance().SetTouchToLaunchStatus(TouchControlData.Me, TouchControlData.MyDomain, 0);
                 Sensor.Touch(TouchControlData.Sample("ttl-index"));
-                Assert.True(TouchControlData.WaitFor(() => TouchControlData.Get(TouchControlData.Me).RunFromTTLStatus == 1, 10));
-                Assert.True(TouchControlData.WaitFor(() => TouchControlData.Get(TouchControlData.Me).RunFromTTLStatus == 0, 30));
+                Assert.True(Sensor.WaitFor(() => TouchControlData.Get(TouchControlData.Me).RunFromTTLStatus == 1, 10));
+                Assert.True(Sensor.WaitFor(() => TouchControlData.Get(TouchControlData.Me).RunFromTTLStatus == 0, 30));
                 // The splash program started the application from its own (the install) folder.
                 Assert.Equal(new[] { "SyraRiaApplication.exe|" + install.TrimEnd('/') + "|" }, TouchControlData.Lines(record));
             }
@@ -222,7 +206,7 @@ namespace SyraRia.Tests
             me.LEDColor = "#FF112233";
             Func<bool, string[]> trigger = idle =>
             {
-                TouchControlData.Save(me);
+                Sensor.Save(me);
                 triggerLED.Invoke(null, new object[] { idle });
                 XmlDocument doc = new XmlDocument();
                 doc.Load(output.Replace('\\', '/'));
@@ -269,7 +253,7 @@ namespace SyraRia.Tests
                 try
                 {
                     string log = Path.Combine(dir, "data", "TouchControl.log");
-                    Assert.True(TouchControlData.WaitFor(() => TouchControlData.Lines(log).Any(l => l.Contains("Exiting TouchControlThreadProc")), 30));
+                    Assert.True(Sensor.WaitFor(() => TouchControlData.Lines(log).Any(l => l.Contains("Exiting TouchControlThreadProc")), 30));
                     Thread.Sleep(2000);
                     Assert.False(program.HasExited);
                     Assert.DoesNotContain(TouchControlData.Lines(log), l => l.Contains("Exception Occured in Main"));

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.IO;
 using SyraRia.EDS;
 using SyraRia.OAE.Domain;
 using SyraRia.WDS;
@@ -19,24 +18,15 @@ namespace SyraRia.Tests
             TestEnvironment.Init();
         }
 
-        /// <summary>Enrolls CurrentUsersFinger for the process user (once) and another user's finger.</summary>
+        /// <summary>Enrolls only CurrentUsersFinger for the process user and another user's finger.</summary>
         internal static void EnrollCurrentUser()
         {
-            EDSUserCollection users;
-            CEnrollmentDatastore.GetInstance().GetAllUsersInfo(out users);
-            users.Users.RemoveAll(u => u.Name == Environment.UserName || u.Name == "other");
+            Sensor.Reset();
             EDSUser me = new EDSUser { Name = Environment.UserName, Domain = Environment.UserDomainName };
             me.Fingers.Add(new FingerTemplate(eFingerType.RightIndex, CurrentUsersFinger));
             EDSUser other = new EDSUser { Name = "other", Domain = Environment.UserDomainName };
             other.Fingers.Add(new FingerTemplate(eFingerType.RightIndex, new byte[] { 9, 9, 9 }));
-            users.Users.Add(me);
-            users.Users.Add(other);
-            CEnrollmentDatastore.GetInstance().Save(users);
-        }
-
-        internal static void Touch(byte[] sample)
-        {
-            File.WriteAllBytes(Path.Combine(TestEnvironment.SensorDir, Guid.NewGuid().ToString("N") + ".finger"), sample);
+            Sensor.Save(me, other);
         }
 
         [Fact]
@@ -86,9 +76,9 @@ namespace SyraRia.Tests
         {
             EnrollCurrentUser();
             CWebsiteLogOnModule wlo = CWebsiteLogOnModule.GetInstance();
-            Touch(new byte[] { 9, 9, 9 });
+            Sensor.Touch(new byte[] { 9, 9, 9 });
             Assert.False(wlo.ShowPasswordDetails("www.example.com", 1));
-            Touch(CurrentUsersFinger);
+            Sensor.Touch(CurrentUsersFinger);
             Assert.True(wlo.ShowPasswordDetails("www.example.com", 2));
         }
     }
