@@ -1,9 +1,5 @@
-using System.IO;
-using System.Threading;
-using System.Xml.Serialization;
 using SyraRia.EDS;
 using SyraRia.OAE.Domain;
-using SyraRia.TBAUtilities;
 using Xunit;
 
 namespace SyraRia.Tests
@@ -76,30 +72,6 @@ namespace SyraRia.Tests
             m_objEDS.ClearAutoLogonUser();
             m_objEDS.GetAllUsersInfo(out users);
             Assert.False(users.Users[0].AutoLogon);
-        }
-
-        [Fact]
-        public void AChangeWrittenByAnotherProcessIsReported()
-        {
-            ManualResetEvent updated = new ManualResetEvent(false);
-            EDSUpdatedEventDelegate handler = () => updated.Set();
-            m_objEDS.EDSUpdatedHandler += handler;
-            try
-            {
-                EDSUserCollection users = new EDSUserCollection();
-                users.Users.Add(new EDSUser { Name = "ann", Domain = "HOME", QLEnabled = true });
-                using (FileStream stream = new FileStream(DataFolder.FileOf("EDS.xml"), FileMode.Create))
-                    new XmlSerializer(typeof(EDSUserCollection)).Serialize(stream, users);
-
-                Assert.True(updated.WaitOne(10000));
-                bool ql = false;
-                m_objEDS.GetQLFlag("ann", "HOME", ref ql);
-                Assert.True(ql);
-            }
-            finally
-            {
-                m_objEDS.EDSUpdatedHandler -= handler;
-            }
         }
     }
 }

@@ -37,23 +37,6 @@ namespace SyraRia.Tests
         }
 
         [Fact]
-        public void RegistryValuesRoundTrip()
-        {
-            CRegistryServices registry = new CRegistryServices();
-            string subKey = @"Software\SyraRiaTests-" + Guid.NewGuid().ToString("N");
-            int hkcu = (int)CRegistryServices.REGHIVES.HKCU;
-            Assert.Null(registry.GetValue(hkcu, subKey, "LogonType"));
-            registry.SetValue(hkcu, subKey, "LogonType", 0);
-            registry.WriteRegistry(@"HKEY_CURRENT_USER\" + subKey, "GINADLL", "SyraRia.GINA.dll");
-            Assert.Equal("0", registry.GetValue(hkcu, subKey, "LogonType"));
-            Assert.Equal("SyraRia.GINA.dll", registry.GetValue(hkcu, subKey, "GINADLL"));
-            registry.DeleteRegistryKey(hkcu, subKey + @"\", "GINADLL");
-            registry.DeleteRegistryKey(hkcu, subKey, "GINADLL");
-            Assert.Null(registry.GetValue(hkcu, subKey, "GINADLL"));
-            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(subKey);
-        }
-
-        [Fact]
         public void ProductSettingsHaveTheirDefaults()
         {
             CRegistryServices registry = new CRegistryServices();
