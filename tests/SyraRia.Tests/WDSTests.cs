@@ -24,7 +24,7 @@ namespace SyraRia.Tests
         }
 
         [Fact]
-        public void QuickLaunchProfileIsTheSitesDefaultAccount()
+        public void QuickLaunchProfileIsTheSitesDefaultAccountWhenItHasOne()
         {
             CWebsiteLogOnModule.GetInstance().SaveLogInfromDatagrid(UserWithSite("www.example.com", "bob", "amy", "bob"));
             CWebsiteLogOnDatastore wds = CWebsiteLogOnDatastore.GetInstance();
@@ -40,15 +40,11 @@ namespace SyraRia.Tests
             wds.CleanUpUser(Environment.UserName.ToUpper(), Environment.UserDomainName);
             Assert.NotEqual((int)CWebsiteLogOnDatastore.eUpdateStatus.WDSUpdate_OK,
                 wds.GetQLProfile(Environment.UserName, Environment.UserDomainName, "www.example.com", out profile));
-        }
 
-        [Fact]
-        public void SiteWithoutDefaultAccountHasNoQuickLaunchProfile()
-        {
+            // A site without a default account has no quick-launch profile.
             CWebsiteLogOnModule.GetInstance().SaveLogInfromDatagrid(UserWithSite("nodefault.example", null, "amy"));
-            WDSProfile profile;
             Assert.Equal((int)CWebsiteLogOnDatastore.eUpdateStatus.WDSUpdate_NotFound,
-                CWebsiteLogOnDatastore.GetInstance().GetQLProfile(Environment.UserName, Environment.UserDomainName, "nodefault.example", out profile));
+                wds.GetQLProfile(Environment.UserName, Environment.UserDomainName, "nodefault.example", out profile));
         }
     }
 }
