@@ -11,13 +11,12 @@ namespace SyraRia.Tests
     [Collection("env")]
     public class FPLTests
     {
-        private readonly string m_strFolder = Path.Combine(TestEnvironment.Root, "fpl-" + Guid.NewGuid().ToString("N"));
+        private readonly string m_strFolder;
 
         public FPLTests()
         {
-            TestEnvironment.Init();
             WLOTests.EnrollCurrentUser();
-            Directory.CreateDirectory(m_strFolder);
+            m_strFolder = TouchControlData.Folder();
         }
 
         private static bool IsListed(string strPath)

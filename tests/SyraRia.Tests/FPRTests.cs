@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Runtime.Remoting;
-using System.Threading;
 using SyraRia.EDS;
 using SyraRia.FPR;
 using SyraRia.OAE.Domain;
@@ -84,19 +83,19 @@ namespace SyraRia.Tests
                 URLHandlerObject handler = (URLHandlerObject)Activator.GetObject(typeof(URLHandlerObject),
                     "ipc://" + Environment.UserName + Process.GetCurrentProcess().SessionId + "/URLHandlerObject");
                 bool bShown = false;
-                for (int i = 0; i < 50; i++)
+                // The server registers its channel on its own thread.
+                Sensor.WaitFor(delegate
                 {
-                    // The server registers its channel on its own thread.
                     try
                     {
                         bShown = handler.ShowPurchasePanelWithParams("SyraRiaPremium");
-                        break;
+                        return true;
                     }
                     catch (RemotingException)
                     {
-                        Thread.Sleep(100);
+                        return false;
                     }
-                }
+                }, 5);
                 Assert.True(bShown);
                 Assert.Equal(new[] { "SyraRiaPremium" }, host.Products);
 

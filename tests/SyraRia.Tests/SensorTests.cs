@@ -53,12 +53,17 @@ namespace SyraRia.Tests
             return thread;
         }
 
+        /// <summary>Checks the condition every 20 ms, at most the given seconds; true once it holds.</summary>
         public static bool WaitFor(Func<bool> condition, int seconds = 15)
         {
             DateTime until = DateTime.UtcNow.AddSeconds(seconds);
-            while (!condition() && DateTime.UtcNow < until)
+            while (!condition())
+            {
+                if (DateTime.UtcNow >= until)
+                    return false;
                 Thread.Sleep(20);
-            return condition();
+            }
+            return true;
         }
     }
 }

@@ -9,19 +9,9 @@ using Xunit;
 namespace SyraRia.Tests
 {
     [Collection("env")]
-    public class SharedResourcesTests : IDisposable
+    public class SharedResourcesTests
     {
-        private readonly string m_strDir = Path.Combine(Path.GetTempPath(), "syraria-shared-" + Guid.NewGuid().ToString("N"));
-
-        public SharedResourcesTests()
-        {
-            Directory.CreateDirectory(m_strDir);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(m_strDir, true);
-        }
+        private readonly string m_strDir = TouchControlData.Folder();
 
         /// <summary>A Shell Link: header with an (empty) LinkTargetIDList and an ANSI LinkInfo whose LocalBasePath is the target.</summary>
         private static byte[] ShellLink(string target)
