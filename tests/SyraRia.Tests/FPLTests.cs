@@ -11,13 +11,12 @@ namespace SyraRia.Tests
     [Collection("env")]
     public class FPLTests
     {
-        private readonly string m_strFolder = Path.Combine(TestEnvironment.Root, "fpl-" + Guid.NewGuid().ToString("N"));
+        private readonly string m_strFolder;
 
         public FPLTests()
         {
-            TestEnvironment.Init();
             WLOTests.EnrollCurrentUser();
-            Directory.CreateDirectory(m_strFolder);
+            m_strFolder = TouchControlData.Folder();
         }
 
         private static bool IsListed(string strPath)
@@ -39,12 +38,12 @@ namespace SyraRia.Tests
             Assert.False(abLocked.Skip(abLocked.Length - 4000).SequenceEqual(abContent.Skip(1000)));
             Assert.True(IsListed(strFile));
 
-            WLOTests.Touch(new byte[] { 9, 9, 9 });
+            Sensor.Touch(new byte[] { 9, 9, 9 });
             fpl.Unlock(new List<string> { strFile }, null);
             Assert.False(File.Exists(strFile));
             Assert.True(File.Exists(strFile + ".fpl"));
 
-            WLOTests.Touch(WLOTests.CurrentUsersFinger);
+            Sensor.Touch(WLOTests.CurrentUsersFinger);
             fpl.Unlock(new List<string> { strFile }, null);
             Assert.Equal(abContent, File.ReadAllBytes(strFile));
             Assert.False(File.Exists(strFile + ".fpl"));
