@@ -7,7 +7,6 @@ using System.Text;
 using NLog;
 using SyraRia.AUTH;
 using SyraRia.EDS;
-using SyraRia.OAE.Domain;
 using SyraRia.TBAUtilities;
 
 namespace SyraRia.FPL
@@ -37,8 +36,8 @@ namespace SyraRia.FPL
 
     /// <summary>
     /// File locking for the current user. Locking turns each file into "path.fpl": a header naming
-    /// the owner and the enrolled finger whose template (in EDS) gives the AES key, then the
-    /// encrypted content with its SHA-256; the original is deleted. Unlocking needs a verified touch
+    /// the owner, then the content with its SHA-256 protected by the operating system for the
+    /// current user (ProtectedData); the original is deleted. Unlocking needs a verified touch
     /// of the owner and restores the original byte for byte. FPL.xml lists the locked items.
     /// </summary>
     public class FileProgramLock
@@ -68,8 +67,7 @@ namespace SyraRia.FPL
         /// <summary>Locks the files for the current user, who must be enrolled. objOwner: the owner window, not used here.</summary>
         public void LockFiles(string[] astrFiles, object objOwner)
         {
-            FingerTemplate objKeyFinger = KeyFinger(Environment.UserName, Environment.UserDomainName, null);
-            if (objKeyFinger == null)
+            if (!IsEnrolled(Environment.UserName, Environment.UserDomainName))
             {
                 m_Logger.Error("LockFiles: the current user has no enrolled finger");
                 return;
@@ -84,7 +82,7 @@ namespace SyraRia.FPL
                         string strPath = Path.GetFullPath(strFile);
                         if (strPath.EndsWith(LockedExtension, StringComparison.OrdinalIgnoreCase) || !File.Exists(strPath) || File.Exists(strPath + LockedExtension))
                             continue;
-                        File.WriteAllBytes(strPath + LockedExtension, Encrypt(File.ReadAllBytes(strPath), objKeyFinger));
+                        File.WriteAllBytes(strPath + LockedExtension, Encrypt(File.ReadAllBytes(strPath)));
                         File.Delete(strPath);
                         store.Items.RemoveAll(item => string.Equals(item.FilePath, strPath, StringComparison.OrdinalIgnoreCase));
                         store.Items.Add(new FileProgramLockData { FilePath = strPath, ItemName = Path.GetFileName(strPath), UserName = Environment.UserName, DomainName = Environment.UserDomainName });
@@ -219,42 +217,27 @@ namespace SyraRia.FPL
                 ApplyWatcher();
         }
 
-        /// <summary>The user's finger whose template keys the lock: the given one, else the lowest enrolled; null when there is none.</summary>
-        private static FingerTemplate KeyFinger(string strUserName, string strDomainName, eFingerType? eFinger)
+        /// <summary>Whether the user has an enrolled finger to unlock with.</summary>
+        private static bool IsEnrolled(string strUserName, string strDomainName)
         {
             EDSUser objUser;
             CEnrollmentDatastore.GetInstance().GetUser(strUserName, strDomainName, out objUser);
-            if (objUser == null)
-                return null;
-            return objUser.Fingers.Where(f => f.Data != null && f.Data.Length > 0 && (eFinger == null || f.Finger == eFinger))
-                .OrderBy(f => (int)f.Finger).FirstOrDefault();
+            return objUser != null && objUser.Fingers.Any(f => f.Data != null && f.Data.Length > 0);
         }
 
-        private static Aes CreateAes(FingerTemplate objFinger, string strUserName, string strDomainName)
+        /// <summary>Header (magic, owner), then the content's SHA-256 and the content, protected for the current Windows user.</summary>
+        private static byte[] Encrypt(byte[] abContent)
         {
-            Aes aes = Aes.Create();
-            using (SHA256 sha = SHA256.Create())
-                aes.Key = sha.ComputeHash(objFinger.Data.Concat(Encoding.UTF8.GetBytes((strUserName + "\\" + strDomainName).ToLowerInvariant())).ToArray());
-            return aes;
-        }
-
-        /// <summary>Header (magic, owner, key finger, IV), then AES of the content's SHA-256 and the content.</summary>
-        private static byte[] Encrypt(byte[] abContent, FingerTemplate objFinger)
-        {
-            using (Aes aes = CreateAes(objFinger, Environment.UserName, Environment.UserDomainName))
             using (MemoryStream output = new MemoryStream())
             {
                 BinaryWriter writer = new BinaryWriter(output);
                 writer.Write(m_abMagic);
                 writer.Write(Environment.UserName);
                 writer.Write(Environment.UserDomainName);
-                writer.Write((int)objFinger.Finger);
-                writer.Write(aes.IV);
                 byte[] abPlain;
                 using (SHA256 sha = SHA256.Create())
                     abPlain = sha.ComputeHash(abContent).Concat(abContent).ToArray();
-                using (ICryptoTransform encryptor = aes.CreateEncryptor())
-                    writer.Write(encryptor.TransformFinalBlock(abPlain, 0, abPlain.Length));
+                writer.Write(ProtectedData.Protect(abPlain, null, DataProtectionScope.CurrentUser));
                 writer.Flush();
                 return output.ToArray();
             }
@@ -268,25 +251,14 @@ namespace SyraRia.FPL
                 throw new InvalidDataException("not a locked file");
             string strUserName = reader.ReadString();
             string strDomainName = reader.ReadString();
-            eFingerType eFinger = (eFingerType)reader.ReadInt32();
             if (!CLoginUserUtilities.IsSameUser(strUserName, strDomainName, Environment.UserName, Environment.UserDomainName))
                 throw new UnauthorizedAccessException("locked by " + strDomainName + "\\" + strUserName);
-            FingerTemplate objFinger = KeyFinger(strUserName, strDomainName, eFinger);
-            if (objFinger == null)
-                throw new InvalidDataException("the finger it was locked with is no longer enrolled");
-            using (Aes aes = CreateAes(objFinger, strUserName, strDomainName))
-            {
-                aes.IV = reader.ReadBytes(aes.BlockSize / 8);
-                byte[] abCipher = reader.ReadBytes(abLocked.Length);
-                byte[] abPlain;
-                using (ICryptoTransform decryptor = aes.CreateDecryptor())
-                    abPlain = decryptor.TransformFinalBlock(abCipher, 0, abCipher.Length);
-                byte[] abContent = abPlain.Skip(32).ToArray();
-                using (SHA256 sha = SHA256.Create())
-                    if (abPlain.Length < 32 || !sha.ComputeHash(abContent).SequenceEqual(abPlain.Take(32)))
-                        throw new InvalidDataException("the content does not match its key");
-                return abContent;
-            }
+            byte[] abPlain = ProtectedData.Unprotect(reader.ReadBytes(abLocked.Length), null, DataProtectionScope.CurrentUser);
+            byte[] abContent = abPlain.Skip(32).ToArray();
+            using (SHA256 sha = SHA256.Create())
+                if (abPlain.Length < 32 || !sha.ComputeHash(abContent).SequenceEqual(abPlain.Take(32)))
+                    throw new InvalidDataException("the content does not match its hash");
+            return abContent;
         }
     }
 }

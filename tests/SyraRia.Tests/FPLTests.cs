@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using SyraRia.EDS;
+using SyraRia.ENRL;
 using SyraRia.FPL;
+using SyraRia.OAE.Domain;
 using Xunit;
 
 namespace SyraRia.Tests
@@ -31,8 +34,16 @@ namespace SyraRia.Tests
             byte[] abContent = Enumerable.Range(0, 5000).Select(i => (byte)(i * 7)).ToArray();
             File.WriteAllBytes(strFile, abContent);
             FileProgramLock fpl = new FileProgramLock();
+            byte[] abLeftIndex = { 6, 6, 6 };
+            EDSUser me = new EDSUser { Name = Environment.UserName, Domain = Environment.UserDomainName };
+            me.Fingers.Add(new FingerTemplate(eFingerType.RightIndex, WLOTests.CurrentUsersFinger));
+            me.Fingers.Add(new FingerTemplate(eFingerType.LeftIndex, abLeftIndex));
+            EDSUser other = new EDSUser { Name = "other", Domain = Environment.UserDomainName };
+            other.Fingers.Add(new FingerTemplate(eFingerType.RightIndex, new byte[] { 9, 9, 9 }));
+            Sensor.Save(me, other);
 
             fpl.LockFiles(new[] { strFile }, null);
+            CEnrollmentModule.GetInstance().DeleteEnrolledFinger(Environment.UserName, Environment.UserDomainName, (int)eFingerType.RightIndex);
             Assert.False(File.Exists(strFile));
             byte[] abLocked = File.ReadAllBytes(strFile + ".fpl");
             Assert.False(abLocked.Skip(abLocked.Length - 4000).SequenceEqual(abContent.Skip(1000)));
@@ -43,7 +54,7 @@ namespace SyraRia.Tests
             Assert.False(File.Exists(strFile));
             Assert.True(File.Exists(strFile + ".fpl"));
 
-            Sensor.Touch(WLOTests.CurrentUsersFinger);
+            Sensor.Touch(abLeftIndex);
             fpl.Unlock(new List<string> { strFile }, null);
             Assert.Equal(abContent, File.ReadAllBytes(strFile));
             Assert.False(File.Exists(strFile + ".fpl"));
