@@ -86,8 +86,8 @@ namespace SyraRia.FPR
         }
 
         /// <summary>
-        /// An enrolled session user verifies with a finger (three tries, Cancel aborts the
-        /// capture); true when verified. A user with no finger is asked to enroll or quit; true
+        /// An enrolled session user verifies with a finger (three tries, waiting while no sensor is
+        /// connected; Cancel aborts the capture); true when verified. A user with no finger is asked to enroll or quit; true
         /// for enroll.
         /// </summary>
         public bool PopupVerifyWnd()
@@ -120,11 +120,30 @@ namespace SyraRia.FPR
             };
             Thread worker = new Thread(delegate ()
             {
-                for (int i = 0; i < 3 && !bVerified && !bCancelled; i++)
+                bool bWaitingForSensor = false;
+                for (int i = 0; i < 3 && !bVerified && !bCancelled;)
                 {
-                    bVerified = new InitialSetup().IsUserVerified(m_strUserName, m_strDomainName);
-                    if (!bVerified && !bCancelled)
+                    // Without a sensor the note of the sensor page is shown until one is connected;
+                    // a capture that fails then counts as no try.
+                    if (!InitialSetup.SensorConnected())
                     {
+                        if (!bWaitingForSensor)
+                        {
+                            bWaitingForSensor = true;
+                            window.Dispatcher.BeginInvoke(new Action(delegate { prompt.Text = Mui.GetString(219); }));
+                        }
+                        Thread.Sleep(500);
+                        continue;
+                    }
+                    if (bWaitingForSensor)
+                    {
+                        bWaitingForSensor = false;
+                        window.Dispatcher.BeginInvoke(new Action(delegate { Mui.SetString(prompt, "info-swipe-to-verify"); }));
+                    }
+                    bVerified = new InitialSetup().IsUserVerified(m_strUserName, m_strDomainName);
+                    if (!bVerified && !bCancelled && InitialSetup.SensorConnected())
+                    {
+                        i++;
                         window.Dispatcher.BeginInvoke(new Action(delegate { Mui.SetString(prompt, "error-not-verified-swipe-again"); }));
                     }
                 }
