@@ -67,7 +67,9 @@ namespace SyraRia.FPL
         /// <summary>Locks the files for the current user, who must be enrolled. objOwner: the owner window, not used here.</summary>
         public void LockFiles(string[] astrFiles, object objOwner)
         {
-            if (!IsEnrolled(Environment.UserName, Environment.UserDomainName))
+            EDSUser objUser;
+            CEnrollmentDatastore.GetInstance().GetUser(Environment.UserName, Environment.UserDomainName, out objUser);
+            if (objUser == null || !objUser.IsEnrolled)
             {
                 m_Logger.Error("LockFiles: the current user has no enrolled finger");
                 return;
@@ -215,14 +217,6 @@ namespace SyraRia.FPL
                 bWatching = m_lstWatchers.Count > 0;
             if (bChanged && bWatching)
                 ApplyWatcher();
-        }
-
-        /// <summary>Whether the user has an enrolled finger to unlock with.</summary>
-        private static bool IsEnrolled(string strUserName, string strDomainName)
-        {
-            EDSUser objUser;
-            CEnrollmentDatastore.GetInstance().GetUser(strUserName, strDomainName, out objUser);
-            return objUser != null && objUser.Fingers.Any(f => f.Data != null && f.Data.Length > 0);
         }
 
         /// <summary>Header (magic, owner), then the content's SHA-256 and the content, protected for the current Windows user.</summary>
