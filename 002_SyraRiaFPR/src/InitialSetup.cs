@@ -97,7 +97,7 @@ namespace SyraRia.FPR
       
         /// <summary>
         /// The result reflects the handler only if the event fires before VerifyUserForFPR returns;
-        /// otherwise the previous flag value is returned.
+        /// otherwise false is returned.
         /// </summary>
         public bool IsUserVerified( string strUserName, string strDomainName )
         {
@@ -105,6 +105,8 @@ namespace SyraRia.FPR
             {
                 m_objLogger.Trace("Inside IsUserVerified, before calling CAuthenticationModule.GetInstance().VerifyUserForFPR ");
             }
+
+            m_UserVerified = false;
 
             // The handler is subscribed before the verify call so a synchronously raised result is
             // not missed.
@@ -131,6 +133,8 @@ namespace SyraRia.FPR
                 m_objLogger.Trace("Inside IsUserVerified, before calling CAuthenticationModule.GetInstance().VerifyUserForLock ");
             }
 
+            m_UserLockVerified = false;
+
             CAuthenticationModule.GetInstance().VerificationUpdateForLock += new VerificationForLockDelegate(VerificationForLockEventHandler);
             CAuthenticationModule.GetInstance().VerifyUserForLock(strUserName, strDomainName);
 
@@ -147,7 +151,7 @@ namespace SyraRia.FPR
      
         /// <summary>
         /// Unsubscribes itself first so each verify call gets exactly one result. Code -2 and any
-        /// other code leave the flag at its previous value.
+        /// other code leave the flag false, as the verify call reset it.
         /// </summary>
         private void VerificationForFPREventHandler( int intAuthenticationCode )
          {

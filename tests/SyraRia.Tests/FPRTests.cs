@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.Remoting;
 using SyraRia.EDS;
 using SyraRia.FPR;
+using SyraRia.OAE;
 using SyraRia.OAE.Domain;
 using SyraRia.TBAUtilities;
 using Xunit;
@@ -39,8 +40,16 @@ namespace SyraRia.Tests
             Assert.True(setup.IsEnrolledUser("ann", "HOME", out ids, out count));
             Assert.Equal(new[] { (int)eFingerType.RightRing, (int)eFingerType.LeftIndex }, ids.Take(count));
 
-            Sensor.Touch(new byte[] { (byte)eFingerType.LeftIndex });
+            Sensor.Touch(new byte[] { (byte)eFingerType.LeftIndex }, new byte[] { (byte)eFingerType.RightRing });
             Assert.True(setup.IsUserVerified("ann", "HOME"));
+            Assert.True(setup.IsUserVerifiedForLock("ann", "HOME"));
+
+            // A later verification that ends in a capture error is no match.
+            IOAE sensor = COAE.GetInstance();
+            Sensor.When(sensor.IsAuthenticationInProgress, delegate { sensor.AbortAuthenticationTransaction(); });
+            Assert.False(setup.IsUserVerified("ann", "HOME"));
+            Sensor.When(sensor.IsAuthenticationInProgress, delegate { sensor.AbortAuthenticationTransaction(); });
+            Assert.False(setup.IsUserVerifiedForLock("ann", "HOME"));
         }
 
         [Fact]
