@@ -79,9 +79,9 @@ namespace SyraRia.FPR
                             ManageUserData objUserData = new ManageUserData();
                             objUserData.UserName = objUser.UserName;
                             objUserData.DomainName = objUser.DomainName;
-                            // FingerCount counts list entries, including any eFingerType.none
-                            // entries.
-                            objUserData.FingerCount = objUser.FingerIndexList.Count;
+                            // FingerCount counts the fingers; eFingerType.none entries are
+                            // empty slots, as in GetAllEnrolledUserInfo.
+                            objUserData.FingerCount = objUser.FingerIndexList.Count(index => index != eFingerType.none);
 
                             lstAllEnrolledUser.Add(objUserData);
                             m_lstManageUserData.Add(objUserData);
@@ -139,11 +139,10 @@ namespace SyraRia.FPR
                 {
                     foreach (UserInfo objUser in listUserInfo)
                     {
-                        // Break, not continue: the first user with no fingers ends the scan, and
-                        // later users are skipped.
+                        // A user with no fingers is skipped; later users are still listed.
                         if (objUser.FingerIndexList.Count < 1)
                         {
-                            break;
+                            continue;
                         }
                         foreach (eFingerType index in objUser.FingerIndexList)
                         {

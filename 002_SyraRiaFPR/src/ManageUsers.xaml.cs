@@ -268,11 +268,11 @@ namespace SyraRia.FPR
                     {
                         DeleteAllUserData();
                         m_objManageUser_eventManageUserUpdate();
+                        // Only an accepted confirmation clears the enrolled flag and leaves this
+                        // screen.
+                        ApplicationController.Current.EnrolledUser = false;
+                        ApplicationController.Current.NavigateToSyraRiaManager(5);
                     }
-                    // Runs whether or not the confirmation was accepted, so cancelling still
-                    // clears the enrolled flag and leaves this screen.
-                    ApplicationController.Current.EnrolledUser = false;
-                    ApplicationController.Current.NavigateToSyraRiaManager(5);
                     return;
                 }
                 else
@@ -382,9 +382,9 @@ namespace SyraRia.FPR
                             DeleteUserData(System.Environment.UserName, System.Environment.UserDomainName);
                         }
                         m_objManageUser_eventManageUserUpdate();
+                        ApplicationController.Current.EnrolledUser = false;
+                        ApplicationController.Current.NavigateToSyraRiaManager(5);
                     }
-                    ApplicationController.Current.EnrolledUser = false;
-                    ApplicationController.Current.NavigateToSyraRiaManager(5);
                     return;
                 }
                 else
@@ -444,15 +444,15 @@ namespace SyraRia.FPR
                         m_objLogger.Trace("ManageUser.m_lstManageUserData user count = " + ManageUser.m_lstManageUserData.Count);
                     }
 
-                    // Sets db_found when any selected user's count of picked fingers equals the
-                    // finger count of any row in the user list. For example, picking 2 fingers of
-                    // one user sets it if some listed user has exactly 2 fingers enrolled. The
-                    // users need not match, and later rows cannot clear it.
+                    // Sets db_found when any selected user's count of picked fingers equals that
+                    // same user's finger count in the user list, i.e. all of a user's fingers
+                    // are picked. Later rows cannot clear it.
                     foreach (ManageUserData objDeleteData in lstManageUserData)
                     {
                         foreach (ManageUserData objEnrolledData in ManageUser.m_lstManageUserData)
                         {
-                            if (objDeleteData.FingerCount == objEnrolledData.FingerCount)
+                            if (objDeleteData.UserName == objEnrolledData.UserName && objDeleteData.DomainName == objEnrolledData.DomainName
+                                && objDeleteData.FingerCount == objEnrolledData.FingerCount)
                             {
                                 db_found = true;
                                 break;
@@ -515,7 +515,7 @@ namespace SyraRia.FPR
                 obOpenFileDialog.DefaultExt = ".tsd";
                 // A hidden, topmost Windows Forms owner keeps the file dialog above the WPF shell;
                 // the shell holds it in m_ParentWindow while the dialog is open and it is cleared
-                // afterwards.
+                // (and disposed) afterwards, also when the import stops or fails.
                 Form obForm = new Form();
                 obForm.ShowInTaskbar = false;
                 obForm.TopMost = true;
@@ -533,6 +533,7 @@ namespace SyraRia.FPR
                     // import before any file is read.
                     if (m_PasswordStatus == false)
                     {
+                        shell.m_ParentWindow = null;
                         return;
                     }
                     // Result codes handled here: 1 imported, 6 imported with existing users, 2
@@ -574,8 +575,13 @@ namespace SyraRia.FPR
                 shell.m_ParentWindow = null;
                 m_objManageUser_eventManageUserUpdate();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                if (m_objLogger != null) m_objLogger.Error(ex.Message);
+                shell.m_ParentWindow = null;
+                SyraRiaMessageBox obSyraRiaMessageBox = new SyraRiaMessageBox();
+                obSyraRiaMessageBox.ShowMyDialog(Mui.GetString("error-import-issue"), MessageBoxButton.OK);
+                obSyraRiaMessageBox.Close();
             }
 
         }
@@ -695,7 +701,7 @@ namespace SyraRia.FPR
                                 // build the user list handed to the exporter.
                                 CEnrollmentDatastore.GetInstance().GetUser(objManageUserData.UserName, objManageUserData.DomainName, out objEDSUser);
                                 lstEDSUser.Add(objEDSUser);
-                                m_objLogger.Trace("add user" + objManageUserData.UserName);
+                                if (m_objLogger != null) m_objLogger.Trace("add user" + objManageUserData.UserName);
                             }
                             if (CProfileManagement.GetInstance().ExportSelectUserProfile(m_strCorrectPassword, savedialog.FileName, lstEDSUser))
                             {
@@ -710,14 +716,19 @@ namespace SyraRia.FPR
                                 obSyraRiaMessageBox.ShowMyDialog(Mui.GetString("error-export-issue"), MessageBoxButton.OK);
                                 obSyraRiaMessageBox.Close();
                             }
-                            shell.m_ParentWindow = null;
                         }
+                        shell.m_ParentWindow = null;
                     }
                 }
 
             }
             catch (Exception ex)
             {
+                if (m_objLogger != null) m_objLogger.Error(ex.Message);
+                shell.m_ParentWindow = null;
+                SyraRiaMessageBox obSyraRiaMessageBox = new SyraRiaMessageBox();
+                obSyraRiaMessageBox.ShowMyDialog(Mui.GetString("error-export-issue"), MessageBoxButton.OK);
+                obSyraRiaMessageBox.Close();
             }
         }
         #endregion
