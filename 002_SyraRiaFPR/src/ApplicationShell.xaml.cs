@@ -54,13 +54,16 @@ namespace SyraRia.FPR
 
         /// <summary>
         /// The hidden owner form of a Windows Forms dialog a page has open. While it is set the
-        /// window takes no input and does not close.
+        /// window takes no input and does not close; the form is disposed when it is cleared or
+        /// replaced.
         /// </summary>
         public System.Windows.Forms.Form m_ParentWindow
         {
             get { return m_FormOwner; }
             set
             {
+                if (m_FormOwner != null && m_FormOwner != value)
+                    m_FormOwner.Dispose();
                 m_FormOwner = value;
                 LayoutRoot.IsEnabled = value == null;
             }

@@ -177,6 +177,7 @@ namespace SyraRia.FPR
                 }
                 catch (Exception exp1)
                 {
+                    if (m_objLogger != null) m_objLogger.Error("Error :" + exp1.Message);
                 }
 
                 this.b_FileLockLoad = true;
@@ -265,7 +266,8 @@ namespace SyraRia.FPR
             op.Multiselect = true;
 
             // A throwaway topmost WinForms form owns the dialog so it stays above the WPF window.
-            // shell.m_ParentWindow points at it only while the dialog is open.
+            // shell.m_ParentWindow points at it only while the dialog is open, and disposes it
+            // when cleared.
             System.Windows.Forms.Form parent = new System.Windows.Forms.Form();
             parent.ShowInTaskbar = false;
             parent.TopMost = true;
@@ -284,8 +286,7 @@ namespace SyraRia.FPR
                 m_objFileProgramLock_eventFPLdataUpdate();
             }
 
-            // Reset even on Cancel. For the folder dialog the reset sits inside the try, so an
-            // exception leaves the shell pointing at the disposed form.
+            // Reset even on Cancel; the folder dialog also resets it when locking throws.
             shell.m_ParentWindow = (System.Windows.Forms.Form)null;
         }
 
@@ -348,6 +349,7 @@ namespace SyraRia.FPR
                     {
                         this.m_objLogger.Error("Error :" + exp1.Message);
                     }
+                    shell.m_ParentWindow = (System.Windows.Forms.Form)null;
                 }
             }
 
@@ -454,7 +456,7 @@ namespace SyraRia.FPR
             try
             {
                 // The cast needs the runtime selection collection to implement IList<object>. If
-                // it does not, the cast throws and the silent catch makes the click do nothing.
+                // it does not, the cast throws and the catch logs it.
                 // Only the first selected item is used.
                 IList<object> itemsSelected = (IList<object>)datagrid1.SelectedItems;
                 if (itemsSelected.Count > 0)
@@ -505,7 +507,10 @@ namespace SyraRia.FPR
                     }
                 }
             }
-            catch(Exception excep) { /* Do Nothing */ }
+            catch (Exception excep)
+            {
+                if (m_objLogger != null) m_objLogger.Error("Error :" + excep.Message);
+            }
         }
     }
 }

@@ -521,8 +521,13 @@ namespace SyraRia.FPR
                 }
                 
             }
-            catch
-            { }
+            catch (Exception ex)
+            {
+                if (m_objLogger != null)
+                {
+                    m_objLogger.Error("error in Hyperlink_Click: " + ex.ToString());
+                }
+            }
         }
 
         /// <summary>
