@@ -269,8 +269,8 @@ namespace SyraRia.FPR
 
         /// <summary>
         /// Returns false only on Windows before version 6, when the Media Player version can be
-        /// read and its major part is 9 or less; on Windows 6 and later, or when the lookup throws,
-        /// it returns true.
+        /// read and its major part is 9 or less or has no separator; on Windows 6 and later, or
+        /// when the lookup throws, it returns true.
         /// </summary>
         public bool CheckMediaPlay10()
         {
@@ -278,7 +278,11 @@ namespace SyraRia.FPR
             {
                 try
                 {
-                    string strFormat = (string)Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software").OpenSubKey("Microsoft\\MediaPlayer\\PlayerUpgrade").GetValue("PlayerVersion");
+                    string strFormat;
+                    using (Microsoft.Win32.RegistryKey objPlayerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\MediaPlayer\\PlayerUpgrade"))
+                    {
+                        strFormat = (string)objPlayerKey.GetValue("PlayerVersion");
+                    }
                     if (strFormat != null)
                     {
                         int strSplit = 0;
@@ -286,12 +290,12 @@ namespace SyraRia.FPR
                         // first dot if there is no comma. For example "10,0,0,3646" gives 10,
                         // which returns true.
                         strSplit = strFormat.IndexOf(',');
-                        // IndexOf returns -1 when the character is missing, and -1 is neither 0
-                        // nor past the end, so Substring(0, -1) throws and the catch returns true.
-                        if (strSplit == 0 || strSplit > ((int)strFormat.Length - 1))
+                        // IndexOf returns -1 when the character is missing, which takes the
+                        // same path as a separator at the start.
+                        if (strSplit <= 0 || strSplit > ((int)strFormat.Length - 1))
                         {
                             strSplit = strFormat.IndexOf('.');
-                            if (strSplit == 0 || strSplit > ((int)strFormat.Length - 1))
+                            if (strSplit <= 0 || strSplit > ((int)strFormat.Length - 1))
                             {
                                 return false;
                             }
@@ -419,9 +423,8 @@ namespace SyraRia.FPR
                                             tbx.Close();
                                             tbx = null;
                                             // Declining recovery queues a shutdown on the main
-                                            // dispatcher instead of returning at once, so
-                                            // OnStartup still builds the main window before the
-                                            // queued close runs.
+                                            // dispatcher, and OnStartup builds no main window.
+                                            bShuttondownApp = true;
                                             m_mainDispathch.BeginInvoke(DispatcherPriority.Normal, new CloseAppDelegate(this.CloseApp));
                                         }
                                     }
@@ -502,6 +505,7 @@ namespace SyraRia.FPR
                                         {
                                             tbx.Close();
                                             tbx = null;
+                                            bShuttondownApp = true;
                                             m_mainDispathch.BeginInvoke(DispatcherPriority.Normal, new CloseAppDelegate(this.CloseApp));
                                         }
                                     }

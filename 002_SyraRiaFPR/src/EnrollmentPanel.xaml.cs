@@ -177,27 +177,27 @@ namespace SyraRia.FPR
                     ResetFeedText();
 
                     // add mouse eneter and leave event.
-                    Hand.Finger1.MouseEnter += delegate { Finger1MouseOver(); };
-                    Hand.Finger2.MouseEnter += delegate { Finger2MouseOver(); };
-                    Hand.Finger3.MouseEnter += delegate { Finger3MouseOver(); };
-                    Hand.Finger4.MouseEnter += delegate { Finger4MouseOver(); };
-                    Hand.Finger5.MouseEnter += delegate { Finger5MouseOver(); };
-                    Hand.Finger6.MouseEnter += delegate { Finger6MouseOver(); };
-                    Hand.Finger7.MouseEnter += delegate { Finger7MouseOver(); };
-                    Hand.Finger8.MouseEnter += delegate { Finger8MouseOver(); };
-                    Hand.Finger9.MouseEnter += delegate { Finger9MouseOver(); };
-                    Hand.Finger10.MouseEnter += delegate { Finger10MouseOver(); };
+                    Hand.Finger1.MouseEnter += Finger1MouseOver;
+                    Hand.Finger2.MouseEnter += Finger2MouseOver;
+                    Hand.Finger3.MouseEnter += Finger3MouseOver;
+                    Hand.Finger4.MouseEnter += Finger4MouseOver;
+                    Hand.Finger5.MouseEnter += Finger5MouseOver;
+                    Hand.Finger6.MouseEnter += Finger6MouseOver;
+                    Hand.Finger7.MouseEnter += Finger7MouseOver;
+                    Hand.Finger8.MouseEnter += Finger8MouseOver;
+                    Hand.Finger9.MouseEnter += Finger9MouseOver;
+                    Hand.Finger10.MouseEnter += Finger10MouseOver;
 
-                    Hand.Finger1.MouseLeave += delegate { Finger1MouseLeave(); };
-                    Hand.Finger2.MouseLeave += delegate { Finger2MouseLeave(); };
-                    Hand.Finger3.MouseLeave += delegate { Finger3MouseLeave(); };
-                    Hand.Finger4.MouseLeave += delegate { Finger4MouseLeave(); };
-                    Hand.Finger5.MouseLeave += delegate { Finger5MouseLeave(); };
-                    Hand.Finger6.MouseLeave += delegate { Finger6MouseLeave(); };
-                    Hand.Finger7.MouseLeave += delegate { Finger7MouseLeave(); };
-                    Hand.Finger8.MouseLeave += delegate { Finger8MouseLeave(); };
-                    Hand.Finger9.MouseLeave += delegate { Finger9MouseLeave(); };
-                    Hand.Finger10.MouseLeave += delegate { Finger10MouseLeave(); };
+                    Hand.Finger1.MouseLeave += Finger1MouseLeave;
+                    Hand.Finger2.MouseLeave += Finger2MouseLeave;
+                    Hand.Finger3.MouseLeave += Finger3MouseLeave;
+                    Hand.Finger4.MouseLeave += Finger4MouseLeave;
+                    Hand.Finger5.MouseLeave += Finger5MouseLeave;
+                    Hand.Finger6.MouseLeave += Finger6MouseLeave;
+                    Hand.Finger7.MouseLeave += Finger7MouseLeave;
+                    Hand.Finger8.MouseLeave += Finger8MouseLeave;
+                    Hand.Finger9.MouseLeave += Finger9MouseLeave;
+                    Hand.Finger10.MouseLeave += Finger10MouseLeave;
 
                     // new event for focus
                     Hand.Finger1.IsKeyboardFocusWithinChanged += new DependencyPropertyChangedEventHandler(FingerIsKeyboardFocusedChanged);
@@ -272,7 +272,7 @@ namespace SyraRia.FPR
 		/// The hover handlers pair each control with a finger number offset by five, and every
 		/// FingerNMouseOver follows that same pairing.
 		/// </summary>
-		public void Finger1MouseOver()
+		public void Finger1MouseOver(object sender = null, System.Windows.Input.MouseEventArgs e = null)
 		{
             m_iFingerMouseHover = eFingerType.LeftIndex;
             ChoseFingerControlSetStyleFocused(m_iFingerMouseHover);
@@ -303,10 +303,8 @@ namespace SyraRia.FPR
                     {
                         strUserFeedback = Mui.GetString(418);
                     }
-                    else
+                    else if (txtUserFeedback.Text != Mui.GetString(605))
                     {
-                        // Unlike Finger2..10, this branch also captures the enrolled-finger text
-                        // 605, so leaving Finger1 can bring that text back.
                         strUserFeedback = txtUserFeedback.Text; // Resolve the issue of: user mouse over finger control of one card reader/no possible finger
                     }
                 }
@@ -351,7 +349,7 @@ namespace SyraRia.FPR
             m_lastEnrollingTextFeedback = txtFeedback;
         }
 
-		public void Finger2MouseOver()
+		public void Finger2MouseOver(object sender = null, System.Windows.Input.MouseEventArgs e = null)
 		{
             m_iFingerMouseHover = eFingerType.LeftMiddle;
             ChoseFingerControlSetStyleFocused(m_iFingerMouseHover);
@@ -400,7 +398,7 @@ namespace SyraRia.FPR
                 txtUserFeedback.Text = Mui.GetString(361);
             }
 		} 
-		public void Finger3MouseOver()
+		public void Finger3MouseOver(object sender = null, System.Windows.Input.MouseEventArgs e = null)
 		{
             m_iFingerMouseHover = eFingerType.LeftRing;
             ChoseFingerControlSetStyleFocused(m_iFingerMouseHover);
@@ -449,7 +447,7 @@ namespace SyraRia.FPR
                 txtUserFeedback.Text = Mui.GetString(361);
             }
 		}
-		public void Finger4MouseOver()
+		public void Finger4MouseOver(object sender = null, System.Windows.Input.MouseEventArgs e = null)
 		{
             m_iFingerMouseHover = eFingerType.LeftLittle;
             ChoseFingerControlSetStyleFocused(m_iFingerMouseHover);
@@ -498,7 +496,7 @@ namespace SyraRia.FPR
                 txtUserFeedback.Text = Mui.GetString(361);
             }
         }
-		public void Finger5MouseOver()
+		public void Finger5MouseOver(object sender = null, System.Windows.Input.MouseEventArgs e = null)
 		{
             m_iFingerMouseHover = eFingerType.LeftThumb;
             ChoseFingerControlSetStyleFocused(m_iFingerMouseHover);
@@ -546,7 +544,7 @@ namespace SyraRia.FPR
                 txtUserFeedback.Text = Mui.GetString(361);
             }
 		}
-		public void Finger6MouseOver()
+		public void Finger6MouseOver(object sender = null, System.Windows.Input.MouseEventArgs e = null)
 		{
             m_iFingerMouseHover = eFingerType.RightIndex;
             ChoseFingerControlSetStyleFocused(m_iFingerMouseHover);
@@ -595,7 +593,7 @@ namespace SyraRia.FPR
                 txtUserFeedback.Text = Mui.GetString(361);
             }
 		}
-		public void Finger7MouseOver()
+		public void Finger7MouseOver(object sender = null, System.Windows.Input.MouseEventArgs e = null)
 		{
             m_iFingerMouseHover = eFingerType.RightMiddle;
             ChoseFingerControlSetStyleFocused(m_iFingerMouseHover);
@@ -644,7 +642,7 @@ namespace SyraRia.FPR
                 txtUserFeedback.Text = Mui.GetString(361);
             }
 		}
-		public void Finger8MouseOver()
+		public void Finger8MouseOver(object sender = null, System.Windows.Input.MouseEventArgs e = null)
 		{
             m_iFingerMouseHover = eFingerType.RightRing;
             ChoseFingerControlSetStyleFocused(m_iFingerMouseHover);
@@ -693,7 +691,7 @@ namespace SyraRia.FPR
                 txtUserFeedback.Text = Mui.GetString(361);
             }
 		}
-		public void Finger9MouseOver()
+		public void Finger9MouseOver(object sender = null, System.Windows.Input.MouseEventArgs e = null)
 		{
             m_iFingerMouseHover = eFingerType.RightLittle;
             ChoseFingerControlSetStyleFocused(m_iFingerMouseHover);
@@ -742,7 +740,7 @@ namespace SyraRia.FPR
                 txtUserFeedback.Text = Mui.GetString(361);
             }
 		}
-		public void Finger10MouseOver()
+		public void Finger10MouseOver(object sender = null, System.Windows.Input.MouseEventArgs e = null)
 		{
             m_iFingerMouseHover = eFingerType.RightThumb;
             ChoseFingerControlSetStyleFocused(m_iFingerMouseHover);
@@ -797,7 +795,7 @@ namespace SyraRia.FPR
 		/// finger's context menu is open; an open menu on this finger instead keeps the enrolled
 		/// text, 605.
 		/// </summary>
-		public void Finger1MouseLeave()
+		public void Finger1MouseLeave(object sender = null, System.Windows.Input.MouseEventArgs e = null)
 		{
             m_iFingerMouseHover = eFingerType.eNone;
             ChoseFingerControlSetStyleFocused(m_iFingerMouseHover);
@@ -829,7 +827,7 @@ namespace SyraRia.FPR
 			b_Finger1Mouseover = false;                
 		}
 
-		public void Finger2MouseLeave()
+		public void Finger2MouseLeave(object sender = null, System.Windows.Input.MouseEventArgs e = null)
 		{
             m_iFingerMouseHover = eFingerType.eNone;
             ChoseFingerControlSetStyleFocused(m_iFingerMouseHover);
@@ -858,7 +856,7 @@ namespace SyraRia.FPR
 		}
 
 
-		public void Finger3MouseLeave()
+		public void Finger3MouseLeave(object sender = null, System.Windows.Input.MouseEventArgs e = null)
 		{
             m_iFingerMouseHover = eFingerType.eNone;
             ChoseFingerControlSetStyleFocused(m_iFingerMouseHover);
@@ -887,7 +885,7 @@ namespace SyraRia.FPR
 		}
 
 
-		public void Finger4MouseLeave()
+		public void Finger4MouseLeave(object sender = null, System.Windows.Input.MouseEventArgs e = null)
 		{
             m_iFingerMouseHover = eFingerType.eNone;
             ChoseFingerControlSetStyleFocused(m_iFingerMouseHover);
@@ -914,7 +912,7 @@ namespace SyraRia.FPR
             }
 			b_Finger4Mouseover = false;  
 		}
-		public void Finger5MouseLeave()
+		public void Finger5MouseLeave(object sender = null, System.Windows.Input.MouseEventArgs e = null)
 		{
             m_iFingerMouseHover = eFingerType.eNone;
             ChoseFingerControlSetStyleFocused(m_iFingerMouseHover);
@@ -943,7 +941,7 @@ namespace SyraRia.FPR
         }
 
 
-		public void Finger6MouseLeave()
+		public void Finger6MouseLeave(object sender = null, System.Windows.Input.MouseEventArgs e = null)
 		{
             m_iFingerMouseHover = eFingerType.eNone;
             ChoseFingerControlSetStyleFocused(m_iFingerMouseHover);
@@ -972,7 +970,7 @@ namespace SyraRia.FPR
 		}
 
 
-		public void Finger7MouseLeave()
+		public void Finger7MouseLeave(object sender = null, System.Windows.Input.MouseEventArgs e = null)
 		{
             m_iFingerMouseHover = eFingerType.eNone;
             ChoseFingerControlSetStyleFocused(m_iFingerMouseHover);
@@ -1001,7 +999,7 @@ namespace SyraRia.FPR
 		}
 
 
-		public void Finger8MouseLeave()
+		public void Finger8MouseLeave(object sender = null, System.Windows.Input.MouseEventArgs e = null)
 		{
             m_iFingerMouseHover = eFingerType.eNone;
             ChoseFingerControlSetStyleFocused(m_iFingerMouseHover);
@@ -1031,7 +1029,7 @@ namespace SyraRia.FPR
 		}
 
 
-		public void Finger9MouseLeave()
+		public void Finger9MouseLeave(object sender = null, System.Windows.Input.MouseEventArgs e = null)
 		{
             m_iFingerMouseHover = eFingerType.eNone;
             ChoseFingerControlSetStyleFocused(m_iFingerMouseHover);
@@ -1060,7 +1058,7 @@ namespace SyraRia.FPR
 		}
 
 
-		public void Finger10MouseLeave()
+		public void Finger10MouseLeave(object sender = null, System.Windows.Input.MouseEventArgs e = null)
 		{
             m_iFingerMouseHover = eFingerType.eNone;
             ChoseFingerControlSetStyleFocused(m_iFingerMouseHover);
@@ -1102,46 +1100,42 @@ namespace SyraRia.FPR
                     ApplicationController.Current.AbortEnrollment();
 
 
-                    // The -= lines below use new anonymous delegates, which never match the
-                    // instances added in EnrollmentPanelLoaded, so these removals leave the
-                    // MouseEnter and MouseLeave handlers attached. Rewiring after an unload is
-                    // kept from double-subscribing only by the b_EnrollmentPanelLoaded flag.
-                    Hand.Finger1.MouseEnter -= delegate { Finger1MouseOver(); };
-                    Hand.Finger2.MouseEnter -= delegate { Finger2MouseOver(); };
-                    Hand.Finger3.MouseEnter -= delegate { Finger3MouseOver(); };
-                    Hand.Finger4.MouseEnter -= delegate { Finger4MouseOver(); };
-                    Hand.Finger5.MouseEnter -= delegate { Finger5MouseOver(); };
-                    Hand.Finger6.MouseEnter -= delegate { Finger6MouseOver(); };
-                    Hand.Finger7.MouseEnter -= delegate { Finger7MouseOver(); };
-                    Hand.Finger8.MouseEnter -= delegate { Finger8MouseOver(); };
-                    Hand.Finger9.MouseEnter -= delegate { Finger9MouseOver(); };
-                    // Finger10's MouseEnter was subscribed with Finger10MouseOver, so this line
-                    // names a different method than the one added.
-                    Hand.Finger10.MouseEnter -= delegate { Finger10MouseLeave(); };
+                    // The handlers are methods, so these removals match the ones
+                    // EnrollmentPanelLoaded added and a later load does not add them twice.
+                    Hand.Finger1.MouseEnter -= Finger1MouseOver;
+                    Hand.Finger2.MouseEnter -= Finger2MouseOver;
+                    Hand.Finger3.MouseEnter -= Finger3MouseOver;
+                    Hand.Finger4.MouseEnter -= Finger4MouseOver;
+                    Hand.Finger5.MouseEnter -= Finger5MouseOver;
+                    Hand.Finger6.MouseEnter -= Finger6MouseOver;
+                    Hand.Finger7.MouseEnter -= Finger7MouseOver;
+                    Hand.Finger8.MouseEnter -= Finger8MouseOver;
+                    Hand.Finger9.MouseEnter -= Finger9MouseOver;
+                    Hand.Finger10.MouseEnter -= Finger10MouseOver;
 
-                    Hand.Finger1.MouseLeave -= delegate { Finger1MouseLeave(); };
-                    Hand.Finger2.MouseLeave -= delegate { Finger2MouseLeave(); };
-                    Hand.Finger3.MouseLeave -= delegate { Finger3MouseLeave(); };
-                    Hand.Finger4.MouseLeave -= delegate { Finger4MouseLeave(); };
-                    Hand.Finger5.MouseLeave -= delegate { Finger5MouseLeave(); };
-                    Hand.Finger6.MouseLeave -= delegate { Finger6MouseLeave(); };
-                    Hand.Finger7.MouseLeave -= delegate { Finger7MouseLeave(); };
-                    Hand.Finger8.MouseLeave -= delegate { Finger8MouseLeave(); };
-                    Hand.Finger9.MouseLeave -= delegate { Finger9MouseLeave(); };
-                    Hand.Finger10.MouseLeave -= delegate { Finger10MouseLeave(); };
+                    Hand.Finger1.MouseLeave -= Finger1MouseLeave;
+                    Hand.Finger2.MouseLeave -= Finger2MouseLeave;
+                    Hand.Finger3.MouseLeave -= Finger3MouseLeave;
+                    Hand.Finger4.MouseLeave -= Finger4MouseLeave;
+                    Hand.Finger5.MouseLeave -= Finger5MouseLeave;
+                    Hand.Finger6.MouseLeave -= Finger6MouseLeave;
+                    Hand.Finger7.MouseLeave -= Finger7MouseLeave;
+                    Hand.Finger8.MouseLeave -= Finger8MouseLeave;
+                    Hand.Finger9.MouseLeave -= Finger9MouseLeave;
+                    Hand.Finger10.MouseLeave -= Finger10MouseLeave;
 
                     // new event for focus
                     
-                    Hand.Finger1.IsKeyboardFocusedChanged -= new DependencyPropertyChangedEventHandler(FingerIsKeyboardFocusedChanged);
-                    Hand.Finger2.IsKeyboardFocusedChanged -= new DependencyPropertyChangedEventHandler(FingerIsKeyboardFocusedChanged);
-                    Hand.Finger3.IsKeyboardFocusedChanged -= new DependencyPropertyChangedEventHandler(FingerIsKeyboardFocusedChanged);
-                    Hand.Finger4.IsKeyboardFocusedChanged -= new DependencyPropertyChangedEventHandler(FingerIsKeyboardFocusedChanged);
-                    Hand.Finger5.IsKeyboardFocusedChanged -= new DependencyPropertyChangedEventHandler(FingerIsKeyboardFocusedChanged);
-                    Hand.Finger6.IsKeyboardFocusedChanged -= new DependencyPropertyChangedEventHandler(FingerIsKeyboardFocusedChanged);
-                    Hand.Finger7.IsKeyboardFocusedChanged -= new DependencyPropertyChangedEventHandler(FingerIsKeyboardFocusedChanged);
-                    Hand.Finger8.IsKeyboardFocusedChanged -= new DependencyPropertyChangedEventHandler(FingerIsKeyboardFocusedChanged);
-                    Hand.Finger9.IsKeyboardFocusedChanged -= new DependencyPropertyChangedEventHandler(FingerIsKeyboardFocusedChanged);
-                    Hand.Finger10.IsKeyboardFocusedChanged -= new DependencyPropertyChangedEventHandler(FingerIsKeyboardFocusedChanged);
+                    Hand.Finger1.IsKeyboardFocusWithinChanged -= new DependencyPropertyChangedEventHandler(FingerIsKeyboardFocusedChanged);
+                    Hand.Finger2.IsKeyboardFocusWithinChanged -= new DependencyPropertyChangedEventHandler(FingerIsKeyboardFocusedChanged);
+                    Hand.Finger3.IsKeyboardFocusWithinChanged -= new DependencyPropertyChangedEventHandler(FingerIsKeyboardFocusedChanged);
+                    Hand.Finger4.IsKeyboardFocusWithinChanged -= new DependencyPropertyChangedEventHandler(FingerIsKeyboardFocusedChanged);
+                    Hand.Finger5.IsKeyboardFocusWithinChanged -= new DependencyPropertyChangedEventHandler(FingerIsKeyboardFocusedChanged);
+                    Hand.Finger6.IsKeyboardFocusWithinChanged -= new DependencyPropertyChangedEventHandler(FingerIsKeyboardFocusedChanged);
+                    Hand.Finger7.IsKeyboardFocusWithinChanged -= new DependencyPropertyChangedEventHandler(FingerIsKeyboardFocusedChanged);
+                    Hand.Finger8.IsKeyboardFocusWithinChanged -= new DependencyPropertyChangedEventHandler(FingerIsKeyboardFocusedChanged);
+                    Hand.Finger9.IsKeyboardFocusWithinChanged -= new DependencyPropertyChangedEventHandler(FingerIsKeyboardFocusedChanged);
+                    Hand.Finger10.IsKeyboardFocusWithinChanged -= new DependencyPropertyChangedEventHandler(FingerIsKeyboardFocusedChanged);
 
                     // MenuEvent is static on FingerControl, so the handler is kept alive by the
                     // class itself. The named-method delegate here does match the one added, so
@@ -1765,26 +1759,26 @@ namespace SyraRia.FPR
 				try
 				{
 
-					// A missing subkey makes OpenSubKey return null, and the chained call then
+					// A missing subkey makes OpenSubKey return null, and GetValue then
 					// throws. The catch falls through to return true.
-					string playerVersion = (string)(Registry.LocalMachine.
-						OpenSubKey("Software").
-						OpenSubKey(@"Microsoft\MediaPlayer\PlayerUpgrade").
-						GetValue("PlayerVersion"));
+					string playerVersion;
+					using (RegistryKey playerKey = Registry.LocalMachine.
+						OpenSubKey(@"Software\Microsoft\MediaPlayer\PlayerUpgrade"))
+					{
+						playerVersion = (string)playerKey.GetValue("PlayerVersion");
+					}
 
 					if (playerVersion != null)
 					{
 						int nCuttingPosition = 0;
 						nCuttingPosition = playerVersion.IndexOf(',');
 
-						// IndexOf returns -1 when there is no comma. -1 passes both checks and
-						// then makes Substring throw, so a version without a comma ends in the
-						// catch and returns true. A leading comma at position 0 falls back to
-						// splitting on the dot.
-						if( nCuttingPosition == 0 || nCuttingPosition > playerVersion.Length - 1 )
+						// IndexOf returns -1 when there is no comma; a missing or leading comma
+						// falls back to splitting on the dot.
+						if( nCuttingPosition <= 0 || nCuttingPosition > playerVersion.Length - 1 )
 						{
 							nCuttingPosition = playerVersion.IndexOf('.');
-							if( nCuttingPosition == 0 || nCuttingPosition > playerVersion.Length - 1) 
+							if( nCuttingPosition <= 0 || nCuttingPosition > playerVersion.Length - 1) 
 							{
 								return false;
 							}

@@ -76,7 +76,11 @@ namespace SyraRia.FPR
 			{					
 				try
 				{
-					string sPlayerVersion = (string)Microsoft.Win32.Registry.LocalMachine.OpenSubKey( "Software" ).OpenSubKey( "Microsoft\\MediaPlayer\\PlayerUpgrade" ).GetValue( "PlayerVersion" );
+					string sPlayerVersion;
+					using ( Microsoft.Win32.RegistryKey objPlayerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey( "Software\\Microsoft\\MediaPlayer\\PlayerUpgrade" ) )
+					{
+						sPlayerVersion = (string)objPlayerKey.GetValue( "PlayerVersion" );
+					}
 					if ( sPlayerVersion != null )
 					{
 						int iTemp		= 0;
@@ -86,14 +90,13 @@ namespace SyraRia.FPR
 						// passes; "9.0.0.2980" gives "9", which fails.
 						iTemp				= sPlayerVersion.IndexOf( ',' );
 
-						// IndexOf returns -1 when the separator is absent. That never satisfies
-						// this test, so Substring(0, -1) throws and the catch falls through to
-						// true.
-						if ( iTemp == 0 || iTemp > ( sPlayerVersion.Length - 1 ) )
+						// IndexOf returns -1 when the separator is absent, which takes the same
+						// path as a separator at the start.
+						if ( iTemp <= 0 || iTemp > ( sPlayerVersion.Length - 1 ) )
 						{
 							iTemp			= sPlayerVersion.IndexOf( '.' );
 
-							if ( iTemp == 0 || iTemp > ( sPlayerVersion.Length - 1 ) )
+							if ( iTemp <= 0 || iTemp > ( sPlayerVersion.Length - 1 ) )
 							{
 								return( false );
 							}

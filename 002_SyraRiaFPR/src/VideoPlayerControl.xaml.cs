@@ -69,7 +69,11 @@ namespace SyraRia.FPR
             {
                 try
                 {
-                    string value = (string)Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software").OpenSubKey("Microsoft\\MediaPlayer\\PlayerUpgrade").GetValue("PlayerVersion");
+                    string value;
+                    using (Microsoft.Win32.RegistryKey objPlayerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\MediaPlayer\\PlayerUpgrade"))
+                    {
+                        value = (string)objPlayerKey.GetValue("PlayerVersion");
+                    }
                     if (value != null)
                     {
                         int comma = 0, VersionIndex = 0;

@@ -68,9 +68,13 @@ namespace SyraRia.FPR
             {
                 try
                 {
-                    // Any missing key throws on the chained OpenSubKey, and the catch falls
-                    // through to return true.
-                    string value = (string)Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software").OpenSubKey("Microsoft\\MediaPlayer\\PlayerUpgrade").GetValue("PlayerVersion");
+                    // A missing key throws on GetValue, and the catch falls through to return
+                    // true.
+                    string value;
+                    using (Microsoft.Win32.RegistryKey objPlayerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\MediaPlayer\\PlayerUpgrade"))
+                    {
+                        value = (string)objPlayerKey.GetValue("PlayerVersion");
+                    }
                     if (value != null)
                     {
                         int comma = 0, VersionIndex = 0;
@@ -137,7 +141,7 @@ namespace SyraRia.FPR
             {
                 if (IsUserEnrolled() == false)
                 {
-                    if (this.Visibility == Visibility.Visible)
+                    if (this.IsVisible == true)
                     {
 
                         try
