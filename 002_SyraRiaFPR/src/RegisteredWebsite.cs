@@ -104,7 +104,7 @@ namespace SyraRia.FPR
             {
                 if (b_IsDefaultInQL == value) return;
                 b_IsDefaultInQL = value;
-                OnPropertyChanged(new PropertyChangedEventArgs("DefaultRadioBtn"));
+                OnPropertyChanged(new PropertyChangedEventArgs("DefaultInQL"));
             }
         }
 

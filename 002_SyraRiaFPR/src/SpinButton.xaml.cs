@@ -64,12 +64,12 @@ namespace SyraRia.FPR
         }
 
         /// <summary>
-        /// This writes the new Maximum into the text box, not the current Value; the text handler
-        /// then clamps or stores it, so Value can move to the new Maximum.
+        /// This writes the current Value into the text box, or the new Maximum when Value is above
+        /// it; the text handler then stores it, so only a Value above the new Maximum moves to it.
         /// </summary>
         public static void OnMaximumNumChanged(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
-            ((SpinButton)obj).OnValueChanged((int)args.NewValue);
+            ((SpinButton)obj).OnValueChanged(Math.Min(((SpinButton)obj).Value, (int)args.NewValue));
         }
 
         public static readonly DependencyProperty MinimumNum = DependencyProperty.RegisterAttached("Minimum",

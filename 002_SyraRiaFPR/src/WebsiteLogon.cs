@@ -431,8 +431,7 @@ namespace SyraRia.FPR
             }
             foreach (RegisteredWebsite objSite in lstRegisteredWebsites)
             {
-                // The first item reuses the objects created above and does not copy CommonId,
-                // unlike later items.
+                // The first item reuses the objects created above.
                 if (lstWDSWebsite.Count == 0)
                 {
                     if (m_objLogger != null)
@@ -445,6 +444,7 @@ namespace SyraRia.FPR
                     objProfile.FormId = objSite.FormID;
                     objProfile.IsLogInWithFP = objSite.LogInStatus;
                     objProfile.FullAddress = objSite.FullAddress;
+                    objProfile.CommonId = objSite.CommonId;
 
                     eachSite.Name = objSite.Address;
                     if (objSite.DefaultInQL)
