@@ -555,7 +555,8 @@ namespace SyraRia.TouchControl
             {
                 if (m_Logger != null)
                     m_Logger.Trace("Entering TouchControlConfig_SensorStatusHandler()");
-                bool bSensorConnected = false;
+                // Only a detect or remove event changes the sensor state.
+                bool bSensorConnected = m_IsSensorConnected;
                 bool bFingerOn = false;
 
                 switch (objSensorEvent.EventType)

@@ -144,6 +144,14 @@ namespace SyraRia.Tests
             me.Fingers.Add(new FingerTemplate(eFingerType.RightIndex, TouchControlData.Sample("cfg-index")));
             Assert.Equal(new[] { eConfigUpdatedEventType.ConfigUpdated_Event_QLEnabled, eConfigUpdatedEventType.ConfigUpdated_Event_LEDEnabled,
                 eConfigUpdatedEventType.ConfigUpdated_Event_TouchControlEnabled, eConfigUpdatedEventType.ConfigUpdated_Event_AnyUserEnrolled }, changeOnDisk(me));
+
+            // A touch is a finger on the sensor, not a change of the sensor.
+            lock (events) events.Clear();
+            Sensor.Touch(TouchControlData.Sample("cfg-touch"));
+            Sensor.WaitFor(() => { lock (events) return events.Count > 0; }, 10);
+            Thread.Sleep(500);
+            lock (events) Assert.Equal(new[] { eConfigUpdatedEventType.ConfigUpdated_Event_SensorFingerOn }, events.ToArray());
+            Assert.True(config.IsSensorConnected);
         }
 
         [Fact]
