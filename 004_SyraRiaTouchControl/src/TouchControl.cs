@@ -229,8 +229,8 @@ namespace SyraRia.TouchControl
                     m_objmessageHandler = new WindowsSessionMessageHandler();
                     m_objmessageHandler.WindowsSessionMessageRecieved += new WindowsSessionMessageDelegate(m_messageHandler_WindowsSessionMessageRecieved);
 
-                    // Created signaled. The worker calls Reset before every wait, so this start
-                    // state never lets a wait fall through.
+                    // Created signaled, so the worker's first wait falls through once and it
+                    // checks its conditions again.
                     m_EventWorkerRest = new ManualResetEvent(true);
 					
                     // We have a dummy modal dialog to keep the application running
@@ -465,11 +465,12 @@ namespace SyraRia.TouchControl
                             if (m_Logger != null)
                                 m_Logger.Trace("Before wait m_EventWorkerRest");
 
-                            // Reset comes before the wait, so only a Set made after this point
-                            // wakes the worker. Set is called by the config handler, by the LED
-                            // handler and by QuitWorkerThread.
-                            m_EventWorkerRest.Reset();
+                            // Reset comes after the wait, and the conditions are checked again
+                            // below, so a Set made after the check above is never lost. Set is
+                            // called by the config handler, by the LED handler and by
+                            // QuitWorkerThread.
                             m_EventWorkerRest.WaitOne();
+                            m_EventWorkerRest.Reset();
 
                             if (m_Logger != null)
                                 m_Logger.Trace("m_EventWorkerRest signaled");
