@@ -181,6 +181,7 @@ namespace SyraRia.TouchControl
                                             Process objControlPanel = new Process();
                                             objControlPanel.StartInfo = new ProcessStartInfo(ControlPanelPath);
                                             objControlPanel.Start();
+                                            objControlPanel.Dispose();
                                         }
                                     }
 
@@ -379,6 +380,7 @@ namespace SyraRia.TouchControl
                                     objAutorun.StartInfo.WorkingDirectory = objFileInfo.DirectoryName;
                                     objAutorun.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
                                     objAutorun.Start();
+                                    objAutorun.Dispose();
                                 }
                             }
 

@@ -136,6 +136,8 @@ namespace SyraRia.TouchControl
             }
             finally
             {
+                // Unsubscribed here too, in case no report came; removing it again is harmless.
+                CAuthenticationModule.GetInstance().IdentificationUpdateForTouchControl -= new IdentificationForTouchControlDelegate(IdentificationForTouchControlHandler);
                 // These are copied in finally, so the state the handler left is returned even if
                 // an exception was thrown.
                 TouchControlTransactionEventReturn.TransactionResult = m_UserIdentified;

@@ -23,8 +23,7 @@ namespace SyraRia.TouchControl
         private Thread m_thdTouchToLaunch;
 
         /// <summary>
-        /// Blocks a second start while the splash process is running. Two events arriving close
-        /// together can still both pass before this is set.
+        /// Blocks a second start while the splash process is running; set before its thread starts.
         /// </summary>
         private Boolean m_IsAPPRunning = false; 
 
@@ -108,6 +107,7 @@ namespace SyraRia.TouchControl
 
                                 m_thdTouchToLaunch.SetApartmentState(ApartmentState.STA);
                                 m_thdTouchToLaunch.Priority = ThreadPriority.Normal;
+                                m_IsAPPRunning = true;
                                 m_thdTouchToLaunch.Start();
                             }
 
@@ -161,9 +161,10 @@ namespace SyraRia.TouchControl
                 // after the app exits.
                 SetRunFromTTLStatus(1);
                 Process partyoningProcess = Process.Start(strDirPath + "SyraRia.SplashScreen.exe");
-                // Blocks this thread until the splash process exits. If Start throws, neither the
-                // running flag nor the status is reset.
+                // Blocks this thread until the splash process exits. If Start throws, the catch
+                // resets the running flag and the status.
                 partyoningProcess.WaitForExit();
+                partyoningProcess.Dispose();
                 m_IsAPPRunning = false;
                 SetRunFromTTLStatus(0);
             }
@@ -175,6 +176,8 @@ namespace SyraRia.TouchControl
                     m_Logger.Error("Exception Occured in ThreadProc(): " + exc.Message);
                 }
                 #endregion
+                m_IsAPPRunning = false;
+                SetRunFromTTLStatus(0);
             }
             finally
             {
