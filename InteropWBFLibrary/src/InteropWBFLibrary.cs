@@ -9,7 +9,7 @@ namespace InteropWBFLibrary
     /// Dispatch-only source interface, so events are raised through IDispatch::Invoke by DispId,
     /// not by vtable slot.
     /// </summary>
-    [ComImport, Guid("490b39cf-3f3d-4e3a-a7b0-2bda146995a1"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch), TypeLibType(((short)(TypeLibTypeFlags.FDispatchable)))]
+    [ComImport, Guid("490b39cf-3f3d-4e3a-a7b0-2bda146995a1"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch), TypeLibType(TypeLibTypeFlags.FDispatchable)]
     public interface _IWBFControllerEvents
     {
         
@@ -38,7 +38,7 @@ namespace InteropWBFLibrary
     /// Dual interface: member order and DispIds must match the native type library, since
     /// early-bound calls go through the vtable.
     /// </summary>
-    [ComImport, Guid("92de2298-ac1b-4e0e-b219-d5d81a2dc477"), TypeLibType(((short)(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FDispatchable)))]
+    [ComImport, Guid("92de2298-ac1b-4e0e-b219-d5d81a2dc477"), TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FDispatchable)]
     public interface IWBFController2 : IWBFController
     {
         
