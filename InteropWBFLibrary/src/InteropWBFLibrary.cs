@@ -2,7 +2,6 @@ namespace InteropWBFLibrary
 {
     using System;
     using System.Runtime.InteropServices;
-    using System.Security.Permissions;
     
     
     /// <summary>
@@ -61,7 +60,7 @@ namespace InteropWBFLibrary
         bool AbortTransaction();
         
         [DispId(7)]
-        void WinBioSetCredentialPasswordGeneric([MarshalAs(UnmanagedType.BStr)] string sPaasword);
+        void WinBioSetCredentialPasswordGeneric([MarshalAs(UnmanagedType.BStr)] string sPassword);
         
         /// <summary>
         /// Both arguments are in-out; the caller passes values in and reads the updated count and

@@ -95,11 +95,11 @@ namespace WBFControllerStub
             return true;
         }
 
-        public void WinBioSetCredentialPasswordGeneric(string sPaasword)
+        public void WinBioSetCredentialPasswordGeneric(string sPassword)
         {
             lock (m_Lock)
             {
-                m_Passwords[CurrentIdentity] = sPaasword;
+                m_Passwords[CurrentIdentity] = sPassword;
             }
         }
 
