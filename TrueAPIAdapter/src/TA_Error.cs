@@ -26,31 +26,18 @@ namespace TrueAPIAdapter
         [System.Runtime.CompilerServices.SpecialName]
         public static TA_Error op_Implicit(ref short ta_Error)
         {
-            TA_Error ret = new TA_Error(ref ta_Error);
-            return ret;
+            return new TA_Error(ref ta_Error);
         }
 
         public static implicit operator TA_Error(TA_ErrorKinds ta_ErrorKind)
         {
-            TA_Error ret;
-            short actual;
-
-            actual = (short)ta_ErrorKind;
-
-            ret = new TA_Error(ref actual);
-            return ret;
-
+            short code = (short)ta_ErrorKind;
+            return new TA_Error(ref code);
         }
         public static implicit operator TA_Error(NativeAPI.TA_ErrorKinds ta_ErrorKind)
         {
-            TA_Error ret;
-            short actual;
-
-            actual = (short)ta_ErrorKind;
-
-            ret = new TA_Error(ref actual);
-            return ret;
-
+            short code = (short)ta_ErrorKind;
+            return new TA_Error(ref code);
         }
 
         public static implicit operator short(TA_Error ta_Error)
@@ -61,9 +48,7 @@ namespace TrueAPIAdapter
         {
             // A code with no matching TA_ErrorKinds member yields null from GetName.
             TA_ErrorKinds kind = (TA_ErrorKinds)ta_Error.m_TA_Error;
-            string str = System.Enum.GetName((kind).GetType(), kind);
-
-            return str;
+            return System.Enum.GetName(kind.GetType(), kind);
         }
         /// <summary>
         /// Marshalled as one byte so native callers see a 1-byte boolean.
@@ -71,10 +56,8 @@ namespace TrueAPIAdapter
         [return: MarshalAs(UnmanagedType.U1)]
         public static implicit operator bool(TA_Error ta_Error)
         {
-            bool ret;
             // True means an error is set, so "if (err)" reads as "failed".
-            ret = (ta_Error.m_TA_Error != 0) ? true : false;
-            return ret;
+            return ta_Error.m_TA_Error != 0;
         }
     }
 }

@@ -11,6 +11,6 @@ namespace TrueAPIAdapter
         /// Always returns NotImplemented and leaves bufLen unchanged.
         /// </summary>
         public static TA_Error TA_Execute(short what, TA_String xml, ref uint bufLen)
-        { return (TA_Error)TA_ErrorKinds.TA_Err_NotImplemented; }
+        { return TA_ErrorKinds.TA_Err_NotImplemented; }
     }
 }
