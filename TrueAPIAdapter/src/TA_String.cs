@@ -10,18 +10,12 @@ namespace TrueAPIAdapter
 
         public TA_String(string ta_String)
         {
-            int i, index;
-            string str = null;
             // Each char is narrowed by a plain cast, so only its low 8 bits are kept; a char above
             // 255 loses its high bits. A null string throws here.
             this.m_TA_String = new sbyte[ta_String.Length];
-            index = 0;
-            str = ta_String;
-            for (i = 0; i < str.Length; i++)
+            for (int i = 0; i < ta_String.Length; i++)
             {
-                char c = str[i];
-                this.m_TA_String[index] = (sbyte)c;
-                index++;
+                this.m_TA_String[i] = (sbyte)ta_String[i];
             }
         }
         public TA_String(TA_String ta_String)
@@ -41,7 +35,7 @@ namespace TrueAPIAdapter
 
             // Null and empty both map to a single zero byte, so callers never receive a
             // zero-length or null buffer.
-            if ((object)ta_String == (object)null)
+            if ((object)ta_String == null)
             {
                 ret = new sbyte[1];
             }
@@ -60,15 +54,11 @@ namespace TrueAPIAdapter
 
         public static implicit operator TA_String(string ta_String)
         {
-            TA_String ret = new TA_String(ta_String);
-
-            return ret;
+            return new TA_String(ta_String);
         }
         public static implicit operator TA_String(sbyte[] ta_String)
         {
-            TA_String ret = new TA_String(ta_String);
-
-            return ret;
+            return new TA_String(ta_String);
         }
         public static implicit operator string(TA_String ta_String)
         {
@@ -80,9 +70,7 @@ namespace TrueAPIAdapter
                 // sign-extending them.
                 chars[i] = (char)(byte)data[i];
             }
-            string ret = new string(chars);
-
-            return ret;
+            return new string(chars);
         }
     }
 }
