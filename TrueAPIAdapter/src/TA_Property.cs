@@ -20,22 +20,19 @@ namespace TrueAPIAdapter
         /// </summary>
         public TA_Property(TA_Card_Property prop, string ta_String)
         {
-            TA_Property obj = null;
-            obj = (TA_Property)ta_String;
+            TA_Property obj = ta_String;
             obj.m_TA_PropName = System.Enum.GetName(prop.GetType(), prop);
             this.op_Assign(obj);
         }
         public TA_Property(TA_App_Property prop, string ta_String)
         {
-            TA_Property obj = null;
-            obj = (TA_Property)ta_String;
+            TA_Property obj = ta_String;
             obj.m_TA_PropName = System.Enum.GetName(prop.GetType(), prop);
             this.op_Assign(obj);
         }
         public TA_Property(TA_Identity_Property prop, string ta_String)
         {
-            TA_Property obj = null;
-            obj = (TA_Property)ta_String;
+            TA_Property obj = ta_String;
             obj.m_TA_PropName = System.Enum.GetName(prop.GetType(), prop);
             this.op_Assign(obj);
         }
@@ -45,29 +42,28 @@ namespace TrueAPIAdapter
         /// </summary>
         public TA_Property(TA_API_Context_Property prop, string ta_String)
         {
-            TA_Property obj = null;
+            TA_Property obj;
             switch (prop)
             {
                 case TA_API_Context_Property.TA_API_HasSensor:
                 case TA_API_Context_Property.TA_API_AllowWindowsPassword:
-                    // Relies on a bool conversion to TA_Property that is defined outside this
-                    // file.
-                    obj = (TA_Property)System.Convert.ToBoolean(ta_String);
+                    // Relies on the bool conversion in TA_Property.Values.cs.
+                    obj = System.Convert.ToBoolean(ta_String);
                     break;
 
                 case TA_API_Context_Property.TA_API_EventMask:
                 case TA_API_Context_Property.TA_API_VerifyTimeoutSecs:
-                    obj = (TA_Property)System.Convert.ToUInt32(ta_String);
+                    obj = System.Convert.ToUInt32(ta_String);
                     break;
 
                 case TA_API_Context_Property.TA_API_LastError:
                     TA_ErrorKinds errorKind =
                            (TA_ErrorKinds)System.Enum.Parse(typeof(TA_ErrorKinds), ta_String);
-                    obj = (TA_Property)errorKind;
+                    obj = errorKind;
                     break;
 
                 default:
-                    obj = (TA_Property)ta_String;
+                    obj = ta_String;
                     break;
             }
             
@@ -75,7 +71,6 @@ namespace TrueAPIAdapter
             // no name.
             obj.m_TA_PropName = System.Enum.GetName(prop.GetType(), prop);
             this.op_Assign(obj);
-            return;
         }
         [System.Runtime.CompilerServices.SpecialName]
         public TA_Property op_Assign(TA_Property ta_Property)
@@ -91,12 +86,7 @@ namespace TrueAPIAdapter
 
         public static implicit operator TA_Property(string ta_String)
         {
-            int i;
-            TA_Property property = null;
-            int index;
-            string str = null;
-            property = new TA_Property();
-            index = 0;
+            TA_Property property = new TA_Property();
             // Compared before the byte copy, so these two words become booleans and never text.
             if (ta_String.ToLower() == "false")
                 return false;
@@ -106,13 +96,10 @@ namespace TrueAPIAdapter
             // No terminator is added: size equals the character count, so "abc" gives 3 bytes,
             // size 3.
             property.SetSize(ta_String.Length);
-            str = ta_String;
-            for (i = 0; i < str.Length; i++)
+            for (int i = 0; i < ta_String.Length; i++)
             {
-                char c = str[i];
                 // Keeps only the low 8 bits of each char, as TA_String does.
-                property.m_TA_PropData[index] = (sbyte)c;
-                index++;
+                property.m_TA_PropData[i] = (sbyte)ta_String[i];
             }
             return property;
         }
