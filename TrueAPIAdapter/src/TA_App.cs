@@ -11,7 +11,7 @@ namespace TrueAPIAdapter
         }
 
         /// <summary>
-        /// Native release runs only from Dispose(true); with no finalizer shown, a handle never
+        /// Native release runs only from Dispose(true); there is no finalizer, so a handle never
         /// disposed is not released.
         /// </summary>
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
@@ -19,7 +19,6 @@ namespace TrueAPIAdapter
             if (disposing)
             {
                 this.Destructor();
-                return;
             }
         }
         public void Dispose()
