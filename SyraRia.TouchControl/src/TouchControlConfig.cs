@@ -274,9 +274,9 @@ namespace SyraRia.TouchControl
                     m_IsTouchControlEnabled = false;
                 }
 
-                // The user collection is used only when the call returns 1. Any other result falls
+                // The user collection is used only when the call returns STATUS_EDS_SUCCESS. Any other result falls
                 // back to an empty list, so no user counts as enrolled.
-                if (CEnrollmentDatastore.GetInstance().GetAllUsersInfo(out m_objUserCollection) == 1)
+                if (CEnrollmentDatastore.GetInstance().GetAllUsersInfo(out m_objUserCollection) == (int)EDSStatus.STATUS_EDS_SUCCESS)
                 {
                     m_objUserCollection.GetAllUsersFingerTemplates(out m_lstFingerTemplates);
                 }
@@ -382,7 +382,7 @@ namespace SyraRia.TouchControl
 
                 // The collection and template list fields are replaced on every update, even when
                 // no event follows.
-                if (CEnrollmentDatastore.GetInstance().GetAllUsersInfo(out m_objUserCollection) == 1)
+                if (CEnrollmentDatastore.GetInstance().GetAllUsersInfo(out m_objUserCollection) == (int)EDSStatus.STATUS_EDS_SUCCESS)
                 {
                     m_objUserCollection.GetAllUsersFingerTemplates(out m_lstFingerTemplates);
                 }

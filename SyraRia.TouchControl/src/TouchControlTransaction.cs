@@ -275,7 +275,7 @@ namespace SyraRia.TouchControl
                                 // reported only if SetAutoLogonUsers succeeds, but
                                 // ClearAutoLogonUser runs even when it then fails. Otherwise
                                 // SaveFUSInfo stores the credentials directly.
-                                if (CEnrollmentDatastore.GetInstance().GetAllUsersInfo(out m_EDSUserCollection) == 1)
+                                if (CEnrollmentDatastore.GetInstance().GetAllUsersInfo(out m_EDSUserCollection) == (int)EDSStatus.STATUS_EDS_SUCCESS)
                                 {
                                     if (m_Logger != null)
                                     {
@@ -315,7 +315,7 @@ namespace SyraRia.TouchControl
                                         m_Logger.Trace("Not Security Sensor: Use Flash to store");
                                     }
                                     
-                                    if (CEnrollmentDatastore.GetInstance().GetAllUsersInfo(out m_EDSUserCollection) == 1)
+                                    if (CEnrollmentDatastore.GetInstance().GetAllUsersInfo(out m_EDSUserCollection) == (int)EDSStatus.STATUS_EDS_SUCCESS)
                                     {
                                         if(m_Logger != null)
                                         {
@@ -345,7 +345,7 @@ namespace SyraRia.TouchControl
                                     }
                                     // This branch has no SaveFUSInfo fallback, so if
                                     // GetAllUsersInfo fails the result stays NOTCURRENTUSER.
-                                    if (CEnrollmentDatastore.GetInstance().GetAllUsersInfo(out m_EDSUserCollection) == 1)
+                                    if (CEnrollmentDatastore.GetInstance().GetAllUsersInfo(out m_EDSUserCollection) == (int)EDSStatus.STATUS_EDS_SUCCESS)
                                     {
                                         if (m_Logger != null)
                                         {
