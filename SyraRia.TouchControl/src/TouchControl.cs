@@ -241,7 +241,7 @@ namespace SyraRia.TouchControl
                     // path as a resume (false). Every other case takes the power-status-change
                     // path (true).
                     if (InstallationUtilities.GetCustomID() == (int)customEdition.CUSTOM_TORRITIX
-                        && (int)SystemInformation.PowerStatus.PowerLineStatus == (int)PowerLineStatus.Offline)
+                        && SystemInformation.PowerStatus.PowerLineStatus == PowerLineStatus.Offline)
                     {
                         TriggerLED(false);
                     }
@@ -643,7 +643,7 @@ namespace SyraRia.TouchControl
                         // non-security case falls through to disk storage (false).
                         if (iPacketSize == 9552 || iPacketSize == 5632)
                         {
-                            if ((int)InstallationUtilities.GetCustomID() == (int)customEdition.CUSTOM_DEFAULT)
+                            if (InstallationUtilities.GetCustomID() == (int)customEdition.CUSTOM_DEFAULT)
                             {
                                 if (bSupportCompareOnChip == true && bSupportPowerOnFpFlash == false)
                                 {
