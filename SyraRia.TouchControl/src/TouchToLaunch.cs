@@ -160,11 +160,11 @@ namespace SyraRia.TouchControl
                 // Flags run-from-touch (1) for the launched app while it runs, and resets it to 0
                 // after the app exits.
                 SetRunFromTTLStatus(1);
-                Process partyoningProcess = Process.Start(strDirPath + "SyraRia.SplashScreen.exe");
+                Process objSplashProcess = Process.Start(strDirPath + "SyraRia.SplashScreen.exe");
                 // Blocks this thread until the splash process exits. If Start throws, the catch
                 // resets the running flag and the status.
-                partyoningProcess.WaitForExit();
-                partyoningProcess.Dispose();
+                objSplashProcess.WaitForExit();
+                objSplashProcess.Dispose();
                 m_IsAPPRunning = false;
                 SetRunFromTTLStatus(0);
             }
