@@ -613,14 +613,14 @@ namespace SyraRia.TouchControl
             try
             {
                 bool bIsSecuritySensor = false;
-                bool bIsFvs = false;
-                int iPacketSize = 0;
+                bool bIsFlashStorage = false;
+                int iSensorID = 0;
                 bool bSupportCompareOnChip = false;
                 bool bSupportPowerOnFpFlash = false;
                 
                 if (COAEStub.GetInstance().GetSensorAllProperty(out bIsSecuritySensor,
-                    out bIsFvs,
-                    out iPacketSize,
+                    out bIsFlashStorage,
+                    out iSensorID,
                     out bSupportCompareOnChip,
                     out bSupportPowerOnFpFlash))
                 {
@@ -637,11 +637,11 @@ namespace SyraRia.TouchControl
                         if (m_Logger != null)
                             m_Logger.Trace("Not Security Sensor");
 
-                        // Sensor storage is used for a non-security sensor only when the packet
-                        // size is one of these two values, the edition is CUSTOM_DEFAULT,
+                        // Sensor storage is used for a non-security sensor only when the sensor
+                        // ID is one of these two values, the edition is CUSTOM_DEFAULT,
                         // compare-on-chip is supported and power-on flash is not. Every other
                         // non-security case falls through to disk storage (false).
-                        if (iPacketSize == 9552 || iPacketSize == 5632)
+                        if (iSensorID == 9552 || iSensorID == 5632)
                         {
                             if (InstallationUtilities.GetCustomID() == (int)customEdition.CUSTOM_DEFAULT)
                             {

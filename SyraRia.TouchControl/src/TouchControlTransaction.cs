@@ -170,9 +170,9 @@ namespace SyraRia.TouchControl
             try
             {
                 EDSUserCollection m_EDSUserCollection = null;
-                bool bFUSEnabled = false;
-                bool bIsFUSUser = false;
-                int FUSMode = 0;
+                bool bSupportCompareOnChip = false;
+                bool bSupportPowerOnFpFlash = false;
+                int iSensorID = 0;
                 bool bIsFlashStorage = false;
                 bool bIsSecuritySensor = false;
                 byte[] byT_UserName = null;
@@ -260,7 +260,7 @@ namespace SyraRia.TouchControl
                         if (m_Logger != null)
                             m_Logger.Trace("Start save FUS info");                        
 
-                        if (COAEStub.GetInstance().GetSensorAllProperty(out bIsSecuritySensor, out bIsFlashStorage, out FUSMode, out bFUSEnabled, out bIsFUSUser))
+                        if (COAEStub.GetInstance().GetSensorAllProperty(out bIsSecuritySensor, out bIsFlashStorage, out iSensorID, out bSupportCompareOnChip, out bSupportPowerOnFpFlash))
                         {
                             if (bIsSecuritySensor)
                             {
@@ -304,10 +304,10 @@ namespace SyraRia.TouchControl
                                 {
                                     m_Logger.Trace("Not Security Sensor");
                                 }
-                                // Flash is used only when FUSMode is one of these two values, the
-                                // sensor has flash storage and bIsFUSUser is false. Any other
+                                // Flash is used only when iSensorID is one of these two values, the
+                                // sensor has flash storage and bSupportPowerOnFpFlash is false. Any other
                                 // combination takes the disk branch below.
-                                if (((FUSMode == 0x2550) || (FUSMode == 0x1600)) && (bIsFlashStorage == true) && (bIsFUSUser == false))
+                                if (((iSensorID == 0x2550) || (iSensorID == 0x1600)) && (bIsFlashStorage == true) && (bSupportPowerOnFpFlash == false))
                                 {
                                     //Non Secure Sensor Or Secure Sensor in Basic Mode: Use flash to store Credentials
                                     if (m_Logger != null)
