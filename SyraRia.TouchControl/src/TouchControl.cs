@@ -609,7 +609,7 @@ namespace SyraRia.TouchControl
                 m_Logger.Trace("Entering IsFusUserEnrolled()");
 
             // Stays false when the sensor properties cannot be read or when any call throws.
-            bool bist50x0 = false;
+            bool bIsFusUserEnrolled = false;
             try
             {
                 bool bIsSecuritySensor = false;
@@ -630,7 +630,7 @@ namespace SyraRia.TouchControl
                         if (m_Logger != null)
                             m_Logger.Trace("Security Sensor in Enhanced mode");
 
-                        bist50x0 = CEnrollmentDatastore.GetInstance().GetFusUser(strusername, strdomainname, true, bIsSecuritySensor);
+                        bIsFusUserEnrolled = CEnrollmentDatastore.GetInstance().GetFusUser(strusername, strdomainname, true, bIsSecuritySensor);
                     }
                     else if (bIsSecuritySensor == false)
                     {
@@ -650,8 +650,8 @@ namespace SyraRia.TouchControl
                                     if (m_Logger != null)
                                         m_Logger.Trace("Not Security Sensor: Use Flash to store");
 
-                                    bist50x0 = CEnrollmentDatastore.GetInstance().GetFusUser(strusername, strdomainname, true, bIsSecuritySensor);
-                                    return bist50x0;
+                                    bIsFusUserEnrolled = CEnrollmentDatastore.GetInstance().GetFusUser(strusername, strdomainname, true, bIsSecuritySensor);
+                                    return bIsFusUserEnrolled;
                                 }
                             }
                         }
@@ -659,7 +659,7 @@ namespace SyraRia.TouchControl
                         if (m_Logger != null)
                             m_Logger.Trace("Not Security Sensor: Use HDD to store");
 
-                        bist50x0 = CEnrollmentDatastore.GetInstance().GetFusUser(strusername, strdomainname, false, bIsSecuritySensor);
+                        bIsFusUserEnrolled = CEnrollmentDatastore.GetInstance().GetFusUser(strusername, strdomainname, false, bIsSecuritySensor);
                     }
                 }
             }
@@ -671,10 +671,10 @@ namespace SyraRia.TouchControl
             finally
             {
                 if (m_Logger != null)
-                    m_Logger.Trace("Exiting IsFusUserEnrolled() With Return: " + bist50x0);
+                    m_Logger.Trace("Exiting IsFusUserEnrolled() With Return: " + bIsFusUserEnrolled);
             }
             
-            return bist50x0;
+            return bIsFusUserEnrolled;
         }
 
         /// <summary>
