@@ -250,14 +250,14 @@ namespace SyraRia.FPR
         {
             if (!CEnrollmentModule.GetInstance().IsSensorConnected())
                 return;
-            IList<object> foo = null;
-            foo = dataGrid1.SelectedItems;
+            IList<object> lstSelectedUsers = null;
+            lstSelectedUsers = dataGrid1.SelectedItems;
 
-            if (foo != null)
+            if (lstSelectedUsers != null)
             {
                 // All rows selected by a member of the administrator group takes the
                 // wipe-everything path; anyone else, or a partial selection, deletes user by user.
-                if (foo.Count == ManageUser.m_lstManageUserData.Count && m_UserGroup == "Administrator")
+                if (lstSelectedUsers.Count == ManageUser.m_lstManageUserData.Count && m_UserGroup == "Administrator")
                 {
                     if (m_objLogger != null)
                     {
@@ -280,7 +280,7 @@ namespace SyraRia.FPR
                     SyraRiaMessageBox obSyraRiaMessageBox = new SyraRiaMessageBox();
                     if (obSyraRiaMessageBox.ShowMyDialog(Mui.GetString("info-select-sensor"), MessageBoxButton.OKCancel))
                     {
-                        foreach (ManageUserData objManageUserData in foo)
+                        foreach (ManageUserData objManageUserData in lstSelectedUsers)
                         {
                             DeleteUserData(objManageUserData.UserName, objManageUserData.DomainName);
 
@@ -362,12 +362,12 @@ namespace SyraRia.FPR
         /// </summary>
         void btnOkClick(object sender, RoutedEventArgs e)
         {
-            IList<object> foo = null;
-            foo = dataGrid2.SelectedItems;
+            IList<object> lstSelectedFingers = null;
+            lstSelectedFingers = dataGrid2.SelectedItems;
 
-            if (foo != null)
+            if (lstSelectedFingers != null)
             {
-                if (foo.Count == ManageUser.m_lstUserData.Count)
+                if (lstSelectedFingers.Count == ManageUser.m_lstUserData.Count)
                 {
 
                     SyraRiaMessageBox obSyraRiaMessageBox = new SyraRiaMessageBox();
@@ -394,41 +394,41 @@ namespace SyraRia.FPR
                         m_objLogger.Trace("delete some finger");
                     }
                     List<ManageUserData> lstManageUserData = new List<ManageUserData>();
-                    ManageUserData foo1 = new ManageUserData();
-                    bool db_found = false;
+                    ManageUserData objNewDeleteData = new ManageUserData();
+                    bool bFound = false;
                     // Groups the selected finger rows by user and domain, counting how many
                     // fingers were picked per user. Two rows for the same user give one entry with
                     // FingerCount 2.
-                    foreach (UserData objUserData in foo)
+                    foreach (UserData objUserData in lstSelectedFingers)
                     {
-                        db_found = false;
+                        bFound = false;
                         if (lstManageUserData == null)
                         {
-                            foo1.UserName = objUserData.UserName;
-                            foo1.DomainName = objUserData.DomainName;
-                            foo1.FingerCount = 1;
-                            lstManageUserData.Add(foo1);
+                            objNewDeleteData.UserName = objUserData.UserName;
+                            objNewDeleteData.DomainName = objUserData.DomainName;
+                            objNewDeleteData.FingerCount = 1;
+                            lstManageUserData.Add(objNewDeleteData);
                         }
                         else
                         {
                             // Matching needs both user name and domain, so the same name in two
                             // domains stays two entries.
-                            foreach (ManageUserData foo12 in lstManageUserData)
+                            foreach (ManageUserData objDeleteData in lstManageUserData)
                             {
-                                if (foo12.UserName == objUserData.UserName && foo12.DomainName == objUserData.DomainName)
+                                if (objDeleteData.UserName == objUserData.UserName && objDeleteData.DomainName == objUserData.DomainName)
                                 {
-                                    db_found = true;
-                                    foo12.FingerCount++;
+                                    bFound = true;
+                                    objDeleteData.FingerCount++;
                                     break;
                                 }
                             }
-                            if (!db_found)
+                            if (!bFound)
                             {
-                                foo1 = new ManageUserData();
-                                foo1.UserName = objUserData.UserName;
-                                foo1.DomainName = objUserData.DomainName;
-                                foo1.FingerCount = 1;
-                                lstManageUserData.Add(foo1);
+                                objNewDeleteData = new ManageUserData();
+                                objNewDeleteData.UserName = objUserData.UserName;
+                                objNewDeleteData.DomainName = objUserData.DomainName;
+                                objNewDeleteData.FingerCount = 1;
+                                lstManageUserData.Add(objNewDeleteData);
                             }
                         }
 
@@ -437,14 +437,14 @@ namespace SyraRia.FPR
                     {
                         m_objLogger.Trace("delete user count = " + lstManageUserData.Count);
                     }
-                    db_found = false;
+                    bFound = false;
 
                     if (m_objLogger != null)
                     {
                         m_objLogger.Trace("ManageUser.m_lstManageUserData user count = " + ManageUser.m_lstManageUserData.Count);
                     }
 
-                    // Sets db_found when any selected user's count of picked fingers equals that
+                    // Sets bFound when any selected user's count of picked fingers equals that
                     // same user's finger count in the user list, i.e. all of a user's fingers
                     // are picked. Later rows cannot clear it.
                     foreach (ManageUserData objDeleteData in lstManageUserData)
@@ -454,24 +454,24 @@ namespace SyraRia.FPR
                             if (objDeleteData.UserName == objEnrolledData.UserName && objDeleteData.DomainName == objEnrolledData.DomainName
                                 && objDeleteData.FingerCount == objEnrolledData.FingerCount)
                             {
-                                db_found = true;
+                                bFound = true;
                                 break;
                             }
                         }
                     }
                     if (m_objLogger != null)
                     {
-                        m_objLogger.Trace("db_found = " + db_found);
+                        m_objLogger.Trace("db_found = " + bFound);
                     }
-                    // When db_found is set, one confirmation covers the whole batch and
+                    // When bFound is set, one confirmation covers the whole batch and
                     // DeleteSelectFinger runs without further prompts; otherwise DeleteOneFinger
                     // runs per row and asks only when a row is its user's last finger.
-                    if (db_found)
+                    if (bFound)
                     {
                         SyraRiaMessageBox obSyraRiaMessageBox = new SyraRiaMessageBox();
                         if (obSyraRiaMessageBox.ShowMyDialog(Mui.GetString("info-select-sensor"), MessageBoxButton.OKCancel))
                         {
-                            foreach (UserData objUserData in foo)
+                            foreach (UserData objUserData in lstSelectedFingers)
                             {
                                 DeleteSelectFinger(objUserData.UserName, objUserData.DomainName, objUserData.FingerIndex);
                             }
@@ -486,7 +486,7 @@ namespace SyraRia.FPR
                     }
                     else
                     {
-                        foreach (UserData objUserData in foo)
+                        foreach (UserData objUserData in lstSelectedFingers)
                         {
                             DeleteOneFinger(objUserData.UserName, objUserData.DomainName, objUserData.FingerIndex);
                         }
@@ -589,12 +589,12 @@ namespace SyraRia.FPR
         {
             try
             {
-                IList<object> foo = null;
-                foo = dataGrid1.SelectedItems;
+                IList<object> lstSelectedUsers = null;
+                lstSelectedUsers = dataGrid1.SelectedItems;
 
-                if (foo != null)
+                if (lstSelectedUsers != null)
                 {
-                    if (foo.Count > 0)
+                    if (lstSelectedUsers.Count > 0)
                     {
                         // The export needs a fingerprint match of the current session user;
                         // m_bverifyuser is reset to false first and set only by the VERIFIED
@@ -627,7 +627,7 @@ namespace SyraRia.FPR
 
                     // Exporting every listed user (more than one) writes the full profile set; a
                     // single row or a partial selection exports only the chosen users.
-                    if (foo.Count > 1 && foo.Count == ManageUser.m_lstManageUserData.Count)
+                    if (lstSelectedUsers.Count > 1 && lstSelectedUsers.Count == ManageUser.m_lstManageUserData.Count)
                     {
 
                         SaveFileDialog savedialog = new SaveFileDialog();
@@ -677,9 +677,9 @@ namespace SyraRia.FPR
                         savedialog.InitialDirectory = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
                         savedialog.AddExtension = true;
                         savedialog.DefaultExt = ".tsd";
-                        if (1 == foo.Count)
+                        if (1 == lstSelectedUsers.Count)
                         {
-                            strFileName = ((ManageUserData)foo[0]).UserName;
+                            strFileName = ((ManageUserData)lstSelectedUsers[0]).UserName;
                         }
                         else
                         {
@@ -694,7 +694,7 @@ namespace SyraRia.FPR
                         if (savedialog.ShowDialog(obForm) == System.Windows.Forms.DialogResult.OK)
                         {
                             EDSUser objEDSUser;
-                            foreach (ManageUserData objManageUserData in foo)
+                            foreach (ManageUserData objManageUserData in lstSelectedUsers)
                             {
                                 objEDSUser = null;
                                 // Each selected row is looked up in the enrollment datastore to
