@@ -68,10 +68,10 @@ namespace SyraRia.FPR
                 // logger, which is why every log call is guarded.
                 m_objLogger = LogManager.GetLogger("SyraRia.FPR.log");
                 m_objLogger.Trace("entet ManageUsers()");
-                CLoginUserUtilities UserName = new CLoginUserUtilities();
+                CLoginUserUtilities objCLoginUserUtilities = new CLoginUserUtilities();
                 // The group is cached in a static field, so it is shared by all instances and set
                 // by the last one constructed.
-                m_UserGroup = UserName.GetCurrentUserGroup();
+                m_UserGroup = objCLoginUserUtilities.GetCurrentUserGroup();
             }
             catch (Exception ex)
             {
@@ -79,8 +79,8 @@ namespace SyraRia.FPR
             }
             // Loading subscribes to refresh events and reloads both grids; unloading removes the
             // handler so a hidden control is not refreshed by ManageUser.
-            this.Loaded += (e, i) => ManageUsersLoaded();
-            this.Unloaded += (e, i) => ManageUsersUnloaded();
+            this.Loaded += (sender, e) => ManageUsersLoaded();
+            this.Unloaded += (sender, e) => ManageUsersUnloaded();
 
         }
 
@@ -94,8 +94,8 @@ namespace SyraRia.FPR
             m_objManageuser.eventManageUserUpdate += new RefreshDataDelegate(m_objManageUser_eventManageUserUpdate);
             ObjectDataProvider objDataProvider = (ObjectDataProvider)this.FindResource("lstAllEnrolledUser");
             objDataProvider.Refresh();
-            ObjectDataProvider objDataProvideer = (ObjectDataProvider)this.FindResource("lstAllEnrolledUserInfo");
-            objDataProvideer.Refresh();
+            ObjectDataProvider objInfoDataProvider = (ObjectDataProvider)this.FindResource("lstAllEnrolledUserInfo");
+            objInfoDataProvider.Refresh();
 
             }
             catch (Exception ex)
@@ -128,20 +128,20 @@ namespace SyraRia.FPR
             }
             ObjectDataProvider objDataProvider = (ObjectDataProvider)this.FindResource("lstAllEnrolledUser");
             objDataProvider.Refresh();
-            ObjectDataProvider objDataProvideer = (ObjectDataProvider)this.FindResource("lstAllEnrolledUserInfo");
-            objDataProvideer.Refresh();
+            ObjectDataProvider objInfoDataProvider = (ObjectDataProvider)this.FindResource("lstAllEnrolledUserInfo");
+            objInfoDataProvider.Refresh();
         }
 
         /// <summary>
         /// Clears the user's website logon data before the enrollment record, so both stores are
         /// emptied for that user and domain.
         /// </summary>
-        public void DeleteUserData(string m_strUserName, string m_strDomainName)
+        public void DeleteUserData(string strUserName, string strDomainName)
         {
             CWebsiteLogOnDatastore obCWebsiteLogOnDatastore = CWebsiteLogOnDatastore.GetInstance();
-            obCWebsiteLogOnDatastore.CleanUpUser(m_strUserName, m_strDomainName);
+            obCWebsiteLogOnDatastore.CleanUpUser(strUserName, strDomainName);
             CEnrollmentModule objCEnrollmentModule = CEnrollmentModule.GetInstance();
-            objCEnrollmentModule.DeleteEnrolledUser(m_strUserName, m_strDomainName);
+            objCEnrollmentModule.DeleteEnrolledUser(strUserName, strDomainName);
         }
 
         /// <summary>
@@ -149,14 +149,14 @@ namespace SyraRia.FPR
         /// after a confirmation; cancelling keeps it. With exactly one finger that does not match
         /// fingerIndex, nothing is removed. Without a connected sensor it returns at once.
         /// </summary>
-        public void DeleteOneFinger(string m_strUserName, string m_strDomainName, eFingerType fingerIndex)
+        public void DeleteOneFinger(string strUserName, string strDomainName, eFingerType fingerIndex)
         {
             try
             {
                 if (!CEnrollmentModule.GetInstance().IsSensorConnected())
                     return;
                 int[] fingers;
-                int iCount = CEnrollmentModule.GetInstance().GetEnrolledFingerIDs(m_strUserName, m_strDomainName, out fingers);
+                int iCount = CEnrollmentModule.GetInstance().GetEnrolledFingerIDs(strUserName, strDomainName, out fingers);
                 if (iCount == 1)
                 {
                     if ((int)fingers[0] == (int)fingerIndex)
@@ -164,7 +164,7 @@ namespace SyraRia.FPR
                         SyraRiaMessageBox obSyraRiaMessageBox = new SyraRiaMessageBox();
                         if (obSyraRiaMessageBox.ShowMyDialog(Mui.GetString("info-select-sensor"), MessageBoxButton.OKCancel))
                         {
-                            DeleteUserData(m_strUserName, m_strDomainName);
+                            DeleteUserData(strUserName, strDomainName);
                             if (m_objLogger != null)
                             {
                                 m_objLogger.Trace("Selected finger removed successfully");
@@ -174,7 +174,7 @@ namespace SyraRia.FPR
                 }
                 else
                 {
-                    CEnrollmentModule.GetInstance().DeleteEnrolledFinger(m_strUserName, m_strDomainName, (int)fingerIndex);
+                    CEnrollmentModule.GetInstance().DeleteEnrolledFinger(strUserName, strDomainName, (int)fingerIndex);
                     if (m_objLogger != null)
                     {
                         m_objLogger.Trace("Selected finger removed successfully");
@@ -194,20 +194,20 @@ namespace SyraRia.FPR
         /// Same rules as DeleteOneFinger but with no confirmation, for callers that have already
         /// confirmed the whole batch.
         /// </summary>
-        public void DeleteSelectFinger(string m_strUserName, string m_strDomainName, eFingerType fingerIndex)
+        public void DeleteSelectFinger(string strUserName, string strDomainName, eFingerType fingerIndex)
         {
             try
             {
                 if (!CEnrollmentModule.GetInstance().IsSensorConnected())
                     return;
                 int[] fingers;
-                int iCount = CEnrollmentModule.GetInstance().GetEnrolledFingerIDs(m_strUserName, m_strDomainName, out fingers);
+                int iCount = CEnrollmentModule.GetInstance().GetEnrolledFingerIDs(strUserName, strDomainName, out fingers);
 
                 if (iCount == 1)
                 {
                     if ((int)fingers[0] == (int)fingerIndex)
                     {
-                        DeleteUserData(m_strUserName, m_strDomainName);
+                        DeleteUserData(strUserName, strDomainName);
                         if (m_objLogger != null)
                         {
                             m_objLogger.Trace("Selected finger removed successfully");
@@ -216,7 +216,7 @@ namespace SyraRia.FPR
                 }
                 else
                 {
-                    CEnrollmentModule.GetInstance().DeleteEnrolledFinger(m_strUserName, m_strDomainName, (int)fingerIndex);
+                    CEnrollmentModule.GetInstance().DeleteEnrolledFinger(strUserName, strDomainName, (int)fingerIndex);
                     if (m_objLogger != null)
                     {
                         m_objLogger.Trace("Selected finger removed successfully");
@@ -312,47 +312,47 @@ namespace SyraRia.FPR
         /// <summary>
         /// Maps a display finger name to eFingerType; unknown text yields the enum's zero value.
         /// </summary>
-        eFingerType FingerTypeToIndex(string objeFingerType)
+        eFingerType FingerTypeToIndex(string strFingerName)
         {
-            eFingerType lsFingerType = 0;
+            eFingerType fingerType = 0;
 
-            switch (objeFingerType)
+            switch (strFingerName)
             {
                 case "Select All Fingers":
-                    lsFingerType = eFingerType.AllFingers;
+                    fingerType = eFingerType.AllFingers;
                     break;
                 case "Left Thumb":
-                    lsFingerType = eFingerType.LThumb;
+                    fingerType = eFingerType.LThumb;
                     break;
                 case "Left Index":
-                    lsFingerType = eFingerType.LIndex;
+                    fingerType = eFingerType.LIndex;
                     break;
                 case "Left Middle":
-                    lsFingerType = eFingerType.LMiddle;
+                    fingerType = eFingerType.LMiddle;
                     break;
                 case "Left Ring":
-                    lsFingerType = eFingerType.LRing;
+                    fingerType = eFingerType.LRing;
                     break;
                 case "Left Pinkie":
-                    lsFingerType = eFingerType.LPinkie;
+                    fingerType = eFingerType.LPinkie;
                     break;
                 case "Right Thumb":
-                    lsFingerType = eFingerType.RThumb;
+                    fingerType = eFingerType.RThumb;
                     break;
                 case "Right Index":
-                    lsFingerType = eFingerType.RIndex;
+                    fingerType = eFingerType.RIndex;
                     break;
                 case "Right Middle":
-                    lsFingerType = eFingerType.RMiddle;
+                    fingerType = eFingerType.RMiddle;
                     break;
                 case "Right Ring":
-                    lsFingerType = eFingerType.RRing;
+                    fingerType = eFingerType.RRing;
                     break;
                 case "Right Pinkie":
-                    lsFingerType = eFingerType.RPinkie;
+                    fingerType = eFingerType.RPinkie;
                     break;
             }
-            return lsFingerType;
+            return fingerType;
         }
 
 
