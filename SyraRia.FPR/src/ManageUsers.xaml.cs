@@ -159,7 +159,7 @@ namespace SyraRia.FPR
                 int iCount = CEnrollmentModule.GetInstance().GetEnrolledFingerIDs(strUserName, strDomainName, out fingers);
                 if (iCount == 1)
                 {
-                    if ((int)fingers[0] == (int)fingerIndex)
+                    if (fingers[0] == (int)fingerIndex)
                     {
                         SyraRiaMessageBox obSyraRiaMessageBox = new SyraRiaMessageBox();
                         if (obSyraRiaMessageBox.ShowMyDialog(Mui.GetString("info-select-sensor"), MessageBoxButton.OKCancel))
@@ -205,7 +205,7 @@ namespace SyraRia.FPR
 
                 if (iCount == 1)
                 {
-                    if ((int)fingers[0] == (int)fingerIndex)
+                    if (fingers[0] == (int)fingerIndex)
                     {
                         DeleteUserData(strUserName, strDomainName);
                         if (m_objLogger != null)
@@ -250,8 +250,7 @@ namespace SyraRia.FPR
         {
             if (!CEnrollmentModule.GetInstance().IsSensorConnected())
                 return;
-            IList<object> lstSelectedUsers = null;
-            lstSelectedUsers = dataGrid1.SelectedItems;
+            IList<object> lstSelectedUsers = dataGrid1.SelectedItems;
 
             if (lstSelectedUsers != null)
             {
@@ -302,11 +301,9 @@ namespace SyraRia.FPR
         public int GetFingerCount()
         {
             int[] fingers;
-            int count = 0;
             // Returns the count reported for the logged-on Windows account; the finger IDs
             // themselves are discarded.
-            count = CEnrollmentModule.GetInstance().GetEnrolledFingerIDs(System.Environment.UserName, System.Environment.UserDomainName, out fingers);
-            return count;
+            return CEnrollmentModule.GetInstance().GetEnrolledFingerIDs(System.Environment.UserName, System.Environment.UserDomainName, out fingers);
         }
 
         /// <summary>
@@ -362,8 +359,7 @@ namespace SyraRia.FPR
         /// </summary>
         void btnOkClick(object sender, RoutedEventArgs e)
         {
-            IList<object> lstSelectedFingers = null;
-            lstSelectedFingers = dataGrid2.SelectedItems;
+            IList<object> lstSelectedFingers = dataGrid2.SelectedItems;
 
             if (lstSelectedFingers != null)
             {
@@ -589,8 +585,7 @@ namespace SyraRia.FPR
         {
             try
             {
-                IList<object> lstSelectedUsers = null;
-                lstSelectedUsers = dataGrid1.SelectedItems;
+                IList<object> lstSelectedUsers = dataGrid1.SelectedItems;
 
                 if (lstSelectedUsers != null)
                 {
