@@ -270,7 +270,7 @@ namespace SyraRia.FPR
                         // Only an accepted confirmation clears the enrolled flag and leaves this
                         // screen.
                         ApplicationController.Current.EnrolledUser = false;
-                        ApplicationController.Current.NavigateToSyraRiaManager(5);
+                        ApplicationController.Current.NavigateToSyraRiaManager(FPRPage.SetupFp);
                     }
                     return;
                 }
@@ -291,7 +291,7 @@ namespace SyraRia.FPR
                         if (GetFingerCount() == 0)
                         {
                             ApplicationController.Current.EnrolledUser = false;
-                            ApplicationController.Current.NavigateToSyraRiaManager(5);
+                            ApplicationController.Current.NavigateToSyraRiaManager(FPRPage.SetupFp);
                         }
                     }
                 }
@@ -307,11 +307,11 @@ namespace SyraRia.FPR
         }
 
         /// <summary>
-        /// Maps a display finger name to eFingerType; unknown text yields the enum's zero value.
+        /// Maps a display finger name to eFingerType; unknown text yields none.
         /// </summary>
         eFingerType FingerTypeToIndex(string strFingerName)
         {
-            eFingerType fingerType = 0;
+            eFingerType fingerType = eFingerType.none;
 
             switch (strFingerName)
             {
@@ -379,7 +379,7 @@ namespace SyraRia.FPR
                         }
                         m_objManageUser_eventManageUserUpdate();
                         ApplicationController.Current.EnrolledUser = false;
-                        ApplicationController.Current.NavigateToSyraRiaManager(5);
+                        ApplicationController.Current.NavigateToSyraRiaManager(FPRPage.SetupFp);
                     }
                     return;
                 }
@@ -475,7 +475,7 @@ namespace SyraRia.FPR
                             if (GetFingerCount() == 0)
                             {
                                 ApplicationController.Current.EnrolledUser = false;
-                                ApplicationController.Current.NavigateToSyraRiaManager(5);
+                                ApplicationController.Current.NavigateToSyraRiaManager(FPRPage.SetupFp);
                                 return;
                             }
                         }
@@ -490,7 +490,7 @@ namespace SyraRia.FPR
                         if (GetFingerCount() == 0)
                         {
                             ApplicationController.Current.EnrolledUser = false;
-                            ApplicationController.Current.NavigateToSyraRiaManager(5);
+                            ApplicationController.Current.NavigateToSyraRiaManager(FPRPage.SetupFp);
                         }
 
                     }
