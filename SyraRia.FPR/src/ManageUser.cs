@@ -230,7 +230,7 @@ namespace SyraRia.FPR
         /// <summary>
         /// Returns fixed English labels, and none maps to the select-all entry.
         /// </summary>
-        private string FingerTypeToIndex(eFingerType objeFingerType)
+        private string FingerTypeToName(eFingerType objeFingerType)
         {
             string name = "";
             switch (objeFingerType)
