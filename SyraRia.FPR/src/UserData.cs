@@ -11,17 +11,17 @@ namespace SyraRia.FPR
         #region Private Variables
         private string m_strUserName;
         private string m_strDomainName;
-        private Domain.eFingerType m_lstFingerIndex;
+        private Domain.eFingerType m_FingerIndex;
         private string m_strFingerName;
         #endregion
 
         #region constructors
 
-        public UserData(string strUserName, string strDomainName, Domain.eFingerType lstFingerIndex, string strFingerName)
+        public UserData(string strUserName, string strDomainName, Domain.eFingerType fingerIndex, string strFingerName)
         {
             m_strUserName = strUserName;
             m_strDomainName = strDomainName;
-            m_lstFingerIndex = lstFingerIndex;
+            m_FingerIndex = fingerIndex;
             m_strFingerName = strFingerName;
         }
 
@@ -33,7 +33,7 @@ namespace SyraRia.FPR
             m_strDomainName = "";
             m_strUserName = "";
             // Zero is the first or default member of eFingerType, whichever it names.
-            m_lstFingerIndex = 0;
+            m_FingerIndex = 0;
             m_strFingerName = "";
         }
 
@@ -54,8 +54,8 @@ namespace SyraRia.FPR
 
         public Domain.eFingerType FingerIndex
         {
-            get { return m_lstFingerIndex; }
-            set { m_lstFingerIndex = value; }
+            get { return m_FingerIndex; }
+            set { m_FingerIndex = value; }
         }
 
         public string FingerName
