@@ -32,8 +32,7 @@ namespace SyraRia.FPR
         {
             m_strDomainName = "";
             m_strUserName = "";
-            // Zero is the first or default member of eFingerType, whichever it names.
-            m_FingerIndex = 0;
+            m_FingerIndex = Domain.eFingerType.none;
             m_strFingerName = "";
         }
 
