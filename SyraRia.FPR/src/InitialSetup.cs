@@ -113,14 +113,7 @@ namespace SyraRia.FPR
             CAuthenticationModule.GetInstance().VerificationUpdateForFPR += new VerificationForFPRDelegate(VerificationForFPREventHandler);
             CAuthenticationModule.GetInstance().VerifyUserForFPR(strUserName, strDomainName);
             
-            if ( m_UserVerified == true )
-            {
-                return true;
-            }
-            else
-            {
-                return false;
-            }
+            return m_UserVerified;
         }
         
         /// <summary>
@@ -138,14 +131,7 @@ namespace SyraRia.FPR
             CAuthenticationModule.GetInstance().VerificationUpdateForLock += new VerificationForLockDelegate(VerificationForLockEventHandler);
             CAuthenticationModule.GetInstance().VerifyUserForLock(strUserName, strDomainName);
 
-            if (m_UserLockVerified == true)
-            {
-                return true;
-            }
-            else
-            {
-                return false;
-            }
+            return m_UserLockVerified;
         }
         
      
@@ -227,11 +213,7 @@ namespace SyraRia.FPR
         /// </summary>
         public bool IsAnyUserEnrolledInSyraRia()
         {
-            if (CEnrollmentDatastore.GetInstance().IsEnrollmentExistsForAnyUser() == 1)
-            {
-                return true;
-            }
-            return false;
+            return CEnrollmentDatastore.GetInstance().IsEnrollmentExistsForAnyUser() == 1;
         }
 
     }
