@@ -145,7 +145,7 @@ namespace SyraRia.FPR
             // method.
             CAuthenticationModule.GetInstance().VerificationUpdateForFPR -= new VerificationForFPRDelegate(VerificationForFPREventHandler);
             // Code 1: verification succeeded
-            if ( intAuthenticationCode == 1 )
+            if ( intAuthenticationCode == (int)CAuthenticationModule.AuthenticationResult.VERIFIED )
             {
                 m_UserVerified = true;
                 if (m_objLogger != null)
@@ -154,7 +154,7 @@ namespace SyraRia.FPR
                 }
             }
             // Code -1: the user was not verified
-            else if ( intAuthenticationCode == -1 )
+            else if ( intAuthenticationCode == (int)CAuthenticationModule.AuthenticationResult.NOT_VERIFIED )
             {
                 m_UserVerified = false;
                 if (m_objLogger != null)
@@ -163,7 +163,7 @@ namespace SyraRia.FPR
                 }
             }
             // Code -2: an error occurred while capturing
-            else if (intAuthenticationCode == -2)
+            else if (intAuthenticationCode == (int)CAuthenticationModule.AuthenticationResult.CAPTURE_ERROR)
             {
                 if (m_objLogger != null)
                 {
@@ -180,7 +180,7 @@ namespace SyraRia.FPR
         {
             CAuthenticationModule.GetInstance().VerificationUpdateForLock -= new VerificationForLockDelegate(VerificationForLockEventHandler);
             // Code 1: verification succeeded
-            if (intAuthenticationCode == 1)
+            if (intAuthenticationCode == (int)CAuthenticationModule.AuthenticationResult.VERIFIED)
             {
                 m_UserLockVerified = true;
                 if (m_objLogger != null)
@@ -189,7 +189,7 @@ namespace SyraRia.FPR
                 }
             }
             // Code -1: the user was not verified
-            else if (intAuthenticationCode == -1)
+            else if (intAuthenticationCode == (int)CAuthenticationModule.AuthenticationResult.NOT_VERIFIED)
             {
                 m_UserLockVerified = false;
                 if (m_objLogger != null)
@@ -198,7 +198,7 @@ namespace SyraRia.FPR
                 }
             }
             // Code -2: an error occurred while capturing
-            else if (intAuthenticationCode == -2)
+            else if (intAuthenticationCode == (int)CAuthenticationModule.AuthenticationResult.CAPTURE_ERROR)
             {
                 if (m_objLogger != null)
                 {
