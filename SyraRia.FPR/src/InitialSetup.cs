@@ -31,8 +31,7 @@ namespace SyraRia.FPR
         private NLog.Logger m_objLogger = null;
 
         /// <summary>
-        /// Set only by the event handler; it is never reset, so once true it stays true for the
-        /// life of this instance.
+        /// Set by the event handlers; each verify call resets its flag to false before it starts.
         /// </summary>
         bool m_UserVerified = false;
         bool m_UserLockVerified = false;
