@@ -74,9 +74,9 @@ namespace SyraRia.FPR
                 // caller cannot tell whether the value was written.
                 m_objCRegistryServices.WriteRegistry(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion\Winlogon", "GINADLL", "SyraRia.GINA.dll");
                 //Logontype  1:enable  0:disable
-                m_objCRegistryServices.SetValue((int)CRegistryServices.REGHIVES.HKLM, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Winlogon", "LogonType", (int)0);
+                m_objCRegistryServices.SetValue((int)CRegistryServices.REGHIVES.HKLM, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Winlogon", "LogonType", 0);
                 // AllowMultipleTSSessions 1:enable  0:disable
-                m_objCRegistryServices.SetValue((int)CRegistryServices.REGHIVES.HKLM, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Winlogon", "AllowMultipleTSSessions", (int)0);
+                m_objCRegistryServices.SetValue((int)CRegistryServices.REGHIVES.HKLM, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Winlogon", "AllowMultipleTSSessions", 0);
             }
             catch (Exception ex)
             {
