@@ -48,14 +48,14 @@ namespace SyraRia.FPR
         {
             try
             {
-                Process CurrentProcess = Process.GetCurrentProcess();
+                Process objCurrentProcess = Process.GetCurrentProcess();
 
                 // Create the server channel named after the user and the current session id.
                 // Only the current user may connect, and remoting types stay at the Low filter level.
                 IDictionary properties = new Hashtable();
                 // The port name joins user name and session id, so each user session gets its own
                 // channel.
-                properties["portName"] = System.Environment.UserName + CurrentProcess.SessionId.ToString();
+                properties["portName"] = System.Environment.UserName + objCurrentProcess.SessionId.ToString();
                 properties["exclusiveAddressUse"] = true;
                 using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
                 {
