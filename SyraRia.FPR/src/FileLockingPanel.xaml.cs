@@ -262,8 +262,8 @@ namespace SyraRia.FPR
 
         private void btnAddFiles_Click(object sender, RoutedEventArgs e)
         {
-            System.Windows.Forms.OpenFileDialog op = new System.Windows.Forms.OpenFileDialog();
-            op.Multiselect = true;
+            System.Windows.Forms.OpenFileDialog objOpenFileDialog = new System.Windows.Forms.OpenFileDialog();
+            objOpenFileDialog.Multiselect = true;
 
             // A throwaway topmost WinForms form owns the dialog so it stays above the WPF window.
             // shell.m_ParentWindow points at it only while the dialog is open, and disposes it
@@ -273,10 +273,10 @@ namespace SyraRia.FPR
             parent.TopMost = true;
             shell.m_ParentWindow = parent;
             
-            System.Windows.Forms.DialogResult file_sel = op.ShowDialog(parent);
+            System.Windows.Forms.DialogResult file_sel = objOpenFileDialog.ShowDialog(parent);
             if (file_sel == System.Windows.Forms.DialogResult.OK)
             {
-                string[] filesSelectedList = op.FileNames;
+                string[] filesSelectedList = objOpenFileDialog.FileNames;
                 if (filesSelectedList != null)
                 {
                     // Locking receives ParentWindow, not the temporary form.
@@ -363,23 +363,23 @@ namespace SyraRia.FPR
         /// </summary>
         private void btnUnlock_Click(object sender, RoutedEventArgs e)
         {
-            List<string> itemsToBeUntracked = null;
+            List<string> lststrItemsToBeUnlocked = null;
             IList itemsSelected  = null;
-            List<string> lstFound = null, lstAfterChanged = null;
+            List<string> lststrInvalidItems = null, lststrItemsNotExist = null;
 
             try
             {
-                itemsToBeUntracked = new List<string>();
-                lstFound = new List<string>();
-                lstAfterChanged = new List<string>();
+                lststrItemsToBeUnlocked = new List<string>();
+                lststrInvalidItems = new List<string>();
+                lststrItemsNotExist = new List<string>();
 
                 itemsSelected = datagrid1.SelectedItems;
 
                 // SelectedItems can be empty. Then both lists stay empty and only the refresh
                 // runs.
-                foreach (Object items in itemsSelected)
+                foreach (Object objItem in itemsSelected)
                 {
-                    FileProgramLockData itemSelected = (FileProgramLockData)items;
+                    FileProgramLockData itemSelected = (FileProgramLockData)objItem;
                     if (m_objLogger != null)
                     {
                         m_objLogger.Trace("File path: " + itemSelected.FilePath);
@@ -394,13 +394,13 @@ namespace SyraRia.FPR
 
                         // RemoveLockedFilesAndPrograms is keyed by the ".fpl" path, while the
                         // dialog shows the plain path.
-                        lstAfterChanged.Add(itemSelected.FilePath + ".fpl");
+                        lststrItemsNotExist.Add(itemSelected.FilePath + ".fpl");
 
-                        lstFound.Add(itemSelected.FilePath);
+                        lststrInvalidItems.Add(itemSelected.FilePath);
                     }
                     else
                     {
-                        itemsToBeUntracked.Add(itemSelected.FilePath);
+                        lststrItemsToBeUnlocked.Add(itemSelected.FilePath);
                     }
 
 
@@ -408,26 +408,26 @@ namespace SyraRia.FPR
 
                 if (m_objLogger != null)
                 {
-                    m_objLogger.Trace("lststrItemsToBeUnlocked.Count = " + itemsToBeUntracked.Count);
+                    m_objLogger.Trace("lststrItemsToBeUnlocked.Count = " + lststrItemsToBeUnlocked.Count);
                 }
 
-                if (itemsToBeUntracked.Count != 0)
+                if (lststrItemsToBeUnlocked.Count != 0)
                 {
-                    m_objFileProgramLock.Unlock(itemsToBeUntracked, this.ParentWindow);
+                    m_objFileProgramLock.Unlock(lststrItemsToBeUnlocked, this.ParentWindow);
                 }
 
 
                 if (m_objLogger != null)
                 {
-                    m_objLogger.Trace("lststrItemsNotExist.Count = " + lstAfterChanged.Count);
+                    m_objLogger.Trace("lststrItemsNotExist.Count = " + lststrItemsNotExist.Count);
                 }
                 
-                if (lstAfterChanged.Count != 0)
+                if (lststrItemsNotExist.Count != 0)
                 {
-                    InvalidItemsDisplayDialog invalidItemsDisplayDialog = new InvalidItemsDisplayDialog(lstFound);
+                    InvalidItemsDisplayDialog invalidItemsDisplayDialog = new InvalidItemsDisplayDialog(lststrInvalidItems);
                     // Modal. Stale entries are removed only after the user closes the dialog.
                     invalidItemsDisplayDialog.ShowDialog();
-                    m_objFileProgramLock.RemoveLockedFilesAndPrograms(lstAfterChanged);
+                    m_objFileProgramLock.RemoveLockedFilesAndPrograms(lststrItemsNotExist);
                 }
 
                 m_objFileProgramLock_eventFPLdataUpdate();
@@ -481,12 +481,12 @@ namespace SyraRia.FPR
                         // ancestor, opens it, and names it in the dialog. The entry is then
                         // removed from the locked list even if no ancestor exists. For
                         // C:\a\b\x.fpl with only C:\a present, Explorer opens C:\a.
-                        List<string> SingleFileOrFolder = new List<string>();
-                        SingleFileOrFolder.Add(path);
-                        DirectoryInfo mydir = System.IO.Directory.GetParent(path);
-                        while (mydir != null)
+                        List<string> lststrSingleFileOrFolder = new List<string>();
+                        lststrSingleFileOrFolder.Add(path);
+                        DirectoryInfo objParentDir = System.IO.Directory.GetParent(path);
+                        while (objParentDir != null)
                         {
-                            path = mydir.FullName;
+                            path = objParentDir.FullName;
                             if (System.IO.Directory.Exists(path))
                             {
                                 System.Diagnostics.Process.Start(new ProcessStartInfo("explorer")
@@ -500,9 +500,9 @@ namespace SyraRia.FPR
                                 invalidItemsDisplayDialog.ShowDialog();
                                 break;
                             }
-                            mydir = System.IO.Directory.GetParent(path);
+                            objParentDir = System.IO.Directory.GetParent(path);
                         }
-                        m_objFileProgramLock.RemoveLockedFilesAndPrograms(SingleFileOrFolder);
+                        m_objFileProgramLock.RemoveLockedFilesAndPrograms(lststrSingleFileOrFolder);
                         m_objFileProgramLock_eventFPLdataUpdate();
                     }
                 }
