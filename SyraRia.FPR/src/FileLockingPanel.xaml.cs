@@ -273,8 +273,7 @@ namespace SyraRia.FPR
             parent.TopMost = true;
             shell.m_ParentWindow = parent;
             
-            System.Windows.Forms.DialogResult file_sel = objOpenFileDialog.ShowDialog(parent);
-            if (file_sel == System.Windows.Forms.DialogResult.OK)
+            if (objOpenFileDialog.ShowDialog(parent) == System.Windows.Forms.DialogResult.OK)
             {
                 string[] filesSelectedList = objOpenFileDialog.FileNames;
                 if (filesSelectedList != null)
@@ -287,7 +286,7 @@ namespace SyraRia.FPR
             }
 
             // Reset even on Cancel; the folder dialog also resets it when locking throws.
-            shell.m_ParentWindow = (System.Windows.Forms.Form)null;
+            shell.m_ParentWindow = null;
         }
 
         private void btnAddFolder_Click(object sender, RoutedEventArgs e)
@@ -324,11 +323,8 @@ namespace SyraRia.FPR
 
                         if (strFolderSelected != null)
                         {
-                            SyraRia.FPL.FileProgramLock objFolderLock = new SyraRia.FPL.FileProgramLock();
                             if (m_objLogger != null) m_objLogger.Trace("before lock folder");
 
-                            // The lock is made on the panel's shared FileProgramLock instance;
-                            // objFolderLock above is never used.
                             m_objFileProgramLock.LockFolder(strFolderSelected, this.ParentWindow);
 
                             if (m_objLogger != null) m_objLogger.Trace("after lock folder");
@@ -339,7 +335,7 @@ namespace SyraRia.FPR
                         if (m_objLogger != null) m_objLogger.Trace("after refreashed dtaobject provider");
                     }
 
-                    shell.m_ParentWindow = (System.Windows.Forms.Form)null;
+                    shell.m_ParentWindow = null;
 
                 }
 
@@ -349,7 +345,7 @@ namespace SyraRia.FPR
                     {
                         this.m_objLogger.Error("Error :" + exp1.Message);
                     }
-                    shell.m_ParentWindow = (System.Windows.Forms.Form)null;
+                    shell.m_ParentWindow = null;
                 }
             }
 
