@@ -40,7 +40,7 @@ namespace SyraRia.FPR
  
         private System.Windows.Window m_ParentWindow;
         /// <summary>
-        /// Set but never read by the code shown.
+        /// Set but never read.
         /// </summary>
         private bool bFirstVisible;
 
