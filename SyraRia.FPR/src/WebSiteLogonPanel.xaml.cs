@@ -108,7 +108,7 @@ namespace SyraRia.FPR
                     btnRevealPWD.Click += new RoutedEventHandler(btnShowPassword_Click);
                     btnPrint.Click += new RoutedEventHandler(btnPrint_Click);
                     // The panel starts with every password hidden, so the revealed set is cleared.
-                    WebsiteLogon.strList.Clear();
+                    WebsiteLogon.lstRevealedWebsites.Clear();
 
                     //Cleanup all the field. 
                     strField = string.Empty;
@@ -182,7 +182,7 @@ namespace SyraRia.FPR
             btnRevealPWD.Visibility = System.Windows.Visibility.Visible;
             btnHidePassword.Visibility = System.Windows.Visibility.Hidden;
             SaveChangePassword();
-            WebsiteLogon.strList.Clear();
+            WebsiteLogon.lstRevealedWebsites.Clear();
         }
 
         public void OnCellEditEnding(object sender, RoutedEventArgs e)
@@ -295,9 +295,9 @@ namespace SyraRia.FPR
                 }
                 foreach (RegisteredWebsite site2 in selectedSites)
                 {
-                    // strList holds the entries whose passwords are revealed. Adding to it and
-                    // then refreshing is what makes the grid show them.
-                    WebsiteLogon.strList.Add(site2);
+                    // lstRevealedWebsites holds the entries whose passwords are revealed. Adding to
+                    // it and then refreshing is what makes the grid show them.
+                    WebsiteLogon.lstRevealedWebsites.Add(site2);
                 }
 
 
@@ -375,7 +375,7 @@ namespace SyraRia.FPR
         private void btnHidePassword_Click(object sender, RoutedEventArgs e)
         {
             SaveChangePassword();
-            WebsiteLogon.strList.Clear();
+            WebsiteLogon.lstRevealedWebsites.Clear();
             this.m_objWebsitelogon_eventWLOUpdated();
             btnHidePassword.Visibility = System.Windows.Visibility.Hidden;
             btnRevealPWD.Visibility = System.Windows.Visibility.Visible;
@@ -470,11 +470,11 @@ namespace SyraRia.FPR
                 // Any edits are saved before launching, and entries for this address are taken out
                 // of the revealed set so the refreshed grid masks them again. The Reveal button
                 // comes back only when nothing is left revealed.
-                if (WebsiteLogon.strList.Count > 0)
+                if (WebsiteLogon.lstRevealedWebsites.Count > 0)
                 {
                     SaveChangePassword();
                     List<RegisteredWebsite> lstTemp = new List<RegisteredWebsite>();
-                    foreach (RegisteredWebsite site in WebsiteLogon.strList)
+                    foreach (RegisteredWebsite site in WebsiteLogon.lstRevealedWebsites)
                     {
                         if (site.FullAddress.ToLower() == WebSiteName.ToLower())
                         {
@@ -486,12 +486,12 @@ namespace SyraRia.FPR
                     {
                         foreach (RegisteredWebsite site in lstTemp)
                         {
-                            WebsiteLogon.strList.Remove(site);
+                            WebsiteLogon.lstRevealedWebsites.Remove(site);
                         }
                     }
 
                     this.m_objWebsitelogon_eventWLOUpdated();
-                    if (WebsiteLogon.strList.Count == 0)
+                    if (WebsiteLogon.lstRevealedWebsites.Count == 0)
                     {
                         btnHidePassword.Visibility = System.Windows.Visibility.Hidden;
                         btnRevealPWD.Visibility = System.Windows.Visibility.Visible;
@@ -569,11 +569,11 @@ namespace SyraRia.FPR
                     return;
                 }
 
-                if (WebsiteLogon.strList.Count > 0)
+                if (WebsiteLogon.lstRevealedWebsites.Count > 0)
                 {
                     SaveChangePassword();
                     List<RegisteredWebsite> lstTemp = new List<RegisteredWebsite>();
-                    foreach (RegisteredWebsite site in WebsiteLogon.strList)
+                    foreach (RegisteredWebsite site in WebsiteLogon.lstRevealedWebsites)
                     {
                         if (site.FullAddress.ToLower() == ws.FullAddress.ToLower())
                         {
@@ -585,12 +585,12 @@ namespace SyraRia.FPR
                     {
                         foreach (RegisteredWebsite site in lstTemp)
                         {
-                            WebsiteLogon.strList.Remove(site);
+                            WebsiteLogon.lstRevealedWebsites.Remove(site);
                         }
                     }
 
                     this.m_objWebsitelogon_eventWLOUpdated();
-                    if (WebsiteLogon.strList.Count == 0)
+                    if (WebsiteLogon.lstRevealedWebsites.Count == 0)
                     {
                         btnHidePassword.Visibility = System.Windows.Visibility.Hidden;
                         btnRevealPWD.Visibility = System.Windows.Visibility.Visible;

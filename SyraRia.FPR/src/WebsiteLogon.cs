@@ -27,9 +27,10 @@ namespace SyraRia.FPR
         #endregion
        
         /// <summary>
-        /// this is a static list variable to file in the webiste logon information for import
+        /// The entries whose passwords are revealed; GetRegisteredWebSites shows the real password
+        /// only for these.
         /// </summary>
-        public static List<RegisteredWebsite> strList = new List<RegisteredWebsite>();
+        public static List<RegisteredWebsite> lstRevealedWebsites = new List<RegisteredWebsite>();
         /// <summary>
         /// This is the list that display on middle data grid
         /// </summary>
@@ -174,15 +175,15 @@ namespace SyraRia.FPR
 
                     if (m_objLogger != null)
                     {
-                        m_objLogger.Trace("strList.Count = " + strList.Count);
+                        m_objLogger.Trace("strList.Count = " + lstRevealedWebsites.Count);
                     }
                     
-                    // A real password goes into the returned list only when strList holds an entry
+                    // A real password goes into the returned list only when lstRevealedWebsites holds an entry
                     // with the same address and user name; all other logins get the fixed mask.
-                    if(strList.Count != 0)
+                    if(lstRevealedWebsites.Count != 0)
                     {
                     bool bFound = false;
-                    foreach (RegisteredWebsite rw in strList)
+                    foreach (RegisteredWebsite rw in lstRevealedWebsites)
                     {
 
                         if (site.Address == rw.Address && site.UserName == rw.UserName)
