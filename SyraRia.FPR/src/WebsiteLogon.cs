@@ -588,11 +588,11 @@ namespace SyraRia.FPR
         }
 
         /// <summary>
-        /// m_Type is passed to the module unchanged.
+        /// iType is passed to the module unchanged.
         /// </summary>
-        public bool ShowPasswordDetails(string strURL, int m_Type)
+        public bool ShowPasswordDetails(string strURL, int iType)
         {
-            return CWebsiteLogOnModule.GetInstance().ShowPasswordDetails(strURL, m_Type);
+            return CWebsiteLogOnModule.GetInstance().ShowPasswordDetails(strURL, iType);
         }
         #endregion
     }
