@@ -32,7 +32,8 @@ namespace SyraRia.FPR
         /// </summary>
         public static List<RegisteredWebsite> lstRevealedWebsites = new List<RegisteredWebsite>();
         /// <summary>
-        /// This is the list that display on middle data grid
+        /// The entries last loaded, with their stored passwords; the grid shows the copies that
+        /// GetRegisteredWebSites returns.
         /// </summary>
         public static ObservableCollection<RegisteredWebsite> m_lstRegisteredWebsites = new ObservableCollection<RegisteredWebsite>();
   
@@ -130,12 +131,12 @@ namespace SyraRia.FPR
 
                 RegisteredWebsite site = new RegisteredWebsite();
 
-                RegisteredWebsite siteDisplay = new RegisteredWebsite();
+                RegisteredWebsite siteStored = new RegisteredWebsite();
 
                 foreach (WebNamesAndStatus webns in ((ArrayList)ht[objKey]))
                 { 
-                    // The icon is decoded once and the same bitmap is shared by both the masked
-                    // and the display entry.
+                    // The icon is decoded once and the same bitmap is shared by both the shown
+                    // and the stored entry.
                     BitmapImage imgForWL = QLIconData.ExtractBitmapFromByteStream(webns.QLImageData);
 
                     site.WebSiteName = webns.m_strCommonName;
@@ -154,23 +155,23 @@ namespace SyraRia.FPR
 
                     site.ImageForWL = imgForWL;
                     
-                    siteDisplay.WebSiteName = webns.m_strCommonName;
+                    siteStored.WebSiteName = webns.m_strCommonName;
 
-                    siteDisplay.DefaultInQL = webns.b_IsDefaultInQL;
+                    siteStored.DefaultInQL = webns.b_IsDefaultInQL;
 
-                    siteDisplay.Address = (string)objKey;
+                    siteStored.Address = (string)objKey;
 
-                    siteDisplay.UserName = webns.m_strUserID;
+                    siteStored.UserName = webns.m_strUserID;
 
-                    siteDisplay.Password = webns.m_strPassword;
+                    siteStored.Password = webns.m_strPassword;
 
-                    siteDisplay.FormID = webns.m_strFormID;
+                    siteStored.FormID = webns.m_strFormID;
 
-                    siteDisplay.LogInStatus = webns.m_intStatus;
+                    siteStored.LogInStatus = webns.m_intStatus;
 
-                    siteDisplay.FullAddress = webns.m_strFullAddress;
+                    siteStored.FullAddress = webns.m_strFullAddress;
 
-                    siteDisplay.ImageForWL = imgForWL;
+                    siteStored.ImageForWL = imgForWL;
 
 
                     if (m_objLogger != null)
@@ -208,12 +209,12 @@ namespace SyraRia.FPR
                     }
 
                     lstBaseSite.Add(site);
-                    m_lstRegisteredWebsites.Add(siteDisplay);
+                    m_lstRegisteredWebsites.Add(siteStored);
 
                     // New objects are created after each add, so each list entry is a separate
                     // instance and the next login does not overwrite it.
                     site = new RegisteredWebsite();
-                    siteDisplay = new RegisteredWebsite();
+                    siteStored = new RegisteredWebsite();
                 }
             }
            
