@@ -301,11 +301,9 @@ namespace SyraRia.FPR
                 }
 
 
-                int lastSelectedIndex;
-
                 // The refresh rebuilds the item list and loses the selection, so the index is
                 // saved first and put back afterwards.
-                lastSelectedIndex = GridWebsites.SelectedIndex;
+                int lastSelectedIndex = GridWebsites.SelectedIndex;
                 // the grid contains unencrypted data.
                 m_objWebsitelogon_eventWLOUpdated();
                 GridWebsites.SelectedIndex = lastSelectedIndex;
@@ -332,9 +330,7 @@ namespace SyraRia.FPR
             {
                 for (int i = 0; i < lstRegistration.Count; i++)
                 {
-                    RegisteredWebsite site = new RegisteredWebsite();
-
-                    site = (RegisteredWebsite)lstRegistration.GetItemAt(i);
+                    RegisteredWebsite site = (RegisteredWebsite)lstRegistration.GetItemAt(i);
                     foreach (RegisteredWebsite site1 in WebsiteLogon.m_lstRegisteredWebsites)
                     {
                         if (site1.Address == site.Address && site1.UserName == site.UserName)
@@ -514,7 +510,6 @@ namespace SyraRia.FPR
                 }
                 else
                 {
-                    p = null;
                     p = new Process();
                     p.StartInfo = new ProcessStartInfo(WebSiteName);
                     p.Start();
@@ -612,14 +607,12 @@ namespace SyraRia.FPR
                     {
                         strTemp = strTemp.Insert(0, "http://");
                     }
-                    p = null;
                     p = new Process();
                     p.StartInfo = new ProcessStartInfo(strTemp);
                     p.Start();
                 }
                 else
                 {
-                    p = null;
                     p = new Process();
                     p.StartInfo = new ProcessStartInfo(ws.FullAddress);
                     p.Start();
