@@ -30,7 +30,7 @@ namespace SyraRia.FPR
         public bool b_WebSiteLoad;
         public void UpdateStatus()
         {
-            m_objWebsitelogon.UpdataWebsiteLogonStatus(1);
+            m_objWebsitelogon.UpdataWebsiteLogonStatus((int)SyraRia.WLO.eWebLogOnStatus.WebLogOn_Module_On);
         }
 
         public WebSiteLogonPanel()
@@ -230,7 +230,7 @@ namespace SyraRia.FPR
                 bool bPrint = MBWindow.ShowMyDialog(
 
                     Mui.GetString(531)
-                    , 1);
+                    , (int)SyraRiaMessageBox.ButtonMode.MODE_YESNO);
                 if (bPrint == false)
                 {
                     break;
