@@ -47,7 +47,7 @@ namespace SyraRia.FPR
         /// </summary>
         private void OnBtn_EF_MySettings(object sender, RoutedEventArgs e)
         {
-            ApplicationController.Current.NavigateToSyraRiaManager(1);
+            ApplicationController.Current.NavigateToSyraRiaManager(FPRPage.ManageUsers);
         }
 
         /// <summary>
@@ -62,12 +62,12 @@ namespace SyraRia.FPR
 
         private void OnBtn_EF_WebsiteLogon(object sender, RoutedEventArgs e)
         {
-            ApplicationController.Current.NavigateToSyraRiaManager(3);
+            ApplicationController.Current.NavigateToSyraRiaManager(FPRPage.WebsiteLogon);
         }
 
         private void OnBtn_EF_FileLock(object sender, RoutedEventArgs e)
         {
-            ApplicationController.Current.NavigateToSyraRiaManager(4);
+            ApplicationController.Current.NavigateToSyraRiaManager(FPRPage.FileLock);
         }
 
         
