@@ -293,11 +293,11 @@ namespace SyraRia.FPR
                 {
                     break;
                 }
-                foreach (RegisteredWebsite site2 in selectedSites)
+                foreach (RegisteredWebsite siteToReveal in selectedSites)
                 {
                     // lstRevealedWebsites holds the entries whose passwords are revealed. Adding to
                     // it and then refreshing is what makes the grid show them.
-                    WebsiteLogon.lstRevealedWebsites.Add(site2);
+                    WebsiteLogon.lstRevealedWebsites.Add(siteToReveal);
                 }
 
 
@@ -331,19 +331,19 @@ namespace SyraRia.FPR
                 for (int i = 0; i < lstRegistration.Count; i++)
                 {
                     RegisteredWebsite site = (RegisteredWebsite)lstRegistration.GetItemAt(i);
-                    foreach (RegisteredWebsite site1 in WebsiteLogon.m_lstRegisteredWebsites)
+                    foreach (RegisteredWebsite storedSite in WebsiteLogon.m_lstRegisteredWebsites)
                     {
-                        if (site1.Address == site.Address && site1.UserName == site.UserName)
+                        if (storedSite.Address == site.Address && storedSite.UserName == site.UserName)
                         {
                             // A masked placeholder means the user did not edit this row, so the
                             // stored password is copied back into the row object before it is
                             // collected.
                             if (site.Password == "*********")
                             {
-                                site.Password = site1.Password;
+                                site.Password = storedSite.Password;
                                 break;
                             }
-                            else if (site.Password != site1.Password)
+                            else if (site.Password != storedSite.Password)
                             {
                                 
                                 // The loop keeps going after a change is found, so every row still
@@ -461,7 +461,7 @@ namespace SyraRia.FPR
         {
             try
             {
-                string WebSiteName = ((System.Windows.Documents.Hyperlink)sender).DataContext.ToString();
+                string strFullAddress = ((System.Windows.Documents.Hyperlink)sender).DataContext.ToString();
 
                 // Any edits are saved before launching, and entries for this address are taken out
                 // of the revealed set so the refreshed grid masks them again. The Reveal button
@@ -472,7 +472,7 @@ namespace SyraRia.FPR
                     List<RegisteredWebsite> lstTemp = new List<RegisteredWebsite>();
                     foreach (RegisteredWebsite site in WebsiteLogon.lstRevealedWebsites)
                     {
-                        if (site.FullAddress.ToLower() == WebSiteName.ToLower())
+                        if (site.FullAddress.ToLower() == strFullAddress.ToLower())
                         {
                             lstTemp.Add(site);
                         }
@@ -502,16 +502,16 @@ namespace SyraRia.FPR
                 Process p = null;
                 // Anything that does not end in .exe is treated as a website and opened by the
                 // quick-launch helper; an .exe path is started directly as a process.
-                if (IsApp(WebSiteName) == false)
+                if (IsApp(strFullAddress) == false)
                 {
                     List<string> list = new List<string>();
-                    list.Add(WebSiteName);
+                    list.Add(strFullAddress);
                     m_objCQuickLaunchUtilities.LaunchWebsite(list);
                 }
                 else
                 {
                     p = new Process();
-                    p.StartInfo = new ProcessStartInfo(WebSiteName);
+                    p.StartInfo = new ProcessStartInfo(strFullAddress);
                     p.Start();
                 }
                 
