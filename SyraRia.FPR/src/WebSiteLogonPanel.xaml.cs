@@ -631,7 +631,7 @@ namespace SyraRia.FPR
                
         #region Mouse Click
 
-        private void _wsLogo_MouseDown(object sender, MouseButtonEventArgs e)
+        private void _wsLogo_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             this.LaunchWebSite();
         }
