@@ -309,7 +309,7 @@ namespace SyraRia.FPR
                             if (fbAddFingerEnabled)
                             {
                                 (DragSource as ListBox).Items.Remove(data);
-                                ((((data as Image).ContextMenu.Items.GetItemAt(0) as MenuItem) as MenuItem).Name) = FingerTypeTemp.ToString();
+                                ((data as Image).ContextMenu.Items.GetItemAt(0) as MenuItem).Name = FingerTypeTemp.ToString();
                                 // When the listener asks for a clear, the target's existing images
                                 // are dropped before the moved one is added.
                                 if (fbClearFinger)
