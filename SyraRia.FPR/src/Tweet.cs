@@ -60,9 +60,8 @@ namespace SyraRia.FPR
                         }
                     }
                 }
-                catch (Exception sega)
+                catch (Exception)
                 {
-                    string errormsg = sega.Message;
                 }
 
                 return formattedTime;
@@ -73,8 +72,7 @@ namespace SyraRia.FPR
         {
             // Shows at most the first 15 characters of Text followed by "..."; a null Text throws
             // here.
-            string strText = string.Format("{0} : {1}..." + Environment.NewLine + "[{2}]", UserName, Text.Length > 15 ? Text.Substring(0, 15) : Text, ApproximateTime);
-            return strText;
+            return string.Format("{0} : {1}..." + Environment.NewLine + "[{2}]", UserName, Text.Length > 15 ? Text.Substring(0, 15) : Text, ApproximateTime);
         }
     }
 }
