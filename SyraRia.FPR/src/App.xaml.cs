@@ -285,24 +285,24 @@ namespace SyraRia.FPR
                     }
                     if (strFormat != null)
                     {
-                        int strSplit = 0;
+                        int iSplit = 0;
                         // The major version is the text before the first comma, or before the
                         // first dot if there is no comma. For example "10,0,0,3646" gives 10,
                         // which returns true.
-                        strSplit = strFormat.IndexOf(',');
+                        iSplit = strFormat.IndexOf(',');
                         // IndexOf returns -1 when the character is missing, which takes the
                         // same path as a separator at the start.
-                        if (strSplit <= 0 || strSplit > ((int)strFormat.Length - 1))
+                        if (iSplit <= 0 || iSplit > strFormat.Length - 1)
                         {
-                            strSplit = strFormat.IndexOf('.');
-                            if (strSplit <= 0 || strSplit > ((int)strFormat.Length - 1))
+                            iSplit = strFormat.IndexOf('.');
+                            if (iSplit <= 0 || iSplit > strFormat.Length - 1)
                             {
                                 return false;
                             }
                             else
                             {
-                                string MajorveratSplit = strFormat.Substring(0, strSplit);
-                                if (Convert.ToInt32(MajorveratSplit) > 9)
+                                string strMajorVersion = strFormat.Substring(0, iSplit);
+                                if (Convert.ToInt32(strMajorVersion) > 9)
                                 {
                                     return true;
                                 }
@@ -314,8 +314,8 @@ namespace SyraRia.FPR
                         }
                         else
                         {
-                            string MajorveratSplit = strFormat.Substring(0, strSplit);
-                            if (Convert.ToInt32(MajorveratSplit) > 9)
+                            string strMajorVersion = strFormat.Substring(0, iSplit);
+                            if (Convert.ToInt32(strMajorVersion) > 9)
                             {
                                 return true;
                             }
