@@ -278,30 +278,30 @@ namespace SyraRia.FPR
             {
                 try
                 {
-                    string strFormat;
+                    string strPlayerVersion;
                     using (Microsoft.Win32.RegistryKey objPlayerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\MediaPlayer\\PlayerUpgrade"))
                     {
-                        strFormat = (string)objPlayerKey.GetValue("PlayerVersion");
+                        strPlayerVersion = (string)objPlayerKey.GetValue("PlayerVersion");
                     }
-                    if (strFormat != null)
+                    if (strPlayerVersion != null)
                     {
                         int iSplit = 0;
                         // The major version is the text before the first comma, or before the
                         // first dot if there is no comma. For example "10,0,0,3646" gives 10,
                         // which returns true.
-                        iSplit = strFormat.IndexOf(',');
+                        iSplit = strPlayerVersion.IndexOf(',');
                         // IndexOf returns -1 when the character is missing, which takes the
                         // same path as a separator at the start.
-                        if (iSplit <= 0 || iSplit > strFormat.Length - 1)
+                        if (iSplit <= 0 || iSplit > strPlayerVersion.Length - 1)
                         {
-                            iSplit = strFormat.IndexOf('.');
-                            if (iSplit <= 0 || iSplit > strFormat.Length - 1)
+                            iSplit = strPlayerVersion.IndexOf('.');
+                            if (iSplit <= 0 || iSplit > strPlayerVersion.Length - 1)
                             {
                                 return false;
                             }
                             else
                             {
-                                string strMajorVersion = strFormat.Substring(0, iSplit);
+                                string strMajorVersion = strPlayerVersion.Substring(0, iSplit);
                                 if (Convert.ToInt32(strMajorVersion) > 9)
                                 {
                                     return true;
@@ -314,7 +314,7 @@ namespace SyraRia.FPR
                         }
                         else
                         {
-                            string strMajorVersion = strFormat.Substring(0, iSplit);
+                            string strMajorVersion = strPlayerVersion.Substring(0, iSplit);
                             if (Convert.ToInt32(strMajorVersion) > 9)
                             {
                                 return true;
