@@ -99,7 +99,7 @@ namespace SyraRia.FPR
                     try
                     {
                         shell.Show();
-                        ApplicationController.Current.NavigateToSyraRiaManager(5);
+                        ApplicationController.Current.NavigateToSyraRiaManager(FPRPage.SetupFp);
                    }
                     catch (Exception ex)
                     {
@@ -140,7 +140,7 @@ namespace SyraRia.FPR
 
         /// <summary>
         /// Offers firmware recovery only when every condition holds: properties were read, the
-        /// sensor is not in ROM, its ID is one of the two listed, the custom ID is 1, a flash
+        /// sensor is not in ROM, its ID is one of the two listed, the custom ID is TORRITIX_INC, a flash
         /// command was issued and bReturn2 is true. Recovery runs only if the user accepts the
         /// dialog.
         /// </summary>
@@ -159,14 +159,14 @@ namespace SyraRia.FPR
                 {
                     if (sensorID == 9552 || sensorID == 5632)
                     {
-                        if (InstallationUtilities.GetCustomID() == 1)
+                        if (InstallationUtilities.GetCustomID() == CustomId.TORRITIX_INC)
                         {
                             if (flash_cmd_issued)
                             {
                                 if (bReturn2)
                                 {
                                     SyraRiaMessageBox msgBox = new SyraRiaMessageBox();
-                                    if (msgBox.ShowMyDialog(Mui.GetString(489), 1))
+                                    if (msgBox.ShowMyDialog(Mui.GetString(489), (int)SyraRiaMessageBox.ButtonMode.MODE_YESNO))
                                     {
                                         COAEStub.GetInstance().RecoverySensorFlash();
                                     }
