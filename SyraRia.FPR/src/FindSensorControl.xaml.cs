@@ -67,7 +67,7 @@ namespace SyraRia.FPR
         /// there are any, hides the shell while verifying. Verified users get the manager page;
         /// otherwise the shell closes. With no enrolled fingers nothing happens.
         /// </summary>
-        private void  btnButtonYes1(object sender, RoutedEventArgs e)
+        private void  button_Yes_Click(object sender, RoutedEventArgs e)
         {
             
             InitialSetup initial_setup = new InitialSetup();
@@ -141,7 +141,7 @@ namespace SyraRia.FPR
         /// <summary>
         /// Offers firmware recovery only when every condition holds: properties were read, the
         /// sensor is not in ROM, its ID is one of the two listed, the custom ID is TORRITIX_INC, a flash
-        /// command was issued and bReturn2 is true. Recovery runs only if the user accepts the
+        /// command was issued and bPowerOnFlash is true. Recovery runs only if the user accepts the
         /// dialog.
         /// </summary>
         private void CheckSensorFlash()
@@ -151,9 +151,9 @@ namespace SyraRia.FPR
             int sensorID;
             bool flash_cmd_issued;
 
-            bool bReturn2 = true;
+            bool bPowerOnFlash = true;
 
-            if (COAEStub.GetInstance().GetSensorAllProperty(out inROM, out approved, out sensorID, out flash_cmd_issued, out bReturn2))
+            if (COAEStub.GetInstance().GetSensorAllProperty(out inROM, out approved, out sensorID, out flash_cmd_issued, out bPowerOnFlash))
             {
                 if (!inROM)
                 {
@@ -163,7 +163,7 @@ namespace SyraRia.FPR
                         {
                             if (flash_cmd_issued)
                             {
-                                if (bReturn2)
+                                if (bPowerOnFlash)
                                 {
                                     SyraRiaMessageBox msgBox = new SyraRiaMessageBox();
                                     if (msgBox.ShowMyDialog(Mui.GetString(489), (int)SyraRiaMessageBox.ButtonMode.MODE_YESNO))
