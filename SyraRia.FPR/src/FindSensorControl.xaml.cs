@@ -11,7 +11,7 @@ namespace SyraRia.FPR
     public partial class FindSensorControl : UserControl
     {
         public static ApplicationShell shell;
-        public static int m_bInFirstPage=1;
+        public static int m_iFindSensorPage=1;
         /// <summary>
         /// Strings are set before the sensor check, so a sensor event arriving later overwrites
         /// TextNote with the matching message. Any exception here is swallowed and leaves the
@@ -71,7 +71,7 @@ namespace SyraRia.FPR
         {
             
             InitialSetup initial_setup = new InitialSetup();
-            SyraRia.FPR.FindSensorControl.m_bInFirstPage = 2;
+            m_iFindSensorPage = 2;
             int[] fingerIndexlist;
             int fingerIndexlistcount = 0;
             String session_user, session_domain;

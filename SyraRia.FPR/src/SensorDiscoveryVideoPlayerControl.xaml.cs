@@ -149,7 +149,7 @@ namespace SyraRia.FPR
 			{
 				if ( m_objLogger != null ) m_objLogger.Trace( this.Visibility.ToString( ) );
 
-				if ( this.IsVisible == true && SyraRia.FPR.FindSensorControl.m_bInFirstPage == 1 )
+				if ( this.IsVisible == true && FindSensorControl.m_iFindSensorPage == 1 )
 				{
 					try
 					{

@@ -127,7 +127,7 @@ namespace SyraRia.FPR
         }
 
         /// <summary>
-        /// Plays only when the control becomes visible and the sensor page flag equals 2; otherwise
+        /// Plays only when the control becomes visible and the find-sensor page number is 2; otherwise
         /// it stops any playback.
         /// </summary>
         private void StackPanel_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -140,7 +140,7 @@ namespace SyraRia.FPR
                     // parent is hidden.
                     m_objLogger.Trace(Visibility.ToString());
                 }
-                if (this.IsVisible == true && FindSensorControl.m_bInFirstPage == 2)
+                if (this.IsVisible == true && FindSensorControl.m_iFindSensorPage == 2)
                 {
                     try
                     {
