@@ -114,7 +114,7 @@ namespace SyraRia.FPR
 
                 if (eh != null)
                 {
-                    eh((bool)true, (OAE.Domain.eFingerType)this.FingerType);
+                    eh(true, (OAE.Domain.eFingerType)this.FingerType);
                 }
             }
         }
@@ -130,7 +130,7 @@ namespace SyraRia.FPR
 
                 if (eh != null)
                 {
-                    eh((bool)false, (OAE.Domain.eFingerType)this.FingerType);
+                    eh(false, (OAE.Domain.eFingerType)this.FingerType);
                 }
             }
         }
