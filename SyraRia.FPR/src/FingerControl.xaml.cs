@@ -26,12 +26,12 @@ namespace SyraRia.FPR
         public static event MenuEventHandle MenuEvent
         {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            add { eh += value; }
+            add { m_MenuEventHandler += value; }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            remove { eh -= value; }
+            remove { m_MenuEventHandler -= value; }
         }
 
-        private static MenuEventHandle eh = null;
+        private static MenuEventHandle m_MenuEventHandler = null;
         private Finger finger = new Finger();
         private bool bIsDeleteSucc = false;
 
@@ -112,9 +112,9 @@ namespace SyraRia.FPR
 
                 FingerProperty.SetEnrollStatus(lstEnrolledFinger, FingerEnrollStatusType.reenroll);
 
-                if (eh != null)
+                if (m_MenuEventHandler != null)
                 {
-                    eh(true, (OAE.Domain.eFingerType)this.FingerType);
+                    m_MenuEventHandler(true, (OAE.Domain.eFingerType)this.FingerType);
                 }
             }
         }
@@ -128,9 +128,9 @@ namespace SyraRia.FPR
                     FingerProperty.SetEnrollStatus(lstEnrolledFinger, FingerEnrollStatusType.security);
                 }
 
-                if (eh != null)
+                if (m_MenuEventHandler != null)
                 {
-                    eh(false, (OAE.Domain.eFingerType)this.FingerType);
+                    m_MenuEventHandler(false, (OAE.Domain.eFingerType)this.FingerType);
                 }
             }
         }
