@@ -268,9 +268,8 @@ namespace SyraRia.FPR
 
 		#region handle mouse hover on finger control event
 		/// <summary>
-		/// Finger1 is LeftIndex, but the progress text is restored only when m_EnrolledFinger == 6.
-		/// The hover handlers pair each control with a finger number offset by five, and every
-		/// FingerNMouseOver follows that same pairing.
+		/// Finger1 is LeftIndex, so the progress text is restored only when m_EnrolledFinger is
+		/// LeftIndex. Every FingerNMouseOver does the same for its own finger.
 		/// </summary>
 		public void Finger1MouseOver(object sender = null, System.Windows.Input.MouseEventArgs e = null)
 		{
@@ -321,7 +320,7 @@ namespace SyraRia.FPR
             {
                 txtUserFeedback.Text = Mui.GetString(605);
             }
-            else if (m_EnrolledFinger == 6)
+            else if (m_EnrolledFinger == (int)eFingerType.LeftIndex)
             {
                 RestoreEnrollingTextFeedback();
             }
@@ -389,7 +388,7 @@ namespace SyraRia.FPR
             {
                 txtUserFeedback.Text = Mui.GetString(605);
             }
-            else if (m_EnrolledFinger == 7)
+            else if (m_EnrolledFinger == (int)eFingerType.LeftMiddle)
             {
                 RestoreEnrollingTextFeedback();
             }
@@ -438,7 +437,7 @@ namespace SyraRia.FPR
             {
                 txtUserFeedback.Text = Mui.GetString(605);
             }
-            else if (m_EnrolledFinger == 8)
+            else if (m_EnrolledFinger == (int)eFingerType.LeftRing)
             {
                 RestoreEnrollingTextFeedback();
             }
@@ -487,7 +486,7 @@ namespace SyraRia.FPR
             {
                 txtUserFeedback.Text = Mui.GetString(605);
             }
-            else if (m_EnrolledFinger == 9)
+            else if (m_EnrolledFinger == (int)eFingerType.LeftLittle)
             {
                 RestoreEnrollingTextFeedback();
             }
@@ -535,7 +534,7 @@ namespace SyraRia.FPR
             {
                 txtUserFeedback.Text = Mui.GetString(605);
             }
-            else if (m_EnrolledFinger == 10)
+            else if (m_EnrolledFinger == (int)eFingerType.LeftThumb)
             {
                 RestoreEnrollingTextFeedback();
             }
@@ -584,7 +583,7 @@ namespace SyraRia.FPR
             {
                 txtUserFeedback.Text = Mui.GetString(605);
             }
-            else if (m_EnrolledFinger == 1)
+            else if (m_EnrolledFinger == (int)eFingerType.RightIndex)
             {
                 RestoreEnrollingTextFeedback();
             }
@@ -633,7 +632,7 @@ namespace SyraRia.FPR
             {
                 txtUserFeedback.Text = Mui.GetString(605);
             }
-            else if (m_EnrolledFinger == 2)
+            else if (m_EnrolledFinger == (int)eFingerType.RightMiddle)
             {
                 RestoreEnrollingTextFeedback();
             }
@@ -682,7 +681,7 @@ namespace SyraRia.FPR
             {
                 txtUserFeedback.Text = Mui.GetString(605);
             }
-            else if (m_EnrolledFinger == 3)
+            else if (m_EnrolledFinger == (int)eFingerType.RightRing)
             {
                 RestoreEnrollingTextFeedback();
             }
@@ -731,7 +730,7 @@ namespace SyraRia.FPR
             {
                 txtUserFeedback.Text = Mui.GetString(605);
             }
-            else if (m_EnrolledFinger == 4)
+            else if (m_EnrolledFinger == (int)eFingerType.RightLittle)
             {
                 RestoreEnrollingTextFeedback();
             }
@@ -779,7 +778,7 @@ namespace SyraRia.FPR
             {
                 txtUserFeedback.Text = Mui.GetString(605);
             }
-            else if (m_EnrolledFinger == 5)
+            else if (m_EnrolledFinger == (int)eFingerType.RightThumb)
             {
                 RestoreEnrollingTextFeedback();
             }
