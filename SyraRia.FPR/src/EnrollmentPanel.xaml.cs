@@ -1258,8 +1258,7 @@ namespace SyraRia.FPR
                 // take the idle-text path.
                 ResetFeedText();
                 Hand.ResetEnrollStatus("AllFingers");
-                eFingerType nType = nFingerType;
-                switch(nType)
+                switch(nFingerType)
                 {
                     case eFingerType.LeftIndex:                        
                         b_Finger1Mouseover = false;
@@ -1308,8 +1307,7 @@ namespace SyraRia.FPR
             {
                 // When the menu closes, the flag is set to true first so the leave handler treats
                 // it as a real exit and restores the text.
-                eFingerType nType = nFingerType;
-                switch (nType)
+                switch (nFingerType)
                 {
                     case eFingerType.LeftIndex:
                         b_Finger1Mouseover = true;
