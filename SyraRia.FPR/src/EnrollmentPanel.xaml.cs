@@ -1877,7 +1877,7 @@ namespace SyraRia.FPR
                     bool isEnrolled = setup.IsEnrolledUser(m_strUserName, m_strDomainName, out nFingers, out intEnrolledFingerCount);
                     if (m_objLogger != null)
                         m_objLogger.Trace("intEnrolledFingerCount = " + intEnrolledFingerCount);
-                    List<eFingerType> enrolledEnrlFingers = new List<eFingerType>();
+                    List<eFingerType> notEnrolledFingers = new List<eFingerType>();
                     List<eFingerType> fingerTypes = new List<eFingerType>();
                     fingerTypes.Add(eFingerType.LeftIndex);
                     fingerTypes.Add(eFingerType.LeftMiddle);
@@ -1915,10 +1915,10 @@ namespace SyraRia.FPR
                             {
                                 if (m_objLogger != null)
                                     m_objLogger.Trace("Remove Finger Index: " + fingerType.ToString());
-                                enrolledEnrlFingers.Add(fingerType);
+                                notEnrolledFingers.Add(fingerType);
                             }
                         }
-                        QuickLaunchModule.GetInstance().RemoveQLData2QLIcon(m_strUserName, m_strDomainName, enrolledEnrlFingers);
+                        QuickLaunchModule.GetInstance().RemoveQLData2QLIcon(m_strUserName, m_strDomainName, notEnrolledFingers);
                     }
                     else
                     {
