@@ -1157,14 +1157,14 @@ namespace SyraRia.FPR
 		/// </summary>
 		private void FingerIsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
-            FingerControl Finger = (FingerControl)sender;
+            FingerControl objFingerControl = (FingerControl)sender;
 			if((bool)e.NewValue)
             {
                 // The highlight is only re-applied when focus moves to a different finger, so
                 // repeated focus events on one finger do nothing.
-                if ((int)m_iFingerKeyBoardFocus != Finger.FingerType)
+                if ((int)m_iFingerKeyBoardFocus != objFingerControl.FingerType)
                 {
-                    m_iFingerKeyBoardFocus = (eFingerType)Finger.FingerType;
+                    m_iFingerKeyBoardFocus = (eFingerType)objFingerControl.FingerType;
                     ChoseFingerControlSetStyleFocused(m_iFingerKeyBoardFocus);
                 }
                 if (m_objLogger != null)
@@ -1174,11 +1174,11 @@ namespace SyraRia.FPR
             else
             {
                 if (m_objLogger != null)
-                    m_objLogger.Trace(m_iFingerKeyBoardFocus.ToString() + Finger.FingerType.ToString() + "lost focus now");
+                    m_objLogger.Trace(m_iFingerKeyBoardFocus.ToString() + objFingerControl.FingerType.ToString() + "lost focus now");
                 
                 // Focus is cleared only if the finger losing it is the one recorded. A late loss
                 // event from a previous finger cannot wipe the current one.
-                if ((int)m_iFingerKeyBoardFocus == Finger.FingerType)
+                if ((int)m_iFingerKeyBoardFocus == objFingerControl.FingerType)
                     m_iFingerKeyBoardFocus = eFingerType.eNone;
             }
 		}
