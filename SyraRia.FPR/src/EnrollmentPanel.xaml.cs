@@ -1743,14 +1743,14 @@ namespace SyraRia.FPR
 
         
 		/// <summary>
-		/// Returns true on Windows 7 or later. On older systems it returns true only when the
+		/// Returns true on Windows Vista or later. On older systems it returns true only when the
 		/// registry's Media Player version has a major part greater than 9. For example,
 		/// "11,0,5721,5262" is cut at the comma to get "11", which is greater than 9, so it returns
 		/// true.
 		/// </summary>
 		public bool CheckMediaPlay10()
 		{
-			// for OS<win7 only, return true if OS>=win7
+			// for OS<Vista only, return true if OS>=Vista
 			if (Environment.OSVersion.Version.Major < 6)
 			{
 				try
