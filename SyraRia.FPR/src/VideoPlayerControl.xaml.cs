@@ -76,7 +76,7 @@ namespace SyraRia.FPR
                     }
                     if (value != null)
                     {
-                        int comma = 0, VersionIndex = 0;
+                        int comma = 0;
                         comma = value.IndexOf(',');
                         if (comma <= 0 || comma > value.Length - 1)
                         {
@@ -87,7 +87,7 @@ namespace SyraRia.FPR
                             }
                             else
                             {
-                                String strVersion = value.Substring(VersionIndex, comma);
+                                String strVersion = value.Substring(0, comma);
                                 if (Convert.ToInt32(strVersion) > 9)
                                 {
                                     return true;
@@ -100,7 +100,7 @@ namespace SyraRia.FPR
                         }
                         else
                         {
-                            String strVersion = value.Substring(VersionIndex, comma);
+                            String strVersion = value.Substring(0, comma);
                             if (Convert.ToInt32(strVersion) > 9)
                             {
                                 return true;
