@@ -83,27 +83,27 @@ namespace SyraRia.FPR
 					}
 					if ( sPlayerVersion != null )
 					{
-						int iTemp		= 0;
+						int iSeparatorPos		= 0;
 
 						// The version string is split at the first comma, or at the first dot if
 						// there is no comma. For "10,0,0,3646" the leading part is "10", which
 						// passes; "9.0.0.2980" gives "9", which fails.
-						iTemp				= sPlayerVersion.IndexOf( ',' );
+						iSeparatorPos				= sPlayerVersion.IndexOf( ',' );
 
 						// IndexOf returns -1 when the separator is absent, which takes the same
 						// path as a separator at the start.
-						if ( iTemp <= 0 || iTemp > ( sPlayerVersion.Length - 1 ) )
+						if ( iSeparatorPos <= 0 || iSeparatorPos > ( sPlayerVersion.Length - 1 ) )
 						{
-							iTemp			= sPlayerVersion.IndexOf( '.' );
+							iSeparatorPos			= sPlayerVersion.IndexOf( '.' );
 
-							if ( iTemp <= 0 || iTemp > ( sPlayerVersion.Length - 1 ) )
+							if ( iSeparatorPos <= 0 || iSeparatorPos > ( sPlayerVersion.Length - 1 ) )
 							{
 								return( false );
 							}
 
-							string sTemp	= sPlayerVersion.Substring( 0, iTemp );
+							string sMajorVersion	= sPlayerVersion.Substring( 0, iSeparatorPos );
 
-							if ( System.Convert.ToInt32( sTemp ) > 9 )
+							if ( System.Convert.ToInt32( sMajorVersion ) > 9 )
 							{
 								return( true );
 							}
@@ -114,9 +114,9 @@ namespace SyraRia.FPR
 						}
 						else
 						{
-							string sTemp	= sPlayerVersion.Substring( 0, iTemp );
+							string sMajorVersion	= sPlayerVersion.Substring( 0, iSeparatorPos );
 
-							if ( System.Convert.ToInt32( sTemp ) > 9 )
+							if ( System.Convert.ToInt32( sMajorVersion ) > 9 )
 							{
 								return( true );
 							}
