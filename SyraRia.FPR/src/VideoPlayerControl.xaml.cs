@@ -76,18 +76,18 @@ namespace SyraRia.FPR
                     }
                     if (value != null)
                     {
-                        int comma = 0;
-                        comma = value.IndexOf(',');
-                        if (comma <= 0 || comma > value.Length - 1)
+                        int iSeparatorPos = 0;
+                        iSeparatorPos = value.IndexOf(',');
+                        if (iSeparatorPos <= 0 || iSeparatorPos > value.Length - 1)
                         {
-                            comma = value.IndexOf('.');
-                            if (comma <= 0 || comma > value.Length - 1)
+                            iSeparatorPos = value.IndexOf('.');
+                            if (iSeparatorPos <= 0 || iSeparatorPos > value.Length - 1)
                             {
                                 return false;
                             }
                             else
                             {
-                                String strVersion = value.Substring(0, comma);
+                                String strVersion = value.Substring(0, iSeparatorPos);
                                 if (Convert.ToInt32(strVersion) > 9)
                                 {
                                     return true;
@@ -100,7 +100,7 @@ namespace SyraRia.FPR
                         }
                         else
                         {
-                            String strVersion = value.Substring(0, comma);
+                            String strVersion = value.Substring(0, iSeparatorPos);
                             if (Convert.ToInt32(strVersion) > 9)
                             {
                                 return true;

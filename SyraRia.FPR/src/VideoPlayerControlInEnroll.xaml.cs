@@ -77,14 +77,14 @@ namespace SyraRia.FPR
                     }
                     if (value != null)
                     {
-                        int comma = 0;
-                        comma = value.IndexOf(',');
+                        int iSeparatorPos = 0;
+                        iSeparatorPos = value.IndexOf(',');
                         // A separator at index 0 or absent (-1) is treated as unusable, and the
                         // check then tries a dot instead.
-                        if (comma <= 0 || comma > value.Length - 1)
+                        if (iSeparatorPos <= 0 || iSeparatorPos > value.Length - 1)
                         {
-                            comma = value.IndexOf('.');
-                            if (comma <= 0 || comma > value.Length - 1)
+                            iSeparatorPos = value.IndexOf('.');
+                            if (iSeparatorPos <= 0 || iSeparatorPos > value.Length - 1)
                             {
                                 return false;
                             }
@@ -92,7 +92,7 @@ namespace SyraRia.FPR
                             {
                                 // Takes the text before the separator, e.g. "10,0,0,3646" gives
                                 // "10" and returns true, while "9.0..." gives 9 and returns false.
-                                String strVersion = value.Substring(0, comma);
+                                String strVersion = value.Substring(0, iSeparatorPos);
                                 // A non-numeric prefix makes Convert throw, which also ends at
                                 // return true.
                                 if (Convert.ToInt32(strVersion) > 9)
@@ -107,7 +107,7 @@ namespace SyraRia.FPR
                         }
                         else
                         {
-                            String strVersion = value.Substring(0, comma);
+                            String strVersion = value.Substring(0, iSeparatorPos);
                             if (Convert.ToInt32(strVersion) > 9)
                             {
                                 return true;
