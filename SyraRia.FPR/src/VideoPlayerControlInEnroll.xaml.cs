@@ -231,7 +231,7 @@ namespace SyraRia.FPR
         }
 
         /// <summary>
-        /// Not wired in the shown XAML; the PlayButton image has no MouseDown handler.
+        /// Not wired in the XAML; the PlayButton image has no MouseDown handler.
         /// </summary>
         private void PlayButton_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
