@@ -1137,7 +1137,7 @@ namespace SyraRia.FPR
                     Hand.Finger10.IsKeyboardFocusWithinChanged -= new DependencyPropertyChangedEventHandler(FingerIsKeyboardFocusedChanged);
 
                     // MenuEvent is static on FingerControl, so the handler is kept alive by the
-                    // class itself. The named-method delegate here does match the one added, so
+                    // class itself. The named-method delegate here matches the one added, so
                     // this line detaches it.
                     FingerControl.MenuEvent -= new FingerControl.MenuEventHandle(FingerControl_MenuEvent);
 
